@@ -1,0 +1,56 @@
+using System;
+using System.Linq;
+using DaltaNia.Data;
+using DaltaNia.Model;
+
+namespace GalraVik.AspnetDB
+{
+  public class AspnetDBManager
+  {
+    public User TryToLogin(String login, String password)
+    {
+      var dbModel = new aspnetdbEntitiesApi();
+
+      Boolean hasErrors = false;
+
+      aspnet_Users user;
+
+      try
+      {
+        user = dbModel.aspnet_Users.Single(p => p.LoweredUserName == login);
+      
+        if (user.aspnet_Membership.Password != password)
+        {
+          hasErrors = true;
+        }
+        else
+        {
+          if (!user.aspnet_Membership.IsApproved)
+          {
+            hasErrors = true;
+          }
+          else
+          {
+            if (user.aspnet_Membership.IsLockedOut)
+            {
+              hasErrors = true;
+            }
+          }
+        }        
+      }
+      catch
+      {
+        hasErrors = true;
+      }
+
+      User retUser = null;
+
+      if (!hasErrors)
+      {
+        retUser = UsersModel.GetByLogin(login);
+      }
+
+      return retUser;
+    }
+  }
+}

@@ -1,0 +1,78 @@
+using System;
+using System.Linq;
+using GalreTor.AspnetDB;
+using DaltaNia.Data;
+using DaltaNia.Model;
+
+namespace GalreTor.AspnetDB
+{
+    public class AspnetDBManager
+    {
+        public string GetPassword(string login)
+        {
+            aspnetdbEntities aspnetdb = new aspnetdbEntities();
+
+            try
+            {
+                var item = aspnetdb.aspnet_Users.Single(p => 
+                    p.LoweredUserName == login);
+
+                return item.aspnet_Membership.Password;
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        public User TryToLogin(string login, string password, out string message)
+        {
+            aspnetdbEntities aspnetdb = new aspnetdbEntities();
+
+            bool isError = false;
+            message = null;
+            User retUser = null;
+            try
+            {
+                var item = aspnetdb.aspnet_Users.Single(p =>
+                    p.LoweredUserName == login);
+
+                //пароли сошлись
+                if (item.aspnet_Membership.Password == password)
+                {
+                    //пользователь не утвержден
+                    if (item.aspnet_Membership.IsApproved == false)
+                    {
+                        isError = true;
+                        message = "Пользовтель не утвержден";
+                    }
+
+                    //Пользователь заблокирован
+                    if (item.aspnet_Membership.IsLockedOut == true)
+                    {
+                        isError = true;
+                        message = "Пользователь заблокирован";
+                    }
+                }
+                else
+                {
+                    isError = true;
+                    message = "Пароль указан неверно";
+                }
+
+            }
+            catch
+            {
+                isError = true;
+                message = "Пользователь с таким логином не найден";
+            }
+
+            if (isError == false)
+            {
+                retUser = UsersModel.GetByLogin(login);     
+            }
+
+            return retUser;
+        }
+    }
+}
