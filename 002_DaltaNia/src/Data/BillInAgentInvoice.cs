@@ -1,7 +1,5 @@
 using DaltaNia.Manager;
 using DaltaNia.Model;
-using DaltaNia.Db.Extensions;
-using DaltaNia.Data.Exchange;
 namespace DaltaNia.Data
 {
     /// <summary>

@@ -1,8 +1,6 @@
 using System;
 using DaltaNia.Manager;
 using DaltaNia.Model;
-using DaltaNia.Db.Extensions;
-using DaltaNia.Data.Exchange;
 namespace DaltaNia.Data
 {
     /// <summary>

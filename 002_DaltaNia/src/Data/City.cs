@@ -1,10 +1,8 @@
 using System;
 using DaltaNia.Manager;
 using DaltaNia.Model;
-using DaltaNia.Db.Extensions;
 using Newtonsoft;
 using Newtonsoft.Json;
-using DaltaNia.Data.Exchange;
 
 namespace DaltaNia.Data
 {

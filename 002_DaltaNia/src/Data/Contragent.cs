@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using DaltaNia.Manager;
 using DaltaNia.Model;
-using DaltaNia.Db.Extensions;
 using Newtonsoft;
 using Newtonsoft.Json;
-using DaltaNia.Data.Exchange;
 namespace DaltaNia.Data
 {
     /// <summary>

@@ -3,8 +3,6 @@ using System.Linq;
 using System.Text;
 using DaltaNia.Manager;
 using DaltaNia.Model;
-using DaltaNia.Db.Extensions;
-using DaltaNia.Data.Exchange;
 using Newtonsoft;
 using Newtonsoft.Json;
 namespace DaltaNia.Data

@@ -48,7 +48,7 @@ namespace DaltaNia.ExcelWriterClasses
         protected byte[] CreateBarCode()
         {
             Barcode barcode = new Barcode();
-            barcode.Encode(TYPE.CODE128, this.Value, Color.Black, Color.White, this.Width, this.Height);
+            barcode.Encode(TYPE.CODE128, this.Value, System.Drawing.Color.Black, System.Drawing.Color.White, this.Width, this.Height);
             // Set after Encode, so whether the label shows in the saved image depends on SaveImage
             // using the current setting rather than the image already drawn by Encode.
             barcode.IncludeLabel = true;
@@ -96,13 +96,13 @@ namespace DaltaNia.ExcelWriterClasses
         /// <summary>
         /// Leaves Column null and Row zero, so ColumnNumber throws until Column is assigned.
         /// </summary>
-        public TemplateCell(string value, CellValues? valueType)
+        public TemplateCell(string value, CellValues? valueType = null)
         {
             Value = value;
             ValueType = valueType;
         }
 
-        public TemplateCell(string value, CellValues? valueType, string column, int row, int? mergeCells, int? mergeRows)
+        public TemplateCell(string value, CellValues? valueType, string column, int row, int? mergeCells, int? mergeRows = null)
         {
             Value = value;
             ValueType = valueType;
@@ -112,7 +112,7 @@ namespace DaltaNia.ExcelWriterClasses
             Row = row;
         }
 
-        public TemplateCell(string value, CellValues? valueType, string column, int row)
+        public TemplateCell(string value, CellValues? valueType, string column, int row = 0)
         {
             Value = value;
             ValueType = valueType;
@@ -432,7 +432,7 @@ namespace DaltaNia.ExcelWriterClasses
             }
         }
 
-        public TemplateRow(List<TemplateCell> cells, bool needModify)
+        public TemplateRow(List<TemplateCell> cells, bool needModify = false)
         {
             NeedModify = needModify;
             Cells = cells;

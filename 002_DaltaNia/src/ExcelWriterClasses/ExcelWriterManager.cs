@@ -276,7 +276,7 @@ namespace DaltaNia.ExcelWriterClasses
             {
                 foreach (Row r in rows)
                 {
-                    int i = Convert.ToInt32(r.RowIndex);
+                    int i = Convert.ToInt32(r.RowIndex.Value);
                     var cells = r.Elements<Cell>();
                     // References are compared case-insensitively to the column letter plus the row
                     // number. Only the first matching cell in each row is removed.

@@ -1,11 +1,11 @@
 using System;
 using System.Data.SqlClient;
 using System.Data;
-using DaltaNia.Application.Context;
 using PostSharp.Aspects;
 using DaltaNia.Utils;
 using System.Collections.Generic;
 using DaltaNia.Data;
+using DaltaNia.Model;
 namespace DaltaNia.Manager
 {
     public partial class CargoTypeManager
@@ -14,8 +14,7 @@ namespace DaltaNia.Manager
         /// The tracking aspects wrap this call; userId is not sent to the procedure, so any use of
         /// it happens outside the body shown here.
         /// </summary>
-        [TrackingApplicationContextAspect]
-        [TrackingClassAspect]
+        [Logger]
         public static void Add(string name, bool haveWeight, int position, bool isDefault, int userId)
         {
             // A new connection per call, disposed by the using block, so nothing is held open
@@ -57,8 +56,7 @@ namespace DaltaNia.Manager
         /// Every field is written, including DeleteDate, so callers must pass the current values of
         /// fields they do not mean to change; passing a date here marks the kind as deleted.
         /// </summary>
-        [TrackingApplicationContextAspect]
-        [TrackingClassAspect]
+        [Logger]
         public static void Upd(int id, string name, bool haveWeight, int position, DateTime? deleteDate, bool isDefault, int userId)
         {
             using (SqlConnection conn = new SqlConnection(SqlFunctions.GetConnString()))

@@ -1,10 +1,10 @@
 using DaltaNia.Data;
-using DaltaNia.Log;
 using DaltaNia.Utils;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using DaltaNia.Model;
 
 namespace DaltaNia.Manager
 {
@@ -55,7 +55,7 @@ namespace DaltaNia.Manager
         /// The userId parameter is never passed to the stored procedure; it reaches only the method
         /// signature, where the logging aspect can record it with the call.
         /// </summary>
-        [LogAspect]
+        [Logger]
         public static void Add(int regionID, string name, int position, bool isDefault, int userId)
         {
             using (var conn = new SqlConnection(SqlFunctions.GetConnString()))
@@ -93,7 +93,7 @@ namespace DaltaNia.Manager
         /// each field; passing null for deleteDate writes a null delete date rather than leaving
         /// the stored value alone.
         /// </summary>
-        [LogAspect]
+        [Logger]
         public static void Upd(int id, int regionID, string name, int position, bool isDefault, DateTime? deleteDate, int userId)
         {
             using (var conn = new SqlConnection(SqlFunctions.GetConnString()))
@@ -299,7 +299,7 @@ namespace DaltaNia.Manager
         /// Only the id is sent; the cities are soft-deleted, so rows removed here still come back
         /// from the lookups when showDel is true.
         /// </summary>
-        [LogAspect]
+        [Logger]
         public static void Del(int id, int userId)
         {
             using (var conn = new SqlConnection(SqlFunctions.GetConnString()))

@@ -3,12 +3,6 @@ using System.Web;
 using DaltaNia.Data;
 using System.Data.SqlClient;
 using DaltaNia.Utils;
-using PostSharp.Patterns.Collections;
-using PostSharp.Patterns.Contracts;
-using PostSharp.Patterns.Model;
-using PostSharp.Patterns.Recording;
-using PostSharp.Patterns.Threading;
-using PostSharp.Patterns.Caching;
 using System.Data;
 using System.Collections.Generic;
 

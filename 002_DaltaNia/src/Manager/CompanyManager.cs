@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Data;
 using DaltaNia.Utils;
+using DaltaNia.Model;
 
 namespace DaltaNia.Manager
 {
@@ -58,7 +59,7 @@ namespace DaltaNia.Manager
 		/// <summary>
 		/// Inserts a new company; userId is accepted but never sent to the procedure.
 		/// </summary>
-		[ Transaction ]
+		[Logger]
 		public static void Add( string name, string registeredOffice, string physicalAddress, string director, string phone, string fax,
 			string bin, string inn, string kpp, string okpo, string nace, string pa, string ca, string bic, int position, bool isDefault, int userId )
 		{
@@ -100,7 +101,7 @@ namespace DaltaNia.Manager
 		/// Overwrites every column of the record with the given values, so callers must pass the
 		/// full current state, not only the changed fields.
 		/// </summary>
-		[ Transaction ]
+		[Logger]
 		public static void Upd( int id, string name, string registeredOffice, string physicalAddress, string director, string phone, string fax,
 			string bin, string inn, string kpp, string okpo, string nace, string pa, string ca, string bic, int position, DateTime? deleteDate, bool isDefault, int userId )
 		{
@@ -250,7 +251,7 @@ namespace DaltaNia.Manager
 		/// Marks the record deleted through the procedure rather than having the code remove the
 		/// row; userId is not passed on.
 		/// </summary>
-		[ Transaction ]
+		[Logger]
 		public static void Del( int id, int userId )
 		{
 			using( SqlConnection conn = new SqlConnection( SqlFunctions.GetConnString() ) )

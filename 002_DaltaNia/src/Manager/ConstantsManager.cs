@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using PostSharp.Aspects;
+using DaltaNia.Model;
 
 namespace DaltaNia.Manager
 {
@@ -238,7 +239,7 @@ namespace DaltaNia.Manager
         }
 
         #region Данные
-        [LogAspect]
+        [Logger]
         public static void Add(ConstantsArticul articul, string value, ConstantsScope scope, int? objectId, int userId)
         {
             string articulStr = GetArticulStr(articul);
@@ -281,7 +282,7 @@ namespace DaltaNia.Manager
             }
         }
 
-        [LogAspect]
+        [Logger]
         public static void Upd(int id, ConstantsArticul articul, string value, ConstantsScope scope, int? objectId, int userId)
         {
             string articulStr = GetArticulStr(articul);
@@ -320,7 +321,7 @@ namespace DaltaNia.Manager
             }
         }
 
-        [LogAspect]
+        [Logger]
         public static void Del(int id, int userId)
         {
             using (SqlConnection sqlCn = new SqlConnection(SqlFunctions.GetConnString()))

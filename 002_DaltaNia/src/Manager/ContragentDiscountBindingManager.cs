@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
-using System.Web.Configuration;
 using DaltaNia.Data;
 using DaltaNia.Utils;
 using PostSharp.Aspects;
+using DaltaNia.Model;
 
 namespace DaltaNia.Manager
 {
@@ -110,7 +110,7 @@ namespace DaltaNia.Manager
         /// <summary>
         /// userId only reaches the log aspect and is never passed to the procedure.
         /// </summary>
-        [FunctionLog(LogParamType.In)]
+        [Logger]
         public static void Add(int contragentID, int serviceID, double discount, bool isFixed, double? minValue, double? maxValue, int placeFromID, RegionsBindingScope placeFromScope, int placeToID, RegionsBindingScope placeToScope, int? payTypeId, int userId)
         {
             // The enum is stored as text, so these strings must match what GetScope parses back
@@ -160,7 +160,7 @@ namespace DaltaNia.Manager
         /// Counterparty and service are not passed, so an update cannot move a binding to another
         /// counterparty or service.
         /// </summary>
-        [FunctionLog(LogParamType.In)]
+        [Logger]
         public static void Upd(int id, double discount, bool isFixed, double? minValue, double? maxValue, int placeFromID, RegionsBindingScope placeFromScope, int placeToID, RegionsBindingScope placeToScope, int? payTypeId, int userId)
         {
             string placeFromScopeString = RegionsBindingScopeManager.GetScopeString(placeFromScope);
@@ -203,7 +203,7 @@ namespace DaltaNia.Manager
         /// <summary>
         /// Only the id is sent. userId is used solely by the log aspect.
         /// </summary>
-        [FunctionLog(LogParamType.In)]
+        [Logger]
         public static void Del(int id, int userId)
         {
             using (SqlConnection conn = new SqlConnection(SqlFunctions.GetConnString()))

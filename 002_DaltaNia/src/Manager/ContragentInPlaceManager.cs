@@ -6,6 +6,7 @@ using DaltaNia.Utils;
 
 using DaltaNia.Data;
 using PostSharp.Aspects;
+using DaltaNia.Model;
 
 namespace DaltaNia.Manager
 {
@@ -63,7 +64,7 @@ namespace DaltaNia.Manager
         /// Tracing comes from the aspect; userId is not sent to the procedure, so it reaches only
         /// the trace.
         /// </summary>
-        [MethodTracing]
+        [Logger]
         public static void AddContragentInPlace(int contragentId, int placeId, RegionsBindingScope scope, int userId)
         {
             // The scope travels to the database as text, the same form GetFromReader reads back.
@@ -98,7 +99,7 @@ namespace DaltaNia.Manager
         /// <summary>
         /// Deletes one link by its own id; userId is used only by the tracing aspect.
         /// </summary>
-        [MethodTracing]
+        [Logger]
         public static void DelContragentInPlace(int id, int userId)
         {
             using (var connection = new SqlConnection(SqlFunctions.GetConnString()))
@@ -131,7 +132,7 @@ namespace DaltaNia.Manager
         /// Removes all links for the contragent under the given object and scope; which rows count
         /// as nested is decided by the stored procedure.
         /// </summary>
-        [MethodTracing]
+        [Logger]
         public static void DelAllNestedObjects(int contragentId, int objectId, RegionsBindingScope scope, int userId)
         {
             string placeScope = RegionsBindingScopeManager.GetScopeString(scope);

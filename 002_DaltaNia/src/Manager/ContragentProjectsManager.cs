@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using DaltaNia.Data;
 using DaltaNia.Utils;
 using PostSharp.Patterns.Diagnostics;
-using PostSharp.Patterns.Diagnostics.Backends.Console;
 
 namespace DaltaNia.Manager
 {

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Web;
-using TelbeNix.Utils.LogLib;
 using PostSharp.Aspects;
 using DaltaNia.Data;
 using DaltaNia.Utils;
+using DaltaNia.Model;
 
 
 namespace DaltaNia.Manager
@@ -61,7 +61,7 @@ namespace DaltaNia.Manager
         /// userId is accepted but never passed to the stored procedure, so it only reaches whatever
         /// the logging aspect records.
         /// </summary>
-        [LogMethodExecutionAspect]
+        [Logger]
         public static void Add(int contragentID, int serviceID, bool isDefault, int userId)
         {
             using (SqlConnection cn = new SqlConnection(SqlFunctions.GetConnString()))
@@ -94,7 +94,7 @@ namespace DaltaNia.Manager
         /// <summary>
         /// Removes a link by its own ID, not by counterparty and service pair.
         /// </summary>
-        [LogMethodExecutionAspect]
+        [Logger]
         public static void Del(int id, int userId)
         {
             using (SqlConnection cn = new SqlConnection(SqlFunctions.GetConnString()))
@@ -123,7 +123,7 @@ namespace DaltaNia.Manager
         /// Only the default flag can change; to point a link at another service, delete it and add
         /// a new one.
         /// </summary>
-        [LogMethodExecutionAspect]
+        [Logger]
         public static void Upd(int id, bool isDefault, int userId)
         {
             using (SqlConnection cn = new SqlConnection(SqlFunctions.GetConnString()))

@@ -6,6 +6,7 @@ using PostSharp.Aspects;
 
 using DaltaNia.Data;
 using DaltaNia.Utils;
+using DaltaNia.Model;
 
 namespace DaltaNia.Manager
 {
@@ -77,7 +78,7 @@ namespace DaltaNia.Manager
         /// <param name="name">название</param>
         /// <param name="position">позиция</param>
         /// <param name="userId">ид созд["удаливший"] пользователя</param>
-        [MethodLog(LoggingAspectConstants.COUNTRY_ADD)]
+        [Logger]
         public static void Add(string name, int position,  bool isRegionRequired, int userId)
         {
             // The insert is a single CountryAdd call. The MethodLog aspect on this method records
@@ -118,7 +119,7 @@ namespace DaltaNia.Manager
         /// <param name="position">позиция</param>
         /// <param name="deleteDate">Дата удаления</param>
         /// <param name="userId">ид создающего правило["удаливший"] пользователя</param>
-        [MethodLog(LoggingAspectConstants.COUNTRY_UPD)]
+        [Logger]
         public static void Upd(int id, string name, int position, DateTime? deleteDate,
             bool isRegionRequired, int userId)
         {
@@ -357,7 +358,7 @@ namespace DaltaNia.Manager
         /// </summary>
         /// <param name="id">ид страны</param>
         /// <param name="userId">ид удаливший пользователя</param>
-        [MethodLog(LoggingAspectConstants.COUNTRY_DEL)]
+        [Logger]
         public static void Del(int id, int userId)
         {
             // The MethodLog aspect records the call under COUNTRY_DEL. The affected-row count is

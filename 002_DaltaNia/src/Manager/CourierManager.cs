@@ -6,6 +6,7 @@ using PostSharp.Aspects;
 
 using DaltaNia.Utils;
 using DaltaNia.Data;
+using DaltaNia.Model;
 
 namespace DaltaNia.Manager
 {
@@ -64,7 +65,7 @@ namespace DaltaNia.Manager
         /// <param name="patronymic">Отчество курьера</param>
         /// <param name="description">Описание курьера</param>
         /// <param name="userId">ID куратора, вносившего информацию</param>
-        [OnError(typeof(OnErrorAspect))]
+        [Logger]
         public static void Add(int? courierTreeID, string lastName, string firstName, string patronymic, string description, int userId)
         {
             // A description that is empty or only whitespace is stored as NULL, so "  " and ""
@@ -119,7 +120,7 @@ namespace DaltaNia.Manager
         /// <param name="description">Описание курьера</param>
         /// <param name="deleteDate">Дата удаления курьера</param>
         /// <param name="userId">ID куратора, вносившего информацию</param>
-        [OnError(typeof(OnErrorAspect))]
+        [Logger]
         public static void Upd(int id, int? courierTreeID, string lastName, string firstName, string patronymic, string description, DateTime? deleteDate, int userId)
         {
             // Same blank-to-NULL rule as Add: a whitespace-only description clears the stored

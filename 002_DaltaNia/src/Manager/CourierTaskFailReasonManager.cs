@@ -6,6 +6,7 @@ using PostSharp.Aspects;
 
 using DaltaNia.Utils;
 using DaltaNia.Data;
+using DaltaNia.Model;
 
 namespace DaltaNia.Manager
 {
@@ -56,7 +57,7 @@ namespace DaltaNia.Manager
         /// <param name="isDelivery">Причина неполадки поставки?</param>
         /// <param name="isTrace">Причина неполадки сопровождения?</param>
         /// <param name="userId">ID куратора, добавившего запись</param>
-		[OnError(typeof(OnErrorAspect))]
+		[Logger]
         public static void Add(string name, string description, bool isDelivery, bool isTrace, int userId)
 		{
 			// userId is accepted but not sent. Description is passed as given, with no
@@ -93,7 +94,7 @@ namespace DaltaNia.Manager
         /// </summary>
         /// <param name="id">ID удаляемой причины</param>
         /// <param name="userId">ID куратора, удалившего запись</param>
-		[OnError(typeof(OnErrorAspect))]
+		[Logger]
         public static void Del(int id, int userId)
 		{
 			// Whether the row is removed or marked deleted is up to the procedure; the affected
@@ -129,7 +130,7 @@ namespace DaltaNia.Manager
         /// <param name="isDelivery">Причина неполадки поставки?</param>
         /// <param name="isTrace">Причина неполадки сопровождения?</param>
         /// <param name="userId">ID куратора, обновившего запись</param>
-		[OnError(typeof(OnErrorAspect))]
+		[Logger]
         public static void Upd(int id, string name, string description, bool isDelivery, bool isTrace, int userId)
 		{
 			// userId is accepted but not sent; a missing id is not reported because the row count

@@ -3,8 +3,8 @@ using System;
 using System.Data.SqlClient;
 using System.Data;
 using DaltaNia.Utils;
-using Trace = DaltaNia.Utils.Tracing;
 using DaltaNia.Data;
+using DaltaNia.Model;
 
 namespace DaltaNia.Manager
 {
@@ -66,7 +66,7 @@ namespace DaltaNia.Manager
             return trees;
         }
 
-        [Trace(Attributes = TraceAttributes.ExceptionOnError)]
+        [Logger]
         public static void Add(int? parId, string name, string description, int position,  int userId)
         {
             // A description that is empty or only whitespace is sent as null rather than as
@@ -108,7 +108,7 @@ namespace DaltaNia.Manager
         /// Deletes a single branch by id. Any effect on child branches or their couriers depends on
         /// CourierTreeDel itself.
         /// </summary>
-        [Trace(Attributes = TraceAttributes.ExceptionOnError)]
+        [Logger]
         public static void Del(int id, int userId)
         {
             using (SqlConnection sqlConn = new SqlConnection(SqlFunctions.GetConnString()))
@@ -134,7 +134,7 @@ namespace DaltaNia.Manager
             }//using sqlConn
         }
 
-        [Trace(Attributes = TraceAttributes.ExceptionOnError)]
+        [Logger]
         public static void Upd(int id, int? parId, string name, string description, int position, int userId)
         {
             // Same rule as Add: a blank or whitespace-only description is stored as null, and any

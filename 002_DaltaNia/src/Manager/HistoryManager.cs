@@ -3,12 +3,6 @@ using System.Web;
 using DaltaNia.Data;
 using System.Data.SqlClient;
 using DaltaNia.Utils;
-using PostSharp.Patterns.Collections;
-using PostSharp.Patterns.Contracts;
-using PostSharp.Patterns.Model;
-using PostSharp.Patterns.Recording;
-using PostSharp.Patterns.Threading;
-using PostSharp.Patterns.Caching;
 using System.Data;
 using System.Collections.Generic;
 
@@ -136,7 +130,7 @@ namespace DaltaNia.Manager
         /// Opens its own connection, so it is not part of any transaction held by the caller. A
         /// failure here does not undo the change being logged.
         /// </summary>
-        public static void Add(int objectId, HistoryScope scope, string message, int? authorId, string objectIDDisplay, bool showToClient)
+        public static void Add(int objectId, HistoryScope scope, string message, int? authorId, string objectIDDisplay, bool showToClient = false)
         {
             string stringScope = GetScopeString(scope);
             using (SqlConnection conn = new SqlConnection(SqlFunctions.GetConnString()))

@@ -1,12 +1,10 @@
-using DaltaNia.Aspects;
-using DaltaNia.Data.StoredProcedures;
-using DaltaNia.Exceptions;
 using DaltaNia.Utils;
 using DaltaNia.Data;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using DaltaNia.Model;
 
 namespace DaltaNia.Manager
 {
@@ -63,7 +61,7 @@ namespace DaltaNia.Manager
         /// userId is not sent to the procedure. It is there for the EventLog aspect, which sees the
         /// method's arguments.
         /// </summary>
-        [EventLog]
+        [Logger]
         public static int Add(int countryID, string name, int position, int userId)
         {
             int result = 0;
@@ -111,7 +109,7 @@ namespace DaltaNia.Manager
         /// deleteDate is passed straight through, so a row's delete mark can be set or cleared
         /// through this update as well as through Del.
         /// </summary>
-        [EventLog]
+        [Logger]
         public static void Upd(int id, int countryID, string name, int position, DateTime? deleteDate, int userId)
         {
             using (SqlConnection con = new SqlConnection(SqlFunctions.GetConnString()))
@@ -275,7 +273,7 @@ namespace DaltaNia.Manager
         /// Deletion is done by the RegionDel procedure. Whether it removes the row or only sets
         /// DeleteDate cannot be seen from here.
         /// </summary>
-        [EventLog]
+        [Logger]
         public static void Del(int id, int userId)
         {
             using (SqlConnection con = new SqlConnection(SqlFunctions.GetConnString()))

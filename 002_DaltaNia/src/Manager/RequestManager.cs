@@ -4,7 +4,7 @@ internal class RequestManager {
     /// Builds one Request from the row the reader is on now. The caller must already have called
     /// Read() and got true. Nothing here moves the reader forward.
     /// </summary>
-    public static DaltaNia.Data.Request GetFromReader (System.Data.SqlClient.SqlDataReader reader, System.Nullable<int> maxrequestfencetimeconstant)
+    public static DaltaNia.Data.Request GetFromReader (System.Data.SqlClient.SqlDataReader reader, System.Nullable<int> maxrequestfencetimeconstant = null)
     {
         // A null limit means a single-row read, so the value is loaded from the constants store
         // here. GetCollectionFromReader loads it once and passes it in, so a list is not re-read

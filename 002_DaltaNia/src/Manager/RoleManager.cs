@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using DaltaNia.Data;
 using DaltaNia.Utils;
-using DaltaNia.Utils.AspectOriented;
 using System.Data;
+using DaltaNia.Model;
 
 namespace DaltaNia.Manager
 {
@@ -94,7 +94,7 @@ namespace DaltaNia.Manager
         }
         #endregion
         #region Single_Method
-        [ExceptionLog]
+        [Logger]
         public static void Add(RoleArticul articul, int userId)
         {
             // The role is stored under its stored name, not the display name, so lookups by
@@ -133,7 +133,7 @@ namespace DaltaNia.Manager
         /// <summary>
         /// Links an existing role ID to a user. Both IDs go to the stored procedure as they are.
         /// </summary>
-        [ExceptionLog]
+        [Logger]
         public static void AddRoleToUser(int userID, int roleID, int authorId)
         {
             using (SqlConnection conn = new SqlConnection(SqlFunctions.GetConnString()))
@@ -164,7 +164,7 @@ namespace DaltaNia.Manager
         /// Removes the link between a user and a role. A link that doesn't exist is not reported as
         /// an error here.
         /// </summary>
-        [ExceptionLog]
+        [Logger]
         public static void DelRoleToUser(int userId, int roleId, int authorId)
         {
             using (SqlConnection conn = new SqlConnection(SqlFunctions.GetConnString()))

@@ -1,5 +1,3 @@
-using PostSharp.Extensibility;
-using PostSharp.Serialization;
 using System;
 using System.Data.SqlClient;
 using System.Collections.Generic;

@@ -5,6 +5,7 @@ using System.Data;
 using DaltaNia.Utils;
 
 using PostSharp.Aspects;
+using DaltaNia.Model;
 
 namespace DaltaNia.Manager
 {
@@ -71,7 +72,7 @@ namespace DaltaNia.Manager
         /// The Log aspect wraps the call, so logging sees the arguments including userId, which the
         /// procedure itself never receives.
         /// </summary>
-        [Log]
+        [Logger]
         public static void Add(System.DateTime calendarDate, bool isHoliday, string name, int userId)
         {
             // The interval covers the whole calendar day: midnight to 23:59:59, whatever time of
@@ -126,7 +127,7 @@ namespace DaltaNia.Manager
         /// userId is taken but never sent to the procedure; it reaches only the Log aspect through
         /// the method arguments.
         /// </summary>
-        [Log]
+        [Logger]
         public static void Upd(int id, System.DateTime calendarDate, bool isHoliday, string name, int userId)
         {
             // Same day bounds as in Add: the stored interval is recomputed from the new date, so
@@ -175,7 +176,7 @@ namespace DaltaNia.Manager
         /// Deletes by id only; a missing id is not reported, since the affected row count is
         /// ignored.
         /// </summary>
-        [Log]
+        [Logger]
         public static void Del(int id, int userId)
         {
             using (SqlConnection connection = new SqlConnection(SqlFunctions.GetConnString()))

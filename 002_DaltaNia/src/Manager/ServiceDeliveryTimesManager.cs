@@ -4,7 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using DaltaNia.Utils;
 using DaltaNia.Data;
-using DaltaNia.Log;
+using DaltaNia.Model;
 
 namespace DaltaNia.Manager
 {
@@ -88,7 +88,7 @@ namespace DaltaNia.Manager
         /// Добавить
         /// </summary>
         /// <returns></returns>
-        [UserLogging(UserLogArticul.Add, UserLogObjectType.ServiceDeliveryTimes, UserLogSuccessLevel.Full)]
+        [Logger]
         public static void Add(int serviceID, int cargoTypeID, int objectFromID, RegionsBindingScope objectFromScope, int objectToID, RegionsBindingScope objectToScope, int deliveryTimeMin, int deliveryTimeMax, int userId)
         {
             // Scopes are sent as strings because the stored procedure takes them in text form.
@@ -133,7 +133,7 @@ namespace DaltaNia.Manager
         /// </summary>
         /// <param name="id"></param>
         /// <param name="userId"></param>
-        [UserLogging(UserLogArticul.Update, UserLogObjectType.ServiceDeliveryTimes, UserLogSuccessLevel.Full)]
+        [Logger]
         public static void Upd(int id, int serviceID, int cargoTypeID, int objectFromID, RegionsBindingScope objectFromScope, int objectToID, RegionsBindingScope objectToScope, int deliveryTimeMin, int deliveryTimeMax, int userId)
         {
             string fromScope = RegionsBindingScopeManager.GetScopeString(objectFromScope);
@@ -175,7 +175,7 @@ namespace DaltaNia.Manager
         /// Deletes the delivery-time record by id; the action is logged for userId through the
         /// attribute, and a missing id is not reported as an error.
         /// </summary>
-        [UserLogging(UserLogArticul.Delete, UserLogObjectType.ServiceDeliveryTimes, UserLogSuccessLevel.Full)]
+        [Logger]
         public static void Del(int id, int userId)
         {
             using (SqlConnection conn = new SqlConnection(SqlFunctions.GetConnString()))

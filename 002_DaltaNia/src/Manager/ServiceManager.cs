@@ -5,6 +5,7 @@ using System.Data;
 using DaltaNia.Data;
 using DaltaNia.Utils;
 using PostSharp.Aspects;
+using DaltaNia.Model;
 
 namespace DaltaNia.Manager
 {
@@ -76,7 +77,7 @@ namespace DaltaNia.Manager
         /// <summary>
         /// Adds a service through ServiceAdd and returns whatever integer the procedure returns.
         /// </summary>
-        [FunctionExceptionIntercept]
+        [Logger]
         public static int Add(string name,
                                 int position,
                                 bool isGeneral,
@@ -145,7 +146,7 @@ namespace DaltaNia.Manager
         /// Updates every column of an existing service through ServiceUpd. Fields the caller leaves
         /// at their defaults are still written.
         /// </summary>
-        [FunctionExceptionIntercept]
+        [Logger]
         public static void Upd(int id,
                                 string name,
                                 int position,
@@ -331,7 +332,7 @@ namespace DaltaNia.Manager
         /// Deletes a service through ServiceDel by ID. Since the other lookups can include deleted
         /// services through showDel, the row can still be read back afterwards.
         /// </summary>
-        [FunctionExceptionIntercept]
+        [Logger]
         public static void Del(int id, int userId)
         {
             using (SqlConnection conn = new SqlConnection(SqlFunctions.GetConnString()))

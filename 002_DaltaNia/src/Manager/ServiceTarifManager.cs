@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using DaltaNia.Data;
 using DaltaNia.Utils;
 using System.Data;
-using PostSharp;
 
 namespace DaltaNia.Manager
 {

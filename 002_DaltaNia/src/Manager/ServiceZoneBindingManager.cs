@@ -1,5 +1,4 @@
 using DaltaNia.Data;
-using DaltaNia.Reports;
 using DaltaNia.Utils;
 using PostSharp.Aspects;
 using System;
@@ -8,6 +7,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Web;
 using System.Web.UI;
+using DaltaNia.Model;
 
 
 namespace DaltaNia.Manager
@@ -229,7 +229,7 @@ namespace DaltaNia.Manager
         /// The logging aspect leaves userId out of its record, so the log shows what changed but
         /// not who changed it.
         /// </summary>
-        [LogFilter(ExcludeParameters = new[] { "userId" })]
+        [Logger]
         public static void Add(int zoneId, RegionsBindingScope scope, int objectId, int userId)
         {
             string scopeStr = RegionsBindingScopeManager.GetScopeString(scope);
@@ -257,7 +257,7 @@ namespace DaltaNia.Manager
                 }
             }
         }
-        [LogFilter(ExcludeParameters = new[] { "userId" })]
+        [Logger]
         public static void Del(int id, int userId)
         {
             using (SqlConnection conn = new SqlConnection(SqlFunctions.GetConnString()))

@@ -1,5 +1,4 @@
 using DaltaNia.Data;
-using DaltaNia.Reports;
 using DaltaNia.Utils;
 using PostSharp.Aspects;
 using System;
@@ -8,6 +7,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Web;
 using System.Web.UI;
+using DaltaNia.Model;
 
 
 namespace DaltaNia.Manager
@@ -45,7 +45,7 @@ namespace DaltaNia.Manager
         /// <summary>
         /// userId is excluded from the log and is not passed to the procedure.
         /// </summary>
-        [LogFilter(ExcludeParameters = new[] { "userId" })]
+        [Logger]
         public static int Add(int serviceId, string name, int userId)
         {
             int Id = 0;
@@ -86,7 +86,7 @@ namespace DaltaNia.Manager
         /// Renames only: the service and the bindings stay as they are. The row count is not
         /// checked, so an unknown id passes silently.
         /// </summary>
-        [LogFilter(ExcludeParameters = new[] { "userId" })]
+        [Logger]
         public static void Upd(int id, string name, int userId)
         {
             using (SqlConnection conn = new SqlConnection(SqlFunctions.GetConnString()))
@@ -117,7 +117,7 @@ namespace DaltaNia.Manager
         /// The effect on bindings that still point at this zone depends on the procedure and the
         /// database schema.
         /// </summary>
-        [LogFilter(ExcludeParameters = new[] { "userId" })]
+        [Logger]
         public static void Del(int id, int userId)
         {
             using (SqlConnection conn = new SqlConnection(SqlFunctions.GetConnString()))

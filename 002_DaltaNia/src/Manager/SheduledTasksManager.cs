@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using DaltaNia.Utils;
 using DaltaNia.Data;
-using DaltaNia.Log;
 
 namespace DaltaNia.Manager
 {

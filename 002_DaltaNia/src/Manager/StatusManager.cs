@@ -4,9 +4,9 @@ using System.Data.SqlClient;
 using System.Data;
 using System.Drawing;
 using PostSharp.Aspects;
-using PostSharp.Aspects.Advices;
 using DaltaNia.Data;
 using DaltaNia.Utils;
+using DaltaNia.Model;
 
 
 namespace DaltaNia.Manager
@@ -130,7 +130,7 @@ namespace DaltaNia.Manager
         /// The aspect logs each call; userId is passed only so the aspect can record who made the
         /// change and is not sent to the procedure.
         /// </summary>
-        [StatusLogAspect]
+        [Logger]
         public static void Add(String name, String articul, Boolean isActive, Color color, Boolean isTrace, StatusScope scope, int userId)
         {
             string scopeStr = GetStatusStr(scope);
@@ -169,7 +169,7 @@ namespace DaltaNia.Manager
         /// The aspect logs each call; userId is passed only for that and is not sent to the
         /// procedure.
         /// </summary>
-        [StatusLogAspect]
+        [Logger]
         public static void Upd(int id, String name, String articul, Boolean isActive, Color color, Boolean isTrace, StatusScope scope, int userId)
         {
             string scopeStr = GetStatusStr(scope);

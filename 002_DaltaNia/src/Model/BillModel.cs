@@ -441,9 +441,9 @@ namespace DaltaNia.Model
                               double? codSumm,
                               string tariffReport,
                               string projectName,
-                              Guid? moscowStreetSSFID,
-                              Guid? moscowHouseSSFID,
-                              string specialInstructions)
+                              Guid? moscowStreetSSFID = null,
+                              Guid? moscowHouseSSFID = null,
+                              string specialInstructions = null)
         {
             int id = BillManager.Add(idPub,
                                      requestId,

@@ -1,7 +1,6 @@
 using DaltaNia.Manager;
 using System.Collections.Generic;
 using DaltaNia.Data;
-using DaltaNia.Core.Postsharp;
 
 namespace DaltaNia.Model
 {
@@ -27,7 +26,7 @@ namespace DaltaNia.Model
         /// Only the mutating calls (Add, Upd, Del) carry [Log], so every change is recorded by the
         /// aspect while reads stay unlogged; a new write method needs the attribute too.
         /// </summary>
-        [Log]
+        [Logger]
         public static void Add(ConstantsArticul articul, string value, ConstantsScope scope, int? objectId, int userId)
         {
             ConstantsManager.Add(articul, value, scope, objectId, userId);
@@ -40,12 +39,12 @@ namespace DaltaNia.Model
         /// The id selects the row to change; every field is passed again, not only the changed
         /// ones.
         /// </summary>
-        [Log]
+        [Logger]
         public static void Upd(int id, ConstantsArticul articul, string value, ConstantsScope scope, int? objectId, int userId)
         {
             ConstantsManager.Upd(id,   articul,   value,   scope,   objectId,   userId);
         }
-        [Log]
+        [Logger]
         public static void Del(int id, int userId)
         {
             ConstantsManager.Del(id, userId);

@@ -2,7 +2,6 @@ namespace DaltaNia.Model
 {
     using DaltaNia.Data;
     using DaltaNia.Manager;
-    using PostSharp;
     using System.Collections.Generic;
     using System.Runtime.CompilerServices;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using DocumentFormat.OpenXml.Spreadsheet;
 using DaltaNia.Data;
-using DaltaNia.Data.SQLManager;
 using DaltaNia.ExcelWriterClasses;
 using DaltaNia.Manager;
 using Newtonsoft.Json.Linq;

@@ -1,5 +1,6 @@
 using DocumentFormat.OpenXml.Spreadsheet;
 using DaltaNia.Data;
+using Consolidation = DaltaNia.Data.Consolidation;
 using DaltaNia.ExcelWriterClasses;
 using DaltaNia.Manager;
 using System;

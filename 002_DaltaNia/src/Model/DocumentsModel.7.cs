@@ -2,10 +2,8 @@ using DaltaNia.Data;
 
 using System;
 using System.Web;
-using System.Web.Script.Serialization;
 
 using DocumentFormat.OpenXml.Spreadsheet;
-using DaltaNia.Helper;
 using DaltaNia.ExcelWriterClasses;
 
 namespace DaltaNia.Model

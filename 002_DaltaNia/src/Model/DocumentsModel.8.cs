@@ -6,14 +6,8 @@ using PostSharp.Aspects;
 
 using DaltaNia.Data;
 using DaltaNia.Manager;
-using DaltaNia.Aspects.Logging;
-using DaltaNia.Aspects.DBLogging;
-using DaltaNia.Attributes;
-using DaltaNia.Aspects.DBTransactions;
 using System.Data;
-using DaltaNia.ExcelReaderClasses;
 using DaltaNia.ExcelWriterClasses;
-using DaltaNia.Interfaces;
 
 namespace DaltaNia.Model
 {

@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using DaltaNia.Data;
 using System.Data.SqlClient;
-using DaltaNia.Util;
 using DaltaNia.Manager;
 
 namespace DaltaNia.Model
@@ -339,7 +338,7 @@ namespace DaltaNia.Model
         /// <param name="isHighPriority">Является ли заявка высокоприоритетной?</param>
         /// <param name="senderName">Имя юридического лица - отправителя</param>
         /// <returns></returns>
-        public static int Add(int? clientID, int placeFromID, RegionsBindingScope placeFromScope, int userID, int companyID, string contactAddress, string contactName, string contactPhone, string contactEMail, string description, DateTime? loadingDateTime, bool isHighPriority, string senderName, int? agentId, Guid? moscowStreetSSFID, Guid? moscowHouseSSFID, double? approximateWeight)
+        public static int Add(int? clientID, int placeFromID, RegionsBindingScope placeFromScope, int userID, int companyID, string contactAddress, string contactName, string contactPhone, string contactEMail, string description, DateTime? loadingDateTime, bool isHighPriority, string senderName, int? agentId, Guid? moscowStreetSSFID = null, Guid? moscowHouseSSFID = null, double? approximateWeight = null)
         {
             #region Status
             bool isStatusChange;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using DaltaNia.Data;
 using DaltaNia.Manager;
-using DaltaNia.Attributes;
 
 namespace DaltaNia.Model
 {
@@ -22,7 +21,7 @@ namespace DaltaNia.Model
             return RoleManager.GetRoleArticulString(roleArticul);
         }
 
-        [LogExecution]
+        [Logger]
         public static void Add(RoleArticul articul, int userId)
         {
             RoleManager.Add(articul, userId);
@@ -31,13 +30,13 @@ namespace DaltaNia.Model
         /// <summary>
         /// authorId is the staff member making the change, passed on with the binding.
         /// </summary>
-        [LogExecution]
+        [Logger]
         public static void AddRoleToUser(int userID, int roleID, int authorId)
         {
             RoleManager.AddRoleToUser(userID, roleID, authorId);
         }
 
-        [LogExecution]
+        [Logger]
         public static void DelRoleToUser(int userId, int roleId, int authorId)
         {
             RoleManager.DelRoleToUser(userId, roleId, authorId);

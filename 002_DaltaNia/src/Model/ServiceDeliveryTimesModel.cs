@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using DaltaNia.Data;
-using DaltaNia.Attributes;
 using DaltaNia.Manager;
 
 namespace DaltaNia.Model
@@ -13,7 +12,7 @@ namespace DaltaNia.Model
         /// The endpoints are stored as an id plus a scope, so the same id means a city, a region or
         /// a country depending on the scope given.
         /// </summary>
-        [LogExecution]
+        [Logger]
         public static void Add(int serviceID, int cargoTypeID,
             int objectFromID, RegionsBindingScope objectFromScope,
             int objectToID, RegionsBindingScope objectToScope, int deliveryTimeMin, int deliveryTimeMax, int userId)
@@ -22,13 +21,13 @@ namespace DaltaNia.Model
                 objectToID, objectToScope, deliveryTimeMin, deliveryTimeMax, userId);
         }
 
-        [LogExecution]
+        [Logger]
         public static void Del(int id, int userId)
         {
             ServiceDeliveryTimesManager.Del(id, userId);
         }
 
-        [LogExecution]
+        [Logger]
         public static void Upd(int id, int deliveryTimeMin, int deliveryTimeMax, int userId)
         {
             // Only the delivery times change. Service, cargo type and both endpoints with their

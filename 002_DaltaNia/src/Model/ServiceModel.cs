@@ -4,7 +4,6 @@ using System.Linq;
 
 using DaltaNia.Data;
 using DaltaNia.Manager;
-using DaltaNia.Base;
 
 namespace DaltaNia.Model
 {
@@ -14,7 +13,7 @@ namespace DaltaNia.Model
         /// Copies the service's fields under a new name, then each optional part. Nothing is rolled
         /// back if a later step throws.
         /// </summary>
-        [UsingContextLogger(OperationTypeEnum.ClonePriceForAllContragents)]
+        [Logger]
         public static void Clone(int oldServiceID, string serviceName, bool needCloneExServices, bool needCloneZones, bool needServiceZoneBinding, bool needServiceZoneMatrix, bool needServiceTariff, bool needServiceDeliveryTimes, int userId)
         {
             // Deleted services are included, so a deleted service can still be the source. If no
@@ -100,14 +99,14 @@ namespace DaltaNia.Model
 
         }
 
-        [UsingContextLogger(OperationTypeEnum.AddService)]
+        [Logger]
         public static int Add(string name, int position, bool isGeneral, double insurancePercent, double palletPrice, double sortPrice, double packPrice, double returnDocumentsPrice, double emptyTravelPrice, double codPercent, int? tariffContainsServiceID, int userId)
         {
             int res = ServiceManager.Add(name, position, isGeneral, insurancePercent, palletPrice, sortPrice, packPrice, returnDocumentsPrice, emptyTravelPrice, codPercent, tariffContainsServiceID, userId);
             return res;
         }
 
-        [UsingContextLogger(OperationTypeEnum.UpdateService)]
+        [Logger]
         public static void Upd(int id, string name, int position, DateTime? deleteDate, bool isGeneral, double insurancePercent, double palletPrice, double sortPrice, double packPrice, double returnDocumentsPrice, double emptyTravelPrice, double codPercent, int? tariffContainsServiceID, int userId)
         {
             ServiceManager.Upd(id, name, position, deleteDate, isGeneral, insurancePercent, palletPrice, sortPrice, packPrice, returnDocumentsPrice, emptyTravelPrice, codPercent, tariffContainsServiceID, userId);
@@ -128,7 +127,7 @@ namespace DaltaNia.Model
             return ServiceManager.GetByName(name,showDel);        
         }
 
-        [UsingContextLogger(OperationTypeEnum.DeleteService)]
+        [Logger]
         public static void Del(int id, int userId)
         {
             ServiceManager.Del(id, userId);

@@ -14,7 +14,7 @@ namespace DaltaNia.Model
         /// Adds a tariff row for a cargo type and zone. The LogChange aspect records the change as
         /// a tariff addition.
         /// </summary>
-        [LogChange(ActionDescriptionStringAdd = "Добавить тариф", DataModelType = typeof(ServiceTarif))]
+        [Logger]
         public static void Add(int cargoTypeId, int zoneId, double priceBase, double priceOneKilo, double priceNextKilo, int deliveryTimeMin, int deliveryTimeMax, int thresoldWeight, int userId)
         {
             ServiceTarifManager.Add(cargoTypeId, zoneId, priceBase, priceOneKilo, priceNextKilo, deliveryTimeMin, deliveryTimeMax, thresoldWeight, userId);
@@ -24,13 +24,13 @@ namespace DaltaNia.Model
         /// Updates prices, delivery times and the threshold only. The cargo type and zone of an
         /// existing row cannot be changed here.
         /// </summary>
-        [LogChange(ActionDescriptionStringUpd = "Изменить тариф", DataModelType = typeof(ServiceTarif))]
+        [Logger]
         public static void Upd(int id, double priceBase, double priceOneKilo, double priceNextKilo, int deliveryTimeMin, int deliveryTimeMax, int thresoldWeight, int userId)
         {
             ServiceTarifManager.Upd(id, priceBase, priceOneKilo, priceNextKilo, deliveryTimeMin, deliveryTimeMax, thresoldWeight, userId);
         }
 
-        [LogChange(ActionDescriptionStringDel = "Удалить тариф", DataModelType = typeof(ServiceTarif))]
+        [Logger]
         public static void Del(int id, int userId)
         {
             ServiceTarifManager.Del(id, userId);

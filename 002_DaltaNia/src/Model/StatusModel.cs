@@ -2,7 +2,6 @@ namespace DaltaNia.Model
 {
     using DaltaNia.Data;
     using DaltaNia.Manager;
-    using PostSharp.Extensibility;
     using System;
     using System.Collections.Generic;
     using System.Drawing;
@@ -28,13 +27,13 @@ namespace DaltaNia.Model
             return StatusManager.GetAll();
         }
 
-        [LogBeginEnd("Изменить статус", new string[0])]
+        [Logger]
         public static void Upd(int id, string name, string articul, bool isActive, Color color, bool isTrace, StatusScope scope, int userId)
         {
             StatusManager.Upd(id, name, articul, isActive, color, isTrace, scope, userId);
         }
 
-        [LogBeginEnd("Добавить статус", new string[0])]
+        [Logger]
         public static void Add(string name, string articul, bool isActive, Color color, bool isTrace, StatusScope scope, int userId)
         {
             StatusManager.Add(name, articul, isActive, color, isTrace, scope, userId);

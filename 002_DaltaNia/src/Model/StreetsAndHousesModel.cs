@@ -2,7 +2,6 @@ namespace DaltaNia.Model
 {
     using DaltaNia.Data;
     using DaltaNia.Manager;
-    using PostSharp.Extensibility;
     using System;
     using System.Collections.Generic;
     /// <summary>
@@ -11,7 +10,7 @@ namespace DaltaNia.Model
     /// </summary>
     public class StreetsAndHousesModel
     {
-        [LogBeginEnd("Добавление улицы", new string[0])]
+        [Logger]
         public static void StreetsAdd(string name, string socr, string kladrCode, Guid ssfId, int userId)
         {
             StreetsManager.Add(name, socr, kladrCode, ssfId, userId);

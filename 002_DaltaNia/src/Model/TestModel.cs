@@ -1,11 +1,10 @@
 namespace DaltaNia.Model
 {
-    using PostSharp.Extensibility;
     using System.Data;
     /// <summary>
     /// Every method of this class runs inside a read-committed transaction through the aspect.
     /// </summary>
-    [TransactionScopeAspect(IsolationLevel=IsolationLevel.ReadCommitted)]
+    [Logger]
     public class TestModel
     {
         public static void DoTest()

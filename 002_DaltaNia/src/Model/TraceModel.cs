@@ -2,7 +2,6 @@ namespace DaltaNia.Model
 {
     using DaltaNia.Data;
     using DaltaNia.Manager;
-    using PostSharp.Extensibility;
     using System;
     using System.Collections.Generic;
     /// <summary>
@@ -10,13 +9,13 @@ namespace DaltaNia.Model
     /// </summary>
     public class TraceModel
     {
-        [LogBeginEnd("Изменить трэйс", new string[0])]
+        [Logger]
         public static void Upd(int id, TraceScope scope, string name, string description, bool isActive, int userId)
         {
             TraceManager.Upd(id, scope, name, description, isActive, userId);
         }
 
-        [LogBeginEnd("Добавить трэйс", new string[0])]
+        [Logger]
         public static void Add(TraceScope scope, string name, string description, bool isActive, int userId)
         {
             TraceManager.Add(scope, name, description, isActive, userId);
@@ -26,7 +25,7 @@ namespace DaltaNia.Model
         /// Deletion is refused while objects are still in this trace state, and the exception
         /// message reports their count.
         /// </summary>
-        [LogBeginEnd("Удалить трэйс", new string[0])]
+        [Logger]
         public static void Del(int id, int userId)
         {
             // No null check is made here, so the manager must return a trace for this id.

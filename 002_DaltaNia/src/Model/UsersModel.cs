@@ -5,7 +5,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using PostSharp.Aspects;
 using DaltaNia.Data;
-using PostSharp.Aspects.Advices;
 
 namespace DaltaNia.Model
 {
@@ -18,12 +17,25 @@ namespace DaltaNia.Model
 
         public static DaltaNia.Data.User GetByLogin(String login)
         {
-            return (Manager.UsersManager.GetByLogin(login));
+            return FillRolesAndPlaces(Manager.UsersManager.GetByLogin(login));
         }
 
         public static DaltaNia.Data.User GetByUserID(Int32 userId)
         {
-            return (Manager.UsersManager.GetByUserID(userId));
+            return FillRolesAndPlaces(Manager.UsersManager.GetByUserID(userId));
+        }
+
+        /// <summary>
+        /// Заполняет роли и места найденного пользователя (null остаётся null)
+        /// </summary>
+        private static DaltaNia.Data.User FillRolesAndPlaces(DaltaNia.Data.User user)
+        {
+            if (user != null)
+            {
+                user.Roles = RoleModel.GetByUserID(user.UserID);
+                user.UserInPlace = Manager.UserInPlaceManager.GetByUserId(user.UserID);
+            }
+            return user;
         }
 
         /// <summary>

@@ -1,0 +1,17 @@
+#!/usr/bin/env bash
+# Loads the database afresh: drops and creates it with its user, then runs every .sql file here
+# in name order. Usage: bash 002_DaltaNia/db/load.sh [database]   (default: enterprise)
+set -euo pipefail
+db="${1:-enterprise}"
+here="$(cd "$(dirname "$0")" && pwd)"
+mariadb <<SQL
+DROP DATABASE IF EXISTS \`$db\`;
+CREATE DATABASE \`$db\` CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
+CREATE USER IF NOT EXISTS 'enterprise'@'127.0.0.1' IDENTIFIED BY 'enterprise';
+CREATE USER IF NOT EXISTS 'enterprise'@'localhost' IDENTIFIED BY 'enterprise';
+GRANT ALL ON \`$db\`.* TO 'enterprise'@'127.0.0.1';
+GRANT ALL ON \`$db\`.* TO 'enterprise'@'localhost';
+SQL
+for f in "$here"/*.sql; do
+  mariadb --default-character-set=utf8mb4 "$db" < "$f"
+done
