@@ -46,7 +46,7 @@ namespace GalraVik.Manager
           throw new ApiModelEvalException(ApiResponseError.IncorrectParameterFormat, "CONTRAGENTID");
         }
 
-        List<Contragent> contragents = ContragentModel.GetByUserId(currentUser.UserID, ContragentType.MyContragent, false, false);
+        List<Contragent> contragents = ContragentModel.GetByUserId(currentUser.UserID, ContragentType.All, false, false);
         if (contragents.Find(p => p.ID == contragentId) != null)
         {
           resp = new ApiResponse(new Dictionary<String, Object>()
@@ -76,7 +76,7 @@ namespace GalraVik.Manager
     {
       ApiResponse resp = new ApiResponse(new Dictionary<String, Object>()
       {
-        { "Contragents", ContragentModel.GetByUserId(currentUser.UserID, ContragentType.MyContragent, false, false) }
+        { "Contragents", ContragentModel.GetByUserId(currentUser.UserID, ContragentType.All, false, false) }
       });
 
       if (this._addToCache != null)

@@ -262,11 +262,11 @@ namespace GalraVik.Manager
                 {
                     var exServiceArraiculName = j.ToString();
                     bool eaFound = false;
-                    // This Fragility value is only a placeholder. It is used only when eaFound is
+                    // This Pallet value is only a placeholder. It is used only when eaFound is
                     // true, and by then it has been replaced.
-                    ExServiceArticul ea = ExServiceArticul.Fragility;
+                    ExServiceArticul ea = ExServiceArticul.Pallet;
                     // The match against enum member names is exact and case-sensitive, so
-                    // "fragility" is rejected. Duplicate names are added again.
+                    // "pallet" is rejected. Duplicate names are added again.
                     foreach (ExServiceArticul current in Enum.GetValues(typeof(ExServiceArticul)))
                     {
                         if (current.ToString() == exServiceArraiculName)

@@ -14,7 +14,7 @@ namespace GalraVik.Model
         /// <summary>
         /// The base Message stays at its default. Callers read Error and ParameterName instead.
         /// </summary>
-        public ApiModelEvalException(ApiResponseError error, string parameterName)
+        public ApiModelEvalException(ApiResponseError error, string parameterName = null)
             : base()
         {
             this.Error = error;

@@ -1,0 +1,118 @@
+// Stand-in for Entity Framework 6 (no EF6 provider for MariaDB is served, and SQL Server can't be
+// had): only what the two database-first membership contexts call. DbContext(string) takes a
+// connection string or "name=X" from the config's connectionStrings; each DbSet<T> property is an
+// IQueryable<T> over all rows of table T (columns set on T's properties of the same name), read
+// once per context; a virtual navigation property to another entity is filled with that entity's
+// row sharing the key UserId (aspnet_Users.aspnet_Membership). Nothing is ever written.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Reflection;
+using MySqlConnector;
+
+namespace System.Data.Entity
+{
+    public class DbModelBuilder
+    {
+    }
+
+    public class DbContext : IDisposable
+    {
+        internal const string SharedKey = "UserId";
+
+        internal readonly string ConnectionString;
+
+        protected DbContext(string nameOrConnectionString)
+        {
+            ConnectionString = nameOrConnectionString.StartsWith("name=")
+                ? ConfigurationManager.ConnectionStrings[nameOrConnectionString.Substring(5)].ConnectionString
+                : nameOrConnectionString;
+            foreach (PropertyInfo p in GetType().GetProperties())
+            {
+                if (p.PropertyType.IsGenericType && p.PropertyType.GetGenericTypeDefinition() == typeof(DbSet<>))
+                {
+                    p.SetValue(this, Activator.CreateInstance(p.PropertyType, BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { this }, null));
+                }
+            }
+        }
+
+        protected virtual void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+        }
+
+        /// <summary>Rows of the table named after the type, with its navigation properties filled.</summary>
+        internal IList ReadTable(Type type, object sharedKey, bool withNavigation)
+        {
+            IList rows = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(type));
+            using (MySqlConnection conn = new MySqlConnection(ConnectionString))
+            using (MySqlCommand cmd = new MySqlCommand("SELECT * FROM `" + type.Name + "`" + (sharedKey == null ? "" : " WHERE " + SharedKey + " = @Key"), conn))
+            {
+                cmd.Parameters.AddWithValue("@Key", sharedKey);
+                conn.Open();
+                using (MySqlDataReader reader = cmd.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        object row = Activator.CreateInstance(type);
+                        for (int i = 0; i < reader.FieldCount; i++)
+                        {
+                            PropertyInfo p = type.GetProperty(reader.GetName(i));
+                            if (p != null && !reader.IsDBNull(i))
+                            {
+                                object value = reader.GetValue(i);
+                                p.SetValue(row, p.PropertyType.IsInstanceOfType(value) ? value : Convert.ChangeType(value, p.PropertyType));
+                            }
+                        }
+                        rows.Add(row);
+                    }
+                }
+            }
+            if (withNavigation)
+            {
+                foreach (object row in rows)
+                {
+                    foreach (PropertyInfo p in type.GetProperties().Where(p => p.GetGetMethod().IsVirtual && p.PropertyType.Namespace == type.Namespace))
+                    {
+                        IList related = ReadTable(p.PropertyType, type.GetProperty(SharedKey).GetValue(row), false);
+                        p.SetValue(row, related.Count > 0 ? related[0] : null);
+                    }
+                }
+            }
+            return rows;
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public class DbSet<TEntity> : IQueryable<TEntity> where TEntity : class
+    {
+        private readonly Lazy<IQueryable<TEntity>> rows;
+
+        internal DbSet(DbContext context)
+        {
+            rows = new Lazy<IQueryable<TEntity>>(() => ((List<TEntity>)context.ReadTable(typeof(TEntity), null, true)).AsQueryable());
+        }
+
+        public Type ElementType { get { return typeof(TEntity); } }
+
+        public Expression Expression { get { return rows.Value.Expression; } }
+
+        public IQueryProvider Provider { get { return rows.Value.Provider; } }
+
+        public IEnumerator<TEntity> GetEnumerator() { return rows.Value.GetEnumerator(); }
+
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+}
+
+namespace System.Data.Entity.Infrastructure
+{
+    public class UnintentionalCodeFirstException : InvalidOperationException
+    {
+    }
+}
