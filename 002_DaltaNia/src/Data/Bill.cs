@@ -888,6 +888,8 @@ namespace DaltaNia.Data
 
         public string TraceDescription { get; set; }
 
+        public DateTime? DeliveryDate { get; set; }
+
         public int? FRID;
 
         public string SenderName;

@@ -2,7 +2,6 @@ namespace GalreTor.UserControls.BillControls {
 	using System.Collections.Generic;
 	using System.ComponentModel;
 	using System.Reflection;
-	using DaltaNia.Manager.Validators;
 
 	/// <summary>
 	/// Validation state for the mass acceptance screen; errors are reported only after immediate

@@ -1,7 +1,5 @@
 using DaltaNia;
 using DaltaNia.Data;
-using GalreTor.Code;
-using GalreTor.UserControls.GilgulControls;
 using System;
 using System.ComponentModel;
 using System.Reflection;

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using DaltaNia.Data;
 using DaltaNia.Manager;
-using GalreTor.Classes;
 
 namespace GalreTor.UserControls.ConsolidationControls
 {

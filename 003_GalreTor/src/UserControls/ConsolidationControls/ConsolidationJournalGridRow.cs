@@ -1,4 +1,3 @@
-using DaltaNia.Cache;
 using DaltaNia.Data;
 using System;
 using System.Windows.Media;

@@ -1,7 +1,5 @@
-using DaltaNia.Kernel;
 using DaltaNia.Data;
 using GalreTor.UserForms.BillForms;
-using GalreTor.UserForms.WarehouseDoc;
 using GalreTor.UserControls.BillControls;
 using GalreTor.UserControls.ConsolidationControls;
 using System;

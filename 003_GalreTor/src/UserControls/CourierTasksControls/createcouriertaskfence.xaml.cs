@@ -1,6 +1,5 @@
 using DaltaNia.Data;
 using DaltaNia.Manager;
-using GalreTor.Classes;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -10,7 +10,6 @@ using DaltaNia.Model;
 using GalreTor.UserControls.GalraVik.ViewModel;
 using System.Threading;
 
-using Message = DaltaNia.Data.Message;
 using ThreadState = System.Threading.ThreadState;
 
 namespace GalreTor.UserControls.GalraVik

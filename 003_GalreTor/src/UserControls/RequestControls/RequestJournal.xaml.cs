@@ -4,6 +4,7 @@ using DaltaNia.Model;
 using GalreTor.UserForms.CourierTasksForms;
 using GalreTor.UserForms.Custom;
 using GalreTor.UserForms.RequestForms;
+using GalreTor.UserControls.RequestControls.ViewModels;
 using System;
 using System.Collections;
 using System.Collections.Generic;

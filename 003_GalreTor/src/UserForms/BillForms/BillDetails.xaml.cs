@@ -9,10 +9,8 @@ using System.Windows.Documents;
 
 
 
-using DaltaNia.Library;
 using DaltaNia.Data;
 using DaltaNia.Model;
-using DaltaNia.Documents.BuildDocument;
 using GalreTor.UserForms.RequestForms;
 
 namespace GalreTor.UserForms.BillForms

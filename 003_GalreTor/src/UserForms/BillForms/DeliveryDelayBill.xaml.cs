@@ -5,7 +5,6 @@ using System.Windows.Controls;
 
 using DaltaNia.Data;
 using DaltaNia.Model;
-using DaltaNia.Model.ModelAPI;
 
 namespace GalreTor.UserForms.BillForms
 {

@@ -1,7 +1,6 @@
 using DaltaNia.Data;
 using DaltaNia.Model;
 using GalreTor.UserForms.BillForms;
-using GalreTor.UserForms.ContragentForms;
 using GalreTor.Utils;
 using System;
 using System.Collections.Generic;

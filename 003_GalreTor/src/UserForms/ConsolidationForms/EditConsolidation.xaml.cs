@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using DaltaNia.Data;
-using GalreTor.AppCode.Services;
 using DaltaNia.Model;
 using DaltaNia.Manager;
 

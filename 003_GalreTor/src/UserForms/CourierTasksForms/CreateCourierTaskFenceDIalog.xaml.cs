@@ -8,7 +8,6 @@ using DaltaNia.Data;
 using DaltaNia.Model;
 
 using GalreTor.UserControls.CourierTasksControls;
-using GalreTor.Static;
 
 namespace GalreTor.UserForms.CourierTasksForms
 {

@@ -6,12 +6,10 @@ using System.Windows.Data;
 
 using DaltaNia.Data;
 using DaltaNia.Model;
-using GalreTor.UserControls.CalcControls;
 
 using GalreTor.UserForms.RequestForms;
 using GalreTor.UserControls.RequestControls;
 
-using GalreTor.UserForms.CreateForms;
 using GalreTor.UserForms;
 using System.Windows.Markup;
 
