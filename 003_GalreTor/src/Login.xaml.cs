@@ -23,7 +23,7 @@ namespace GalreTor
             this.WindowStartupLocation = WindowStartupLocation.CenterScreen;
 
 
-            FileVersionInfo myFileVersionInfo = FileVersionInfo.GetVersionInfo(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"GalreTor.exe"));
+            FileVersionInfo myFileVersionInfo = FileVersionInfo.GetVersionInfo(typeof(App).Assembly.Location);
 
             Title = Title + " " + myFileVersionInfo.FileVersion;
         }

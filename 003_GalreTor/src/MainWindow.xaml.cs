@@ -40,7 +40,7 @@ namespace GalreTor
         protected void HideMenuItems()
         {
             bool isOfficeManager = CurrentUser.IsUserInRole(RoleArticul.OfficeManager);
-            bool isSysAdmin = CurrentUser.IsUserInRole(RoleArticul.SysAdmin);
+            bool isSysAdmin = CurrentUser.IsUserInRole(RoleArticul.Administrator);
             bool isBillController = CurrentUser.IsUserInRole(RoleArticul.BillController);
             bool isBillingManager = CurrentUser.IsUserInRole(RoleArticul.BillingManager);
             bool isClientManager = CurrentUser.IsUserInRole(RoleArticul.ClientManager);
@@ -78,9 +78,7 @@ namespace GalreTor
             // The journal list must exist before this first write, so Journal is created above.
             WriteToOperationsJournal("Запуск программы");
 
-            // The relative file name is resolved against the process's current directory, not
-            // against the executable's folder.
-            FileVersionInfo fileVersionInfo = FileVersionInfo.GetVersionInfo("GalreTor.exe");
+            FileVersionInfo fileVersionInfo = FileVersionInfo.GetVersionInfo(typeof(App).Assembly.Location);
 
             this.Title = Title + " " + fileVersionInfo.FileVersion;
 

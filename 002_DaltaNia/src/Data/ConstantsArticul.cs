@@ -68,6 +68,10 @@ namespace DaltaNia.Data
         /// </remarks>
         DefaultCountryID,
         /// <summary>
+        /// ID города местной зоны: адреса заявок из этого города сверяются со справочником улиц
+        /// </summary>
+        CommonLocalZone,
+        /// <summary>
         /// Last member, after every real key. New keys go above it so no existing value shifts.
         /// </summary>
         Undefined,

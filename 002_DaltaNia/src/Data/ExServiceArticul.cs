@@ -32,5 +32,13 @@ namespace DaltaNia.Data
         /// Наложенный платеж
         /// </summary>
         COD,
+        /// <summary>
+        /// Страхование
+        /// </summary>
+        Insurance,
+        /// <summary>
+        /// Вынос без упаковки
+        /// </summary>
+        TakeOutOfPack,
     }
 }

@@ -32,5 +32,25 @@ namespace DaltaNia.Data
         /// Администратор
         /// </summary>
         Administrator,
+        /// <summary>
+        /// Офис-менеджер
+        /// </summary>
+        OfficeManager,
+        /// <summary>
+        /// Контролер накладных
+        /// </summary>
+        BillController,
+        /// <summary>
+        /// Менеджер по расчетам
+        /// </summary>
+        BillingManager,
+        /// <summary>
+        /// Менеджер по работе с клиентами
+        /// </summary>
+        ClientManager,
+        /// <summary>
+        /// Оператор
+        /// </summary>
+        Operator,
     }
 }

@@ -1,7 +1,8 @@
 namespace DaltaNia.Data
 {
     /// <summary>
-    /// Mirrors StatusScope member for member; keep the two in the same order.
+    /// Mirrors StatusScope member for member; keep the two in the same order. HIDDEN_TRACES, last,
+    /// has no status scope: its traces are offered on acceptance to store.
     /// </summary>
     public enum TraceScope
     {
@@ -9,6 +10,7 @@ namespace DaltaNia.Data
         Bill, 
         Consolidation, 
         Invoice, 
-        AgentInvoice
+        AgentInvoice,
+        HIDDEN_TRACES
     }
 }

@@ -53,6 +53,14 @@ namespace DaltaNia.Manager
                 case ("SORT"):
                     exServiceArticul = ExServiceArticul.Sort;
                     break;
+
+                case ("INSURANCE"):
+                    exServiceArticul = ExServiceArticul.Insurance;
+                    break;
+
+                case ("TAKEOUTOFPACK"):
+                    exServiceArticul = ExServiceArticul.TakeOutOfPack;
+                    break;
             }
 
             return exServiceArticul;
@@ -94,6 +102,14 @@ namespace DaltaNia.Manager
                 case (ExServiceArticul.Sort):
                     exServiceArticulStr = "Sort";
                     break;
+
+                case (ExServiceArticul.Insurance):
+                    exServiceArticulStr = "Insurance";
+                    break;
+
+                case (ExServiceArticul.TakeOutOfPack):
+                    exServiceArticulStr = "TakeOutOfPack";
+                    break;
             }
 
             return exServiceArticulStr;
@@ -131,6 +147,14 @@ namespace DaltaNia.Manager
 
                 case (ExServiceArticul.Sort):
                     exServiceArticulStr = "Сортировка";
+                    break;
+
+                case (ExServiceArticul.Insurance):
+                    exServiceArticulStr = "Страхование";
+                    break;
+
+                case (ExServiceArticul.TakeOutOfPack):
+                    exServiceArticulStr = "Вынос без упаковки";
                     break;
             }
 

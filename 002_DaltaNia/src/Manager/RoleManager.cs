@@ -25,6 +25,11 @@ namespace DaltaNia.Manager
                 case "FINANCE": roleArticul = RoleArticul.Finance; break;
                 case "CLIENT": roleArticul = RoleArticul.Client; break;
                 case "ADMINISTRATOR": roleArticul = RoleArticul.Administrator; break;
+                case "OFFICEMANAGER": roleArticul = RoleArticul.OfficeManager; break;
+                case "BILLCONTROLLER": roleArticul = RoleArticul.BillController; break;
+                case "BILLINGMANAGER": roleArticul = RoleArticul.BillingManager; break;
+                case "CLIENTMANAGER": roleArticul = RoleArticul.ClientManager; break;
+                case "OPERATOR": roleArticul = RoleArticul.Operator; break;
             }
             return roleArticul;
         }
@@ -42,6 +47,11 @@ namespace DaltaNia.Manager
                 case RoleArticul.Storekeeper: roleArticulStr = "Storekeeper"; break;
                 case RoleArticul.Client: roleArticulStr = "Client"; break;
                 case RoleArticul.Administrator: roleArticulStr = "Administrator"; break;
+                case RoleArticul.OfficeManager: roleArticulStr = "OfficeManager"; break;
+                case RoleArticul.BillController: roleArticulStr = "BillController"; break;
+                case RoleArticul.BillingManager: roleArticulStr = "BillingManager"; break;
+                case RoleArticul.ClientManager: roleArticulStr = "ClientManager"; break;
+                case RoleArticul.Operator: roleArticulStr = "Operator"; break;
             }
             return roleArticulStr;
         }
@@ -59,6 +69,11 @@ namespace DaltaNia.Manager
                 case RoleArticul.Storekeeper: roleArticulStr = "Склад и логистика"; break;
                 case RoleArticul.Client: roleArticulStr = "Клиент"; break;
                 case RoleArticul.Administrator: roleArticulStr = "Администратор"; break;
+                case RoleArticul.OfficeManager: roleArticulStr = "Офис-менеджер"; break;
+                case RoleArticul.BillController: roleArticulStr = "Контролер накладных"; break;
+                case RoleArticul.BillingManager: roleArticulStr = "Менеджер по расчетам"; break;
+                case RoleArticul.ClientManager: roleArticulStr = "Менеджер по работе с клиентами"; break;
+                case RoleArticul.Operator: roleArticulStr = "Оператор"; break;
             }
             return roleArticulStr;
         }

@@ -32,6 +32,9 @@ namespace DaltaNia.Manager
 				case "AGENTINVOICE":
 					ret = TraceScope.AgentInvoice;
 					break;
+				case "HIDDEN_TRACES":
+					ret = TraceScope.HIDDEN_TRACES;
+					break;
 			}
 			return ret;
 		}
@@ -54,6 +57,9 @@ namespace DaltaNia.Manager
 					break;
 				case TraceScope.AgentInvoice:
 					ret = "AgentInvoice";
+					break;
+				case TraceScope.HIDDEN_TRACES:
+					ret = "HIDDEN_TRACES";
 					break;
 			}
 			return ret;

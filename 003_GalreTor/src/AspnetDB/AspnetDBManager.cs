@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using GalreTor.AspnetDB;
+using GalraVik.AspnetDB;
 using DaltaNia.Data;
 using DaltaNia.Model;
 
@@ -10,7 +11,7 @@ namespace GalreTor.AspnetDB
     {
         public string GetPassword(string login)
         {
-            aspnetdbEntities aspnetdb = new aspnetdbEntities();
+            aspnetdbEntitiesApi aspnetdb = new aspnetdbEntitiesApi();
 
             try
             {
@@ -27,7 +28,7 @@ namespace GalreTor.AspnetDB
 
         public User TryToLogin(string login, string password, out string message)
         {
-            aspnetdbEntities aspnetdb = new aspnetdbEntities();
+            aspnetdbEntitiesApi aspnetdb = new aspnetdbEntitiesApi();
 
             bool isError = false;
             message = null;

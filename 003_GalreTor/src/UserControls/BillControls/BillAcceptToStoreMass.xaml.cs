@@ -251,7 +251,7 @@ namespace GalreTor.UserControls.BillControls
 				Bill bObj = BillModel.GetByIDPub(textBoxBillIDPub.Text.Trim());
 				if (bObj != null) {
 					// Only bills whose status allows acceptance into storage may be listed.
-					if (BillModel.CheckPossibleAction(bObj, BillAvaliableActions.AcceptCargoInStore, CurrentUser.UserID)) {
+					if (BillModel.CheckPossibleAction(bObj, BillAvaliableActions.AcceptToStore, CurrentUser.UserID)) {
 						// A bill already in the list is not added twice, matched by internal ID.
 						if (DataFields.AddedBills.Find(p => p.ID == bObj.ID) == null) {
 							DataFields.AddedBills.Add(new BillAcceptToStore(bObj));

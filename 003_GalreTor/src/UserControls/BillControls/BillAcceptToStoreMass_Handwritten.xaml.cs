@@ -328,7 +328,7 @@ namespace GalreTor.UserControls.BillControls
                 dataGridAddedBills.ItemsSource = null;
 
                 // Сбрасываем выбранное значение по клиенту
-                this.clientSelectCtrl.Init(null);
+                this.clientSelectCtrl.Init(null, false);
 
                 // Обновляем журналы на основной форме
                 RefreshJournals("BillJournal");

@@ -54,12 +54,12 @@ namespace GalreTor.UserControls.BillControls
         {
             InitializeComponent();
             //Услуги
-            List<Service> srvs = ServiceModel.GetAllByContragentID();
+            List<Service> srvs = ServiceModel.GetAllByContragentID(null, false);
             comboBoxService.ItemsSource = srvs;
             //Виды груза
-            comboBoxCargoType.ItemsSource = CargoTypeManager.GetAll();
+            comboBoxCargoType.ItemsSource = CargoTypeManager.GetAll(false);
             //Способы оплаты
-            comboBoxPayType.ItemsSource = PayTypeManager.GetAll();
+            comboBoxPayType.ItemsSource = PayTypeManager.GetAll(false);
             IsDialogBased = false;
             BindColl = new List<BillAddFromFileObjects>();
             //Текущий пользователь
@@ -120,7 +120,7 @@ namespace GalreTor.UserControls.BillControls
                     {
                         // Waybills can be added only to requests whose status allows editing by
                         // this user.
-                        if (RequestModel.CheckPossibleAction(req, RequestAvaliableActions.EditRequest, CurrentUser.UserID))
+                        if (RequestModel.CheckPossibleAction(req, RequestAvaliableActions.Edit, CurrentUser.UserID))
                         {
                             CurrentRequest = req;
                             stackPanelRequestDetails.Visibility = System.Windows.Visibility.Visible;
@@ -292,7 +292,7 @@ namespace GalreTor.UserControls.BillControls
                 { "CargoTypeName", cargoName },
                 { "IsCache", isCache },
                 { "IsCacheName", isCacheName },
-            }, DocumentTemplatesScope.Request, DocumentTemplatesArticul.ImportBillTemplate);
+            }, DocumentTemplatesScope.Bill, DocumentTemplatesArticul.BillAddFromFile);
 
                 //Сохраняем файл
                 System.Windows.Forms.SaveFileDialog sfd = new System.Windows.Forms.SaveFileDialog();
@@ -419,9 +419,9 @@ namespace GalreTor.UserControls.BillControls
                 erm.AddIntervalCells(14, null, "A", "AB");
                 erm.ReadDocument();
                 //Начальный статус
-                Status startStatus = BillModel.GetStartBillStatus();
+                Status startStatus = BillModel.GetStartBillStatus(false);
                 //Сервисы
-                List<Service> srvs = ServiceModel.GetAllByContragentID(CurrentRequest.ClientID);
+                List<Service> srvs = ServiceModel.GetAllByContragentID(CurrentRequest.ClientID, false);
                 Dictionary<string, Service> serviceNameRelation = new Dictionary<string, Service>();
                 //Страны
                 Dictionary<string, Country> countryNameRelation = new Dictionary<string, Country>();
@@ -434,7 +434,7 @@ namespace GalreTor.UserControls.BillControls
                 //Города
                 Dictionary<int, List<City>> citiesNameRelation = new Dictionary<int, List<City>>();
                 //Константа плотности
-                Constants densityConstant = ConstantsModel.GetByArticul(ConstantsArticul.DensityConstant);
+                Constants densityConstant = ConstantsModel.GetByArticul(ConstantsArticul.DefaultDeclaredValue);
                 StringBuilder errorStr = new StringBuilder();
                 bool haveError;
                 string idPub;
@@ -552,7 +552,7 @@ namespace GalreTor.UserControls.BillControls
                     // including an empty cell, means no.
                     if (isDocs.ToUpper() == "ДА")
                     {
-                        exServices.Add(ExServiceArticul.OriginalDocsReturn);
+                        exServices.Add(ExServiceArticul.ReturnDocuments);
                     }
                     if (isInsurance.ToUpper() == "ДА")
                     {
@@ -560,11 +560,11 @@ namespace GalreTor.UserControls.BillControls
                     }
                     if (isReversDoc.ToUpper() == "ДА")
                     {
-                        exServices.Add(ExServiceArticul.ReversDocs);
+                        exServices.Add(ExServiceArticul.ReturnDocuments);
                     }
                     if (isRepack.ToUpper() == "ДА")
                     {
-                        exServices.Add(ExServiceArticul.Repack);
+                        exServices.Add(ExServiceArticul.Pack);
                     }
                     if (isTakeWithOutPack.ToUpper() == "ДА")
                     {
@@ -619,7 +619,7 @@ namespace GalreTor.UserControls.BillControls
                         }
                         else
                         {
-                            srv = ServiceModel.GetByName(serviceStr);
+                            srv = ServiceModel.GetByName(serviceStr, false);
                             if (srv != null)
                             {
                                 serviceNameRelation.Add(serviceStr, srv);
@@ -650,7 +650,7 @@ namespace GalreTor.UserControls.BillControls
                         }
                         else
                         {
-                            cou = CountryManager.GetByName(toCountryStr);
+                            cou = CountryManager.GetByName(toCountryStr, false);
                             if (cou != null)
                             {
                                 countryNameRelation.Add(toCountryStr, cou);
@@ -684,7 +684,7 @@ namespace GalreTor.UserControls.BillControls
                         }
                         else
                         {
-                            regs = RegionManager.GetByCountryId(toCountryID);
+                            regs = RegionManager.GetByCountryId(toCountryID, false);
                             regionsNameRelation.Add(toCountryID, regs);
                         }
                         reg = regs.Find(p => p.Name == toRegionStr);
@@ -717,7 +717,7 @@ namespace GalreTor.UserControls.BillControls
                             }
                             else
                             {
-                                cits = CityManager.GetByRegionId(toRegionID);
+                                cits = CityManager.GetByRegionId(toRegionID, false);
                                 citiesNameRelation.Add(toRegionID, cits);
                             }
                             cit = cits.Find(p => p.Name == toCityStr);
@@ -826,7 +826,7 @@ namespace GalreTor.UserControls.BillControls
                         }
                         else
                         {
-                            cargoTypeItem = CargoTypeManager.GetByName(cargoType);
+                            cargoTypeItem = CargoTypeManager.GetByName(cargoType, false);
                             if (cargoTypeItem != null)
                             {
                                 cargoTypeNameRelation.Add(cargoType, cargoTypeItem);
@@ -932,7 +932,7 @@ namespace GalreTor.UserControls.BillControls
                         }
                         else
                         {
-                            payTypeItem = PayTypeManager.GetAll().Find(p => p.Name == payType);
+                            payTypeItem = PayTypeManager.GetAll(false).Find(p => p.Name == payType);
                             if (payTypeItem != null)
                             {
                                 payTypeNameRelation.Add(payType, payTypeItem);

@@ -149,7 +149,7 @@ namespace GalreTor.UserControls.BillControls
             // Services are limited to those of the request's client. If the bill's saved service
             // is not in this list, the Single call below throws and the whole service block is
             // skipped.
-            List<Service> serviceList = ServiceModel.GetAllByContragentID(CurrentBill.Request.ClientID, ShowInInvoicingOnly: false);
+            List<Service> serviceList = ServiceModel.GetAllByContragentID(CurrentBill.Request.ClientID, false);
             comboBoxBillService.ItemsSource = serviceList;
             if (CurrentBill.ServiceID != null)
             {

@@ -204,8 +204,8 @@ namespace GalreTor.UserControls.BillControls
                 RegionsBindingScope placeFromScope = placeFromObj.Scope;
                 // Admins pass null in place of the user's owner contragents list. Everyone else
                 // passes their own list.
-                bool isAdmin = (CurrentUser.Roles.Find(p => p.Articul == RoleArticul.Admin) != null);
-                List<Contragent> userContragents = ContragentModel.GetByUserId(CurrentUser.UserID, ContragentType.Owner, false, false);
+                bool isAdmin = (CurrentUser.Roles.Find(p => p.Articul == RoleArticul.Administrator) != null);
+                List<Contragent> userContragents = ContragentModel.GetByUserId(CurrentUser.UserID, ContragentType.Agent, false, false);
                 if (isAdmin)
                 {
                     // Paging uses the fields PageSize and Page, not the page and pageSize
@@ -232,15 +232,15 @@ namespace GalreTor.UserControls.BillControls
             {
                 int placeFromID = placeFromObj.ID;
                 RegionsBindingScope placeFromScope = placeFromObj.Scope;
-                bool isAdmin = (CurrentUser.Roles.Find(p => p.Articul == RoleArticul.Admin) != null);
-                List<Contragent> userContragents = ContragentModel.GetByUserId(CurrentUser.UserID, ContragentType.Owner, false, false);
+                bool isAdmin = (CurrentUser.Roles.Find(p => p.Articul == RoleArticul.Administrator) != null);
+                List<Contragent> userContragents = ContragentModel.GetByUserId(CurrentUser.UserID, ContragentType.Agent, false, false);
                 if (isAdmin)
                 {
-                    result = BillModel.GetUncompleteBillsByPlaceFrom(placeFromID, placeFromScope, from, to, null, currentUserID, searchString).ToList();
+                    result = BillModel.GetUncompleteBillsByPlaceFrom(placeFromID, placeFromScope, from, to, null, currentUserID, searchString, null, null).ToList();
                 }
                 else
                 {
-                    result = BillModel.GetUncompleteBillsByPlaceFrom(placeFromID, placeFromScope, from, to, userContragents, currentUserID, searchString);
+                    result = BillModel.GetUncompleteBillsByPlaceFrom(placeFromID, placeFromScope, from, to, userContragents, currentUserID, searchString, null, null);
                 }
             }
             if (result != null)

@@ -72,7 +72,7 @@ namespace GalreTor.UserControls.BillControls
             string billStatusIDs = string.Empty;
             // Joins the bill-scope status IDs with ';'. IDs 3, 5, 9 give "3;5;9". An empty scope
             // leaves an empty string.
-            foreach (Status status in StatusModel.GetByScope(StatusScope.BILL))
+            foreach (Status status in StatusModel.GetByScope(StatusScope.Bill))
             {
                 billStatusIDs += status.ID + ";";
             }
@@ -154,13 +154,13 @@ namespace GalreTor.UserControls.BillControls
             {
                 Documents doc = DocumentsModel.CreateDocument(
                     bill.Bill,
-                    DocumentTemplatesScope.BILL,
-                    DocumentTemplatesArticul.BILL_FEXX01);
+                    DocumentTemplatesScope.Bill,
+                    DocumentTemplatesArticul.Bill);
                 // When not printing, documents are only gathered here. Saving waits for
                 // Print_Complete, after every document has been created.
                 if (poolDocumentsToPrinter)
                 {
-                    Utils.Utils.PrintDocument(DocumentTemplatesArticul.BILL_FEXX01, doc, DataClass.Copies_Value);
+                    Utils.Utils.PrintDocument(DocumentTemplatesArticul.Bill, doc, DataClass.Copies_Value);
                 }
                 else
                 {
@@ -182,7 +182,7 @@ namespace GalreTor.UserControls.BillControls
                 {
                     foreach (Documents d in DocumentsToSave)
                     {
-                        Utils.Utils.SaveDocument(DocumentTemplatesArticul.BILL_FEXX01, d);
+                        Utils.Utils.SaveDocument(DocumentTemplatesArticul.Bill, d);
                     }
                     // Reset so the next batch starts from an empty list.
                     DocumentsToSave = null;

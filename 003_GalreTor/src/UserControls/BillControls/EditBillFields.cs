@@ -220,7 +220,7 @@ namespace GalreTor.UserControls.BillControls
                     // Single throws when the Cod service is not selected or is selected twice; the
                     // catch then returns null, so no COD amount is reported unless exactly one Cod
                     // service is chosen.
-                    ExServiceArticul ex = BillExServices.Single(p => p == ExServiceArticul.Cod);
+                    ExServiceArticul ex = BillExServices.Single(p => p == ExServiceArticul.COD);
                     if (!string.IsNullOrEmpty(BillCODSumm))
                         return Convert.ToDouble(BillCODSumm.Replace(".", ","));
                     return null;
@@ -486,7 +486,7 @@ namespace GalreTor.UserControls.BillControls
                                     // As in BillCODSumm_Value, the amount is required only when
                                     // exactly one Cod service is selected; otherwise Single throws
                                     // and the outer catch leaves the field without an error.
-                                    ExServiceArticul ex = BillExServices.Single(p => p == ExServiceArticul.Cod);
+                                    ExServiceArticul ex = BillExServices.Single(p => p == ExServiceArticul.COD);
                                     if (string.IsNullOrEmpty(BillCODSumm))
                                     {
                                         result = "Поле обязательно для заполнения";

@@ -354,8 +354,8 @@ namespace GalreTor.UserControls.ConsolidationControls
 
             // Admins pass null for office contragents below. Everyone else is limited to the IDs
             // of their own office contragents, joined with ';' the same way.
-            bool isAdmin = RoleModel.IsUserInRole(userId, RoleArticul.Admin);
-            List<Contragent> userOfficeContragents = ContragentModel.GetByUserId(userId, ContragentType.Office, false, false);
+            bool isAdmin = RoleModel.IsUserInRole(userId, RoleArticul.Administrator);
+            List<Contragent> userOfficeContragents = ContragentModel.GetByUserId(userId, ContragentType.Agent, false, false);
 
             string officeContragents = string.Empty;
 
@@ -458,8 +458,8 @@ namespace GalreTor.UserControls.ConsolidationControls
                 statuses = statuses.Substring(0, statuses.Length - 1);
             }
 
-            bool isAdmin = RoleModel.IsUserInRole(userId, RoleArticul.Admin);
-            List<Contragent> userOfficeContragents = ContragentModel.GetByUserId(userId, ContragentType.Office, false, false);
+            bool isAdmin = RoleModel.IsUserInRole(userId, RoleArticul.Administrator);
+            List<Contragent> userOfficeContragents = ContragentModel.GetByUserId(userId, ContragentType.Agent, false, false);
 
             string officeContragents = string.Empty;
 
@@ -588,9 +588,9 @@ namespace GalreTor.UserControls.ConsolidationControls
 
             // Details and AddComment stay enabled for every consolidation. The other items are
             // enabled only for the actions the consolidation currently allows.
-            this.dataGridConsolidationContextMenu_Edit.IsEnabled = ConsolidationModel.CheckPossibleAction(consolidation, ConsolidationAvaliableActions.EditConsolidation);
-            this.dataGridConsolidationContextMenu_SetRoute.IsEnabled = ConsolidationModel.CheckPossibleAction(consolidation, ConsolidationAvaliableActions.SetRoute);
-            this.dataGridConsolidationContextMenu_SetTransit.IsEnabled = ConsolidationModel.CheckPossibleAction(consolidation, ConsolidationAvaliableActions.DoTransit);
+            this.dataGridConsolidationContextMenu_Edit.IsEnabled = ConsolidationModel.CheckPossibleAction(consolidation, ConsolidationAvaliableActions.Edit);
+            this.dataGridConsolidationContextMenu_SetRoute.IsEnabled = ConsolidationModel.CheckPossibleAction(consolidation, ConsolidationAvaliableActions.SelectRoute);
+            this.dataGridConsolidationContextMenu_SetTransit.IsEnabled = ConsolidationModel.CheckPossibleAction(consolidation, ConsolidationAvaliableActions.SetTransit);
             this.dataGridConsolidationContextMenu_AcceptToStore.IsEnabled = ConsolidationModel.CheckPossibleAction(consolidation, ConsolidationAvaliableActions.AcceptToStore);
             this.dataGridConsolidationContextMenu_SetTrace.IsEnabled = ConsolidationModel.CheckPossibleAction(consolidation, ConsolidationAvaliableActions.SetTrace);
             this.dataGridConsolidationContextMenu_RemoveTrace.IsEnabled = ConsolidationModel.CheckPossibleAction(consolidation, ConsolidationAvaliableActions.RemoveTrace);
@@ -878,16 +878,16 @@ namespace GalreTor.UserControls.ConsolidationControls
                 Consolidation consolidation = ConsolidationModel.GetByID(selectedConsolidationId);
                 addData.Add("Consolidation", consolidation);
 
-                Documents document = DocumentsModel.CreateDocument(addData, DocumentTemplatesScope.Consolidation, DocumentTemplatesArticul.OutputManifest);
+                Documents document = DocumentsModel.CreateDocument(addData, DocumentTemplatesScope.Consolidation, DocumentTemplatesArticul.ConsolidationManifest);
                 // The document is sent to the printer only when the main window is set to pool
                 // documents. Otherwise it is saved.
                 if (ParentWindow.PoolDocumentsToPrinter)
                 {
-                    GalreTor.Utils.Utils.PrintDocument(DocumentTemplatesArticul.OutputManifest, document, Copy);
+                    GalreTor.Utils.Utils.PrintDocument(DocumentTemplatesArticul.ConsolidationManifest, document, Copy);
                 }
                 else
                 {
-                    GalreTor.Utils.Utils.SaveDocument(DocumentTemplatesArticul.OutputManifest, document);
+                    GalreTor.Utils.Utils.SaveDocument(DocumentTemplatesArticul.ConsolidationManifest, document);
                 }
             }
             catch (Exception Ex)
@@ -909,15 +909,15 @@ namespace GalreTor.UserControls.ConsolidationControls
                 Dictionary<string, Object> addData = new Dictionary<string, Object>();
                 addData.Add("Consolidation", consolidation);
 
-                Documents document = DocumentsModel.CreateDocument(addData, DocumentTemplatesScope.Consolidation, DocumentTemplatesArticul.OutputTTNConsolidation);
+                Documents document = DocumentsModel.CreateDocument(addData, DocumentTemplatesScope.Consolidation, DocumentTemplatesArticul.ConsolidationTTN);
 
                 if (ParentWindow.PoolDocumentsToPrinter)
                 {
-                    GalreTor.Utils.Utils.PrintDocument(DocumentTemplatesArticul.OutputTTNConsolidation, document, Copy);
+                    GalreTor.Utils.Utils.PrintDocument(DocumentTemplatesArticul.ConsolidationTTN, document, Copy);
                 }
                 else
                 {
-                    GalreTor.Utils.Utils.SaveDocument(DocumentTemplatesArticul.OutputTTNConsolidation, document);
+                    GalreTor.Utils.Utils.SaveDocument(DocumentTemplatesArticul.ConsolidationTTN, document);
                 }
 
             }

@@ -214,7 +214,7 @@ namespace GalreTor.UserControls.CourierTasksControls
                 // LoadingDate.Value cannot be null here, because IsError already rejects a null
                 // LoadingDate.
                 int newCourierTaskID = CourierTaskModel.Add(DataFields.Bill.ID, CourierTaskObjectScope.Bill, CurrentUser.UserID
-                                                            , DataFields.Courier.ID, true, CourierTaskStatus.Created
+                                                            , DataFields.Courier.ID, true, CourierTaskStatus.Active
                                                             , DataFields.ContactAddress, DataFields.LoadingDate.Value
                                                             , DataFields.Place.ID, DataFields.PlaceScope
                                                             , DataFields.IsHighPriority

@@ -106,10 +106,10 @@ namespace GalreTor.UserControls.CourierTasksControls {
 		}
 
 		public List<Bill> GetAvaliableBillsBindCollection() {
-			Status transitComplete = StatusModel.GetByArticul("transitcomplete", StatusScope.Operational);
-			Status deliveryDelay = StatusModel.GetByArticul("deliverydelay", StatusScope.Operational);
-			Status deliveryExpired = StatusModel.GetByArticul("deliveryexpired", StatusScope.Operational);
-			Status delivery = StatusModel.GetByArticul("delivery", StatusScope.Operational);
+			Status transitComplete = StatusModel.GetByArticul("transitcomplete", StatusScope.Bill);
+			Status deliveryDelay = StatusModel.GetByArticul("deliverydelay", StatusScope.Bill);
+			Status deliveryExpired = StatusModel.GetByArticul("deliveryexpired", StatusScope.Bill);
+			Status delivery = StatusModel.GetByArticul("delivery", StatusScope.Bill);
 			List<int> statusIDs = new List<int>();
 			statusIDs.Add(transitComplete.ID);			
 			statusIDs.Add(deliveryDelay.ID);			
@@ -120,7 +120,7 @@ namespace GalreTor.UserControls.CourierTasksControls {
 			List<int> contIDs = null;
 			if (!isOperator) {
 				contIDs = new List<int>();
-				foreach (Contragent conItem in ContragentModel.GetByUserId(CurrentUser.UserID, ContragentType.StockAgentCourier, false, false)) {
+				foreach (Contragent conItem in ContragentModel.GetByUserId(CurrentUser.UserID, ContragentType.Agent, false, false)) {
 					contIDs.Add(conItem.ID);
 				}
 			}
@@ -139,7 +139,7 @@ namespace GalreTor.UserControls.CourierTasksControls {
 					// A bill passes when it has no last execute status, or its last status is
 					// TaskProcessingNow; any other finished courier task status hides it from the
 					// list.
-					if (!(bItem.LastExecuteStatusEnum.HasValue && bItem.LastExecuteStatusEnum.Value != CourierTaskStatus.TaskProcessingNow)) {
+					if (!(bItem.LastExecuteStatusEnum.HasValue && bItem.LastExecuteStatusEnum.Value != CourierTaskStatus.Active)) {
 						finalCollection.Add(bItem);
 						chekedIDs.Add(bItem.ID);
 					}
@@ -196,7 +196,7 @@ namespace GalreTor.UserControls.CourierTasksControls {
 					if (isOperator) {
 						isAvaliableBill = true;
 					} else {
-						List<Contragent> avaliableContragents = ContragentModel.GetByUserId(CurrentUser.UserID, ContragentType.StockAgentCourier, false, false);
+						List<Contragent> avaliableContragents = ContragentModel.GetByUserId(CurrentUser.UserID, ContragentType.Agent, false, false);
 						// A non-operator may add a bill only when its consolidation agent is one
 						// of the user's courier contragents; a bill with no consolidation agent is
 						// refused.
@@ -213,7 +213,7 @@ namespace GalreTor.UserControls.CourierTasksControls {
 						// accepted only when the bill has no last execute status or that status is
 						// TaskProcessingNow, matching the filter used for the list.
 						if (bObj.StatusArticul == transitComplete || bObj.StatusArticul == deliveryDelay
-							|| bObj.StatusArticul == deliveryExpired || (bObj.StatusArticul == delivery && (!bObj.LastExecuteStatusEnum.HasValue || (bObj.LastExecuteStatusEnum.HasValue && bObj.LastExecuteStatusEnum.Value == CourierTaskStatus.TaskProcessingNow)))
+							|| bObj.StatusArticul == deliveryExpired || (bObj.StatusArticul == delivery && (!bObj.LastExecuteStatusEnum.HasValue || (bObj.LastExecuteStatusEnum.HasValue && bObj.LastExecuteStatusEnum.Value == CourierTaskStatus.Active)))
 						) {
 							courierTaskDeliveryCtrl.IsEnabled = true;
 							courierTaskDeliveryCtrl.Init(bObj, CurrentUser, courierSelectCtrl.SelectedObj);
@@ -271,19 +271,19 @@ namespace GalreTor.UserControls.CourierTasksControls {
 
 		private void buttonDoPrintCourierTaskRoutingSheet_Click(object sender, RoutedEventArgs e) {
 			try {
-				DocumentTemplatesArticul dtArticul = DocumentTemplatesArticul.Excel_CourierTaskRoutingSheet;
+				DocumentTemplatesArticul dtArticul = DocumentTemplatesArticul.CourierTaskRoutingSheetDelivery;
 				Dictionary<String, Object> data = new Dictionary<string, object>();
 				data.Add("Tasks", CreatedCourierTasks);
 				data.Add("Author", UsersModel.GetByUserID(CurrentUser.UserID).DisplayName);
 				data.Add("Basis", "Не указан");
 				data.Add("Office", "Не указан");
-				Documents docObj = DocumentsModel.CreateDocument(data, DocumentTemplatesScope.Global, dtArticul);
+				Documents docObj = DocumentsModel.CreateDocument(data, DocumentTemplatesScope.CourierTask, dtArticul);
 				int copyCount = 1;
 				Microsoft.Office.Interop.Excel.Application xlApp = new Microsoft.Office.Interop.Excel.Application();
 				// Excel runs hidden with alerts suppressed so the print needs no interaction.
 				xlApp.Visible = false;
 				xlApp.DisplayAlerts = false;
-				String outFileName = DocumentTemplatesModel.GetArticulStr(DocumentTemplatesArticul.Excel_CourierTaskRoutingSheet) + ".xlsx";
+				String outFileName = DocumentTemplatesModel.GetArticulStr(DocumentTemplatesArticul.CourierTaskRoutingSheetDelivery) + ".xlsx";
 				// The file is rewritten in the application folder under a fixed name, so each
 				// print overwrites the previous sheet.
 				String printFile = AppDomain.CurrentDomain.BaseDirectory + "\\" + outFileName;

@@ -30,7 +30,7 @@
                 List<Courier> cList = new List<Courier>();
                 foreach (UserInPlace upObj in UserInPlaceManager.GetByUserId(CurrentUser.UserID))
                 {
-                    foreach (Courier cItem in CourierManager.GetByUserInPlaceID(upObj.PlaceID, upObj.PlaceScope))
+                    foreach (Courier cItem in CourierManager.GetByUserInPlaceID(upObj.PlaceID, upObj.PlaceScope, false))
                     {
                         // A courier bound to several of the user's places would otherwise appear
                         // once per place, so couriers are de-duplicated by ID.
@@ -93,13 +93,13 @@
     
             public List<DaltaNia.Data.Request> GetAvaliableRequestsBindCollection()
             {
-                bool isAdmin = CurrentUser.IsUserInRole(Data.RoleArticul.ADMIN);
-                Status rCreateStatus = StatusModel.GetByArticul("create", Data.StatusScope.REQUEST);
-                Status rExecuteStatus = StatusModel.GetByArticul("execute", Data.StatusScope.REQUEST);
+                bool isAdmin = CurrentUser.IsUserInRole(RoleArticul.Administrator);
+                Status rCreateStatus = StatusModel.GetByArticul("create", StatusScope.Request);
+                Status rExecuteStatus = StatusModel.GetByArticul("execute", StatusScope.Request);
     
                 List<DaltaNia.Data.Request> res = new List<DaltaNia.Data.Request>();
     
-                List<Contragent> currUserAgents = ContragentModel.GetByUserId(CurrentUser.UserID, Data.ContragentType.AGENT, false, false);
+                List<Contragent> currUserAgents = ContragentModel.GetByUserId(CurrentUser.UserID, ContragentType.Agent, false, false);
                 foreach (UserInPlace upObj in UserInPlaceManager.GetByUserId(CurrentUser.UserID))
                 {
                     List<DaltaNia.Data.Request> clientRequestslist = null;
@@ -123,7 +123,7 @@
                         {
                             // A request is offered only if it has no execute status yet or its
                             // last one is REFUSED, so refused requests can be reassigned.
-                            if (rItem.LastExecuteStatusEnum == null || (rItem.LastExecuteStatusEnum.HasValue && rItem.LastExecuteStatusEnum.Value == CourierTaskStatus.REFUSED))
+                            if (rItem.LastExecuteStatusEnum == null || (rItem.LastExecuteStatusEnum.HasValue && rItem.LastExecuteStatusEnum.Value == CourierTaskStatus.Failure))
                             {
                                 res.Add(rItem);
                             }
@@ -148,7 +148,7 @@
                     {
                         if (res.Find(p => (p.ID == rItem.ID)) == null)
                         {
-                            if (rItem.LastExecuteStatusEnum == null || (rItem.LastExecuteStatusEnum.HasValue && rItem.LastExecuteStatusEnum.Value == CourierTaskStatus.REFUSED))
+                            if (rItem.LastExecuteStatusEnum == null || (rItem.LastExecuteStatusEnum.HasValue && rItem.LastExecuteStatusEnum.Value == CourierTaskStatus.Failure))
                             {
                                 res.Add(rItem);
                             }
@@ -210,7 +210,7 @@
                         DaltaNia.Data.Request rObj = RequestModel.GetById(intID);
                         if (rObj != null)
                         {
-                            bool isAdmin = CurrentUser.IsUserInRole(Data.RoleArticul.ADMIN);
+                            bool isAdmin = CurrentUser.IsUserInRole(RoleArticul.Administrator);
                             bool res = false;
                             if (isAdmin)
                             {
@@ -218,7 +218,7 @@
                             }
                             else
                             {
-                                List<Contragent> currUserAgents = ContragentModel.GetByUserId(CurrentUser.UserID, Data.ContragentType.AGENT, false, false);
+                                List<Contragent> currUserAgents = ContragentModel.GetByUserId(CurrentUser.UserID, ContragentType.Agent, false, false);
                                 // This is the same agent rule as the grid: non-admins may take
                                 // only requests assigned to one of their agents.
                                 if (rObj.AgentID.HasValue && currUserAgents.Find(p => (p.ID == rObj.AgentID.Value)) != null)
@@ -230,7 +230,7 @@
                             {
                                 // Ownership alone is not enough. The request's status must also
                                 // allow creating a courier task.
-                                if (RequestModel.CheckPossibleAction(rObj, Data.RequestAvaliableActions.CREATE_COURIER_TASK, CurrentUser.UserID))
+                                if (RequestModel.CheckPossibleAction(rObj, RequestAvaliableActions.SetCourierTask, CurrentUser.UserID))
                                 {
                                     courierTaskFenceCtrl.IsEnabled = true;
                                     courierTaskFenceCtrl.Init(rObj, CurrentUser, courierSelectCtrl.SelectedObj);
@@ -302,7 +302,7 @@
             {
                 try
                 {
-                    DocumentTemplatesArticul dtArticul = DocumentTemplatesArticul.COURIER_ROUTINGSHEET;
+                    DocumentTemplatesArticul dtArticul = DocumentTemplatesArticul.CourierTaskRoutingSheetFence;
                     // The template reads these keys. Tasks is the list collected since the last
                     // print.
                     Documents doc = DocumentsModel.CreateDocument(
@@ -324,7 +324,7 @@
                                 "Office",
                                 "Не указан"
                             }
-                        }, DocumentTemplatesScope.COURIER, dtArticul);
+                        }, DocumentTemplatesScope.CourierTask, dtArticul);
     
                     int intPagesCnt = 1;
                     Excel.Application app = new Excel.Application();

@@ -116,7 +116,7 @@ namespace GalreTor.UserControls.Custom
             {
                 // Searches every type, then narrows by the ticked scope. With no button ticked,
                 // the full result list is offered.
-                List<Contragent> lst = ContragentModel.Search(txt, ContragentType.Unknown, false, false);
+                List<Contragent> lst = ContragentModel.Search(txt, ContragentType.All, false, false);
 
                 if (ScopeClient.IsChecked == true)
                 {

@@ -78,14 +78,14 @@ namespace GalreTor.UserControls.Custom
 
             // Agent is the starting value and also the mapping for AgentInvoice, so any unlisted
             // scope falls back to agent statuses.
-            DaltaNia.Data.StatusScope statusScope = DaltaNia.Data.StatusScope.Agent;
+            DaltaNia.Data.StatusScope statusScope = DaltaNia.Data.StatusScope.AgentInvoice;
             switch (this.Scope)
             {
                 case TraceScope.Request: statusScope = StatusScope.Request; break;
                 case TraceScope.Invoice: statusScope = StatusScope.Invoice; break;
                 case TraceScope.Consolidation: statusScope = StatusScope.Consolidation; break;
                 case TraceScope.Bill: statusScope = StatusScope.Bill; break;
-                case TraceScope.AgentInvoice: statusScope = StatusScope.Agent; break;
+                case TraceScope.AgentInvoice: statusScope = StatusScope.AgentInvoice; break;
             }
             res.AddRange(StatusModel.GetByScope(statusScope));
            

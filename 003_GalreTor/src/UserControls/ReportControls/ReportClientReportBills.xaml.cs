@@ -37,11 +37,11 @@ namespace GalreTor.UserControls.ReportControls
         {
             if (MainWindow.PoolDocumentsToPrinter)
             {
-                GalreTor.Utils.Utils.PrintDocument(DocumentTemplatesArticul.ReportClientReportBills, e.Document, 1);
+                GalreTor.Utils.Utils.PrintDocument(DocumentTemplatesArticul.ClientReportBills, e.Document, 1);
             }
             else
             {
-                GalreTor.Utils.Utils.SaveDocument(DocumentTemplatesArticul.ReportClientReportBills, e.Document);
+                GalreTor.Utils.Utils.SaveDocument(DocumentTemplatesArticul.ClientReportBills, e.Document);
             }
 
             WriteToOperationsJournal("Отчет выполнен");

@@ -32,11 +32,11 @@ namespace GalreTor.UserControls.ReportControls
             if (MainWindow.PoolDocumentsToPrinter)
             {
                 // The trailing 1 is passed as the copy count to PrintDocument.
-                Utils.Utils.PrintDocument(DocumentTemplatesArticul.templateReportShippingDeliveryExpired, e.Document, 1);
+                Utils.Utils.PrintDocument(DocumentTemplatesArticul.BillShippingDeliveryExpired, e.Document, 1);
             }
             else
             {
-                Utils.Utils.SaveDocument(DocumentTemplatesArticul.templateReportShippingDeliveryExpired, e.Document);
+                Utils.Utils.SaveDocument(DocumentTemplatesArticul.BillShippingDeliveryExpired, e.Document);
             }
 
             WriteToOperationsJournal("Отчет выполнен");

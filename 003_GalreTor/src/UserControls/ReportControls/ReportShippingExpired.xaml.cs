@@ -31,11 +31,11 @@ namespace GalreTor.UserControls.ReportControls
         {
             if(MainWindow.PoolDocumentsToPrinter)
             {
-                Utils.Utils.PrintDocument(DocumentTemplatesArticul.templateReportShippingExpired, e.Document, 1);
+                Utils.Utils.PrintDocument(DocumentTemplatesArticul.BillShippingExpired, e.Document, 1);
             }
             else
             {
-                Utils.Utils.SaveDocument(DocumentTemplatesArticul.templateReportShippingExpired, e.Document);
+                Utils.Utils.SaveDocument(DocumentTemplatesArticul.BillShippingExpired, e.Document);
             }
 
             WriteToOperationsJournal("Отчет выполнен");

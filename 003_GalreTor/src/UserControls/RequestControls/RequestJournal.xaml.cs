@@ -297,7 +297,7 @@ namespace GalreTor.UserControls.RequestControls
                 selectedStatusesIDsStr = selectedStatusesIDsStr.Substring(0, selectedStatusesIDsStr.Length - 1);
 
             bool isAdmin = CurrentUser.IsUserInRole(RoleArticul.Administrator);
-            var currUserAgents = ContragentModel.GetByUserId(userId, ContragentType.Agent);
+            var currUserAgents = ContragentModel.GetByUserId(userId, ContragentType.Agent, false, false);
 
             List<Request> listAll = null;
             // This set is filtered by status only. The date range is applied later, after all the
@@ -570,13 +570,13 @@ namespace GalreTor.UserControls.RequestControls
 
             // Menu items are enabled again on every opening, for the row under the first selected
             // cell and the current user's roles.
-            dataGridRequestsContextMenu_SetTaskFence.IsEnabled = RequestModel.CheckPossibleAction(rq, RequestAvaliableActions.TaskFence, roles);
+            dataGridRequestsContextMenu_SetTaskFence.IsEnabled = RequestModel.CheckPossibleAction(rq, RequestAvaliableActions.SetCourierTask, roles);
 
             dataGridRequestsContextMenu_Edit.IsEnabled = RequestModel.CheckPossibleAction(rq, RequestAvaliableActions.Edit, roles);
-            dataGridRequestsContextMenu_AddComment.IsEnabled = RequestModel.CheckPossibleAction(rq, RequestAvaliableActions.Comment, roles);
-            dataGridRequestsContextMenu_SetAgent.IsEnabled = RequestModel.CheckPossibleAction(rq, RequestAvaliableActions.Agent, roles);
-            dataGridRequestsContextMenu_SetTrace.IsEnabled = RequestModel.CheckPossibleAction(rq, RequestAvaliableActions.Trace, roles);
-            dataGridRequestsContextMenu_RemoveTrace.IsEnabled = RequestModel.CheckPossibleAction(rq, RequestAvaliableActions.TraceRemove, roles);
+            dataGridRequestsContextMenu_AddComment.IsEnabled = RequestModel.CheckPossibleAction(rq, RequestAvaliableActions.AddComment, roles);
+            dataGridRequestsContextMenu_SetAgent.IsEnabled = RequestModel.CheckPossibleAction(rq, RequestAvaliableActions.SetAgent, roles);
+            dataGridRequestsContextMenu_SetTrace.IsEnabled = RequestModel.CheckPossibleAction(rq, RequestAvaliableActions.SetTrace, roles);
+            dataGridRequestsContextMenu_RemoveTrace.IsEnabled = RequestModel.CheckPossibleAction(rq, RequestAvaliableActions.RemoveTrace, roles);
         }
 
         private void dataGridRequestsContextMenu_AddComment_Click(object sender, System.Windows.RoutedEventArgs e)

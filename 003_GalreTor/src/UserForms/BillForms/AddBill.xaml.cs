@@ -250,12 +250,12 @@ namespace GalreTor.UserForms.BillForms
                                                  DataFields.BillWidth_Value,
                                                  DataFields.BillHeight_Value,
                                                  DataFields.BillLength_Value,
-                                                 htmlTarifTable: htmlTarifTable,
+                                                 report: htmlTarifTable,
                                                  exServices: DataFields.BillExServices,
-                                                 NumberOfSeats: DataFields.BillNumberOfSeats_Value,
-                                                 CODSumm: DataFields.BillCODSumm_Value,
-                                                 payTypeID: DataFields.PayType.ID,
-                                                 exServicePriceDic: out exServicePriceDic);
+                                                 numberOfSeats: DataFields.BillNumberOfSeats_Value,
+                                                 codSumm: DataFields.BillCODSumm_Value,
+                                                 payTypeId: DataFields.PayType.ID,
+                                                 exServicesPrices: out exServicePriceDic);
 
                 // The charset meta tag lets the Cyrillic text in the string-built table display
                 // correctly.
@@ -283,7 +283,7 @@ namespace GalreTor.UserForms.BillForms
                 var currHouseID = new Guid();
 
                 //Проверка, накладная доставляется внутри региона по умолчанию или нет.
-                int defaultRegionID = Convert.ToInt32(ConstantsModel.GetByArticul(ConstantsArticul.DefaultRegionID).Value);
+                int defaultRegionID = Convert.ToInt32(ConstantsModel.GetByArticul(ConstantsArticul.MoscowRegionID).Value);
 
                 //Если внутри региона по умолчанию.
                 if (DataFields.BillPlaceToScope == RegionsBindingScope.Region && DataFields.BillPlaceToID == defaultRegionID)
@@ -355,12 +355,12 @@ namespace GalreTor.UserForms.BillForms
                                                  DataFields.BillWidth_Value,
                                                  DataFields.BillHeight_Value,
                                                  DataFields.BillLength_Value,
-                                                 htmlTarifTable:htmlTarifTable,
+                                                 report:htmlTarifTable,
                                                  exServices:DataFields.BillExServices,
-                                                 NumberOfSeats: DataFields.BillNumberOfSeats_Value,
-                                                 CODSumm:DataFields.BillCODSumm_Value, 
-                                                 payTypeID:DataFields.PayType.ID,
-                                                 exServicePriceDic:out exServicePriceDic);
+                                                 numberOfSeats: DataFields.BillNumberOfSeats_Value,
+                                                 codSumm:DataFields.BillCODSumm_Value, 
+                                                 payTypeId:DataFields.PayType.ID,
+                                                 exServicesPrices:out exServicePriceDic);
 
                 // The bill number is derived from the request ID.
                 string tBillID = BillModel.ComputeNewBillIDPub(DataFields.Request.ID);

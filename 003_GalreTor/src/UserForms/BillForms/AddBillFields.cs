@@ -151,7 +151,7 @@ namespace GalreTor.UserForms.BillForms
                     // Single throws unless exactly one selected extra service equals
                     // RequestSurcharge, and the catch below turns that into null, so the sum is
                     // only read while that one service is selected.
-                    ExServiceArticul exService = BillExServices.Single(p => p == ExServiceArticul.RequestSurcharge);
+                    ExServiceArticul exService = BillExServices.Single(p => p == ExServiceArticul.COD);
                     if (!string.IsNullOrEmpty(BillCODSumm))
                         return Convert.ToDouble(BillCODSumm.Replace(".", ","));
                     else
@@ -305,7 +305,7 @@ namespace GalreTor.UserForms.BillForms
                     else if (p.GetType() == typeof(Region))
                         return RegionsBindingScope.Region;
                     else
-                        return RegionsBindingScope.All;
+                        return RegionsBindingScope.City;
                 }
                 else
                     return RegionsBindingScope.Country;
@@ -398,7 +398,7 @@ namespace GalreTor.UserForms.BillForms
                                 // empty catch below then leaves error null, so the
                                 // cash-on-delivery sum is only checked while that service is
                                 // chosen.
-                                ExServiceArticul exService = this.BillExServices.Single(p => p == ExServiceArticul.RequestSurcharge);
+                                ExServiceArticul exService = this.BillExServices.Single(p => p == ExServiceArticul.COD);
 
                                 if (string.IsNullOrEmpty(BillCODSumm))
                                     error = "Поле обязательно для заполнения";

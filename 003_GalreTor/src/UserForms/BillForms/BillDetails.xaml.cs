@@ -78,7 +78,7 @@ namespace GalreTor.UserForms.BillForms
             removeTraceCtrl.TraceRemoved += removeTraceCtrl_TraceRemoved;
 
             // Проверка возможности создать/изменить курьерскую задачу на доставку
-            if (BillModel.CheckPossibleAction(CurrentBill, BillAvaliableActions.CreateCourierTask, CurrentUser.UserID))
+            if (BillModel.CheckPossibleAction(CurrentBill, BillAvaliableActions.SetCourierTask, CurrentUser.UserID))
             {
                 courierTasksDetailsShortCtrl.Visibility = Visibility.Hidden;
 
@@ -94,7 +94,7 @@ namespace GalreTor.UserForms.BillForms
                 courierTasksDetailsShortCtrl.Visibility = Visibility.Visible;
                 createCourierTaskDeliveryCtrl.Visibility = Visibility.Collapsed;
 
-                courierTasksDetailsShortCtrl.Init(CurrentBill, CourierTaskObjectScope.BillDelivery);
+                courierTasksDetailsShortCtrl.Init(CurrentBill, CourierTaskObjectScope.Bill);
             }
 
             viewCommentsCtrl.CommentAdded += viewCommentsCtrl_CommentAdded;
@@ -103,13 +103,13 @@ namespace GalreTor.UserForms.BillForms
             List<Role> CurrentUserRoles = this.CurrentUser.Roles;
             // Editing rights are checked against the user's roles, whereas the trace and
             // courier-task checks above go by user ID.
-            ButtonDoEdit.IsEnabled = BillModel.CheckPossibleAction(CurrentBill, BillAvaliableActions.Update, CurrentUserRoles);
-            ButtonDoEditPrice.IsEnabled = BillModel.CheckPossibleAction(CurrentBill, BillAvaliableActions.UpdateDeliveryPrice, CurrentUserRoles);
-            ButtonDoDeliveryCompleteForce.IsEnabled = BillModel.CheckPossibleAction(CurrentBill, BillAvaliableActions.DeliveryCompleteForce, CurrentUserRoles);
+            ButtonDoEdit.IsEnabled = BillModel.CheckPossibleAction(CurrentBill, BillAvaliableActions.Edit, CurrentUserRoles);
+            ButtonDoEditPrice.IsEnabled = BillModel.CheckPossibleAction(CurrentBill, BillAvaliableActions.EditPrice, CurrentUserRoles);
+            ButtonDoDeliveryCompleteForce.IsEnabled = BillModel.CheckPossibleAction(CurrentBill, BillAvaliableActions.SetDeliveryCompleteForce, CurrentUserRoles);
             // Proof of delivery can be entered whenever the last execute status is anything but
             // OK, including when no status has been recorded yet.
-            ButtonDoInsertPOD.IsEnabled = CurrentBill.LastExecuteStatusEnum != CourierTaskStatus.OK || CurrentBill.LastExecuteStatusEnum == null;
-            ButtonDoDelay.IsEnabled = BillModel.CheckPossibleAction(CurrentBill, BillAvaliableActions.DeliveryDelay, CurrentUserRoles);
+            ButtonDoInsertPOD.IsEnabled = CurrentBill.LastExecuteStatusEnum != CourierTaskStatus.Success || CurrentBill.LastExecuteStatusEnum == null;
+            ButtonDoDelay.IsEnabled = BillModel.CheckPossibleAction(CurrentBill, BillAvaliableActions.SetDeliveryDelay, CurrentUserRoles);
         }
 
         protected void createCourierTaskDeliveryCtrl_CourierTaskCreated(object sender, EventArgs e)
@@ -231,16 +231,16 @@ namespace GalreTor.UserForms.BillForms
                 }
                 catch { ;}
 
-                Documents doc = DocumentsModel.CreateDocument(this.CurrentBill, DocumentTemplatesScope.Bill, DocumentTemplatesArticul.WayBillDefalult);
+                Documents doc = DocumentsModel.CreateDocument(this.CurrentBill, DocumentTemplatesScope.Bill, DocumentTemplatesArticul.Bill);
                 // When pooling to the printer is off, the document is saved instead and the copies
                 // count is not used.
                 if (ParentWindow.PoolDocumentsToPrinter)
                 {
-                    Utils.Utils.PrintDocument(DocumentTemplatesArticul.WayBillDefalult, doc, copies);
+                    Utils.Utils.PrintDocument(DocumentTemplatesArticul.Bill, doc, copies);
                 }
                 else
                 {
-                    Utils.Utils.SaveDocument(DocumentTemplatesArticul.WayBillDefalult, doc);
+                    Utils.Utils.SaveDocument(DocumentTemplatesArticul.Bill, doc);
                 }
             }
             catch (Exception ex)
@@ -267,14 +267,14 @@ namespace GalreTor.UserForms.BillForms
                 }
                 catch { ;}
 
-                Documents doc = DocumentsModel.CreateDocument(CurrentBill, DocumentTemplatesScope.Bill, DocumentTemplatesArticul.WayBillDouble);
+                Documents doc = DocumentsModel.CreateDocument(CurrentBill, DocumentTemplatesScope.Bill, DocumentTemplatesArticul.BillDouble);
                 if (this.ParentWindow.PoolDocumentsToPrinter)
                 {
-                    Utils.Utils.PrintDocument(DocumentTemplatesArticul.WayBillDouble, doc, copies);
+                    Utils.Utils.PrintDocument(DocumentTemplatesArticul.BillDouble, doc, copies);
                 }
                 else
                 {
-                    Utils.Utils.SaveDocument(DocumentTemplatesArticul.WayBillDouble, doc);
+                    Utils.Utils.SaveDocument(DocumentTemplatesArticul.BillDouble, doc);
                 }
             }
             catch (Exception ex)
@@ -302,14 +302,14 @@ namespace GalreTor.UserForms.BillForms
                 catch { ;}
 
 
-                Documents doc = DocumentsModel.CreateDocument(CurrentBill, DocumentTemplatesScope.Bill, DocumentTemplatesArticul.WayBillLabel);
+                Documents doc = DocumentsModel.CreateDocument(CurrentBill, DocumentTemplatesScope.Bill, DocumentTemplatesArticul.BillLabel);
                 if (ParentWindow.PoolDocumentsToPrinter)
                 {
-                    Utils.Utils.PrintDocument(DocumentTemplatesArticul.WayBillLabel, doc, copies);
+                    Utils.Utils.PrintDocument(DocumentTemplatesArticul.BillLabel, doc, copies);
                 }
                 else
                 {
-                    Utils.Utils.SaveDocument(DocumentTemplatesArticul.WayBillLabel, doc);
+                    Utils.Utils.SaveDocument(DocumentTemplatesArticul.BillLabel, doc);
                 }
             }
             catch (Exception ex)

@@ -225,9 +225,9 @@ namespace GalreTor.UserForms.BillForms
 
                 PropertyInfo[] fields = GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public);
 
-                foreach (PropertyInfo field in fields)
+                foreach (PropertyInfo property in fields)
                 {
-                    if (this[field.Name] != null)
+                    if (this[property.Name] != null)
                     {
                         isError = true;
                         break;

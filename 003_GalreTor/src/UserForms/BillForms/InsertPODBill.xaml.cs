@@ -64,16 +64,16 @@ namespace GalreTor.UserForms.BillForms
                 {
                     // Takes the last New task in the returned order. If there is none, Last throws
                     // and the catch below leaves the window open with IsInsertPODBill false.
-                    var task = CourierTaskModel.GetByObjectID(CurrentBill.ID, CourierTaskObjectScope.Bill).Last(p => p.Status == CourierTaskStatus.New);
+                    var task = CourierTaskModel.GetByObjectID(CurrentBill.ID, CourierTaskObjectScope.Bill).Last(p => p.Status == CourierTaskStatus.Active);
                     // DeliveryDate.Value cannot be null here because validation rejects an empty
                     // date.
-                    CourierTaskModel.CloseTask(task, CourierTaskStatus.Completed, DataFields.DeliveryDate.Value, DataFields.LFP, CurrentUser.UserID);
+                    CourierTaskModel.CloseTask(task, CourierTaskStatus.Success, DataFields.DeliveryDate.Value, DataFields.LFP, CurrentUser.UserID);
 
                     // The comment is optional and is written only after the task is closed; if
                     // closing throws, no comment is added.
                     if (DataFields.Comment != string.Empty)
                     {
-                        CommentsManager.Add(task.ID, CommentsScope.CourierTasks, CurrentUser.UserID, DataFields.Comment, true, task.ID.ToString());
+                        CommentsManager.Add(task.ID, CommentsScope.CourierTask, CurrentUser.UserID, DataFields.Comment, true, task.ID.ToString());
                     }
 
                     ExecuteMessage = "ПОД внесен";
@@ -197,9 +197,9 @@ namespace GalreTor.UserForms.BillForms
 
                 PropertyInfo[] fields = GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public);
 
-                foreach (PropertyInfo field in fields)
+                foreach (PropertyInfo property in fields)
                 {
-                    if (this[field.Name] != null)
+                    if (this[property.Name] != null)
                     {
                         isError = true;
                         break;

@@ -42,13 +42,13 @@ namespace GalreTor.UserForms.BillForms
                 // throws here.
                 switch(CurrentBill.PlaceToScope.Value)
                 {
-                    case (RegionsBindingScope.Cities):
+                    case (RegionsBindingScope.City):
                             place = CityManager.GetById((int)CurrentBill.PlaceToID, true);
                         break;
-                    case (RegionsBindingScope.Regions):
+                    case (RegionsBindingScope.Region):
                             place = RegionManager.GetById((int)CurrentBill.PlaceToID, true);
                         break;
-                    case (RegionsBindingScope.Countries):
+                    case (RegionsBindingScope.Country):
                             place = CountryManager.GetById((int)CurrentBill.PlaceToID, true);
                         break;
                 }
@@ -127,20 +127,20 @@ namespace GalreTor.UserForms.BillForms
             if (!this.DataFields.IsError)
             {
                 //Создаем курьерскую задачу с доставкой до указанной точки назначения
-                int courierTaskTypeID = Convert.ToInt32(ConstantsModel.GetByArticul(ConstantsArticul.TransportationServiceTaskTypeID).Value);
+                int courierTaskTypeID = Convert.ToInt32(ConstantsModel.GetByArticul(ConstantsArticul.CourierIDToBillDeliveryCompleteForce).Value);
                 var bill = this.DataFields.Bill;
 
                 // The task is created with the bill's contact details and the chosen destination,
                 // then closed straight away, so the bill is delivered without a courier visit.
                 int courierTaskID = CourierTaskModel.Add(bill.ID, CourierTaskObjectScope.Bill, CurrentUser.UserID,
-                        courierTaskTypeID, true, CourierTaskStatus.Opened, bill.ContactAddress,
+                        courierTaskTypeID, true, CourierTaskStatus.Active, bill.ContactAddress,
                         DateTime.Now, DataFields.PlaceID, DataFields.PlaceScope, false,
                         bill.ContactName, bill.ContactEMail, bill.ContactPhone, bill.Description, bill.ContactCompany,
                         bill.CODSumm, bill.NumberOfSeats, bill.Weight, bill.IDPub, CurrentUser.UserID);
                 CourierTask courierTask = CourierTaskModel.GetByID(courierTaskID);
                 // Closing as Executed records the delivery date and receiver; this runs only after
                 // the task is added and read back by its id.
-                CourierTaskModel.CloseTask(courierTask, CourierTaskStatus.Executed, DataFields.DeliveryDate, DataFields.LFP, CurrentUser.UserID);
+                CourierTaskModel.CloseTask(courierTask, CourierTaskStatus.Success, DataFields.DeliveryDate, DataFields.LFP, CurrentUser.UserID);
 
                 //Обработка комента к задаче
                 if (!string.IsNullOrEmpty(this.DataFields.Comment))

@@ -60,15 +60,15 @@ namespace GalreTor.UserForms.BillForms
                 var type = Place.GetType();
                 if(type==typeof(City))
                 {
-                    return RegionsBindingScope.Cities;
+                    return RegionsBindingScope.City;
                 }
                 else if (type == typeof(Region))
                 {
-                    return RegionsBindingScope.Regions;
+                    return RegionsBindingScope.Region;
                 }
                 else
                 {
-                    return RegionsBindingScope.Countries;
+                    return RegionsBindingScope.Country;
                 }
             }
         }

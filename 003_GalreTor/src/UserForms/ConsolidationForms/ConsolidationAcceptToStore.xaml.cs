@@ -90,10 +90,10 @@ namespace GalreTor.UserForms.ConsolidationForms
             bool IsError = false;
             string ErrorMessage = string.Empty;
 
-            Status statusTransitcomplete = StatusModel.GetByArticul("transitcomplete", StatusScope.IsBillStatus);
-            Status statusReceived = StatusModel.GetByArticul("received", StatusScope.IsBillStatus);
+            Status statusTransitcomplete = StatusModel.GetByArticul("transitcomplete", StatusScope.Bill);
+            Status statusReceived = StatusModel.GetByArticul("received", StatusScope.Bill);
 
-            Status statusBillPresentClosed = StatusModel.GetByArticul("closed", StatusScope.IsConsolidationStatus);
+            Status statusBillPresentClosed = StatusModel.GetByArticul("closed", StatusScope.Consolidation);
 
             List<int> toStatusTransitComplete = new List<int>();
             List<int> toStatusReceived = new List<int>();
@@ -165,7 +165,7 @@ namespace GalreTor.UserForms.ConsolidationForms
                     // non-empty.
                     if (!string.IsNullOrEmpty(comment))
                     {
-                        CommentsManager.Add(billID, CommentsScope.BillComment, CurrentUser.UserID, comment, true, billID.ToString());
+                        CommentsManager.Add(billID, CommentsScope.Bill, CurrentUser.UserID, comment, true, billID.ToString());
                     }
                 }
 
@@ -177,7 +177,7 @@ namespace GalreTor.UserForms.ConsolidationForms
                     string comment = allComments[billID];
                     if (!string.IsNullOrEmpty(comment))
                     {
-                        CommentsManager.Add(billID, CommentsScope.BillComment, CurrentUser.UserID, comment, true, billID.ToString());
+                        CommentsManager.Add(billID, CommentsScope.Bill, CurrentUser.UserID, comment, true, billID.ToString());
                     }
                 }
                 foreach (int billID in toTraceBills.Keys)
@@ -190,7 +190,7 @@ namespace GalreTor.UserForms.ConsolidationForms
                     BillModel.SetTrace(curBill, traceID, comment, CurrentUser.UserID, true);
 
                     // A trace comment is both passed to SetTrace and stored as a bill comment.
-                    CommentsManager.Add(billID, CommentsScope.BillComment, CurrentUser.UserID, comment, true, billID.ToString());
+                    CommentsManager.Add(billID, CommentsScope.Bill, CurrentUser.UserID, comment, true, billID.ToString());
                 }
 
                 // The consolidation is closed only after all its bills are processed.

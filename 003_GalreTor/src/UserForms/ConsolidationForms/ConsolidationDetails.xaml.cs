@@ -57,7 +57,7 @@ namespace GalreTor.UserForms.ConsolidationForms
 				null, null, null, string.Empty, string.Empty, 0, string.Empty, false, true, false, null,
 				"Не указывать", null, null, null, "Не указывать", false, 0, 0, false));
 
-			foreach (Contragent contragent in ContragentModel.GetByUserId(this.CurrentUser.UserID, ContragentType.Sender, false, false))
+			foreach (Contragent contragent in ContragentModel.GetByUserId(this.CurrentUser.UserID, ContragentType.Agent, false, false))
 			{
 				avaliableSenders.Add(contragent);
 			}
@@ -70,7 +70,7 @@ namespace GalreTor.UserForms.ConsolidationForms
 			this.viewCommentsCtrl.CommentAdded += viewCommentsCtrl_CommentAdded;
 
 			//Поставить / Снять трейс
-			if (ConsolidationModel.CheckPossibleAction(this.CurrentConsolidation, ConsolidationAvaliableActions.TraceSet))
+			if (ConsolidationModel.CheckPossibleAction(this.CurrentConsolidation, ConsolidationAvaliableActions.SetTrace))
 			{
 				// Both checks run, so if both actions are allowed the unset branch runs second and
 				// its visibility settings win.
@@ -79,7 +79,7 @@ namespace GalreTor.UserForms.ConsolidationForms
 
 				this.removeTraceCtrl.Visibility = Visibility.Hidden;
 			}
-			if (ConsolidationModel.CheckPossibleAction(this.CurrentConsolidation, ConsolidationAvaliableActions.TraceUnset))
+			if (ConsolidationModel.CheckPossibleAction(this.CurrentConsolidation, ConsolidationAvaliableActions.RemoveTrace))
 			{
 				this.setTraceCtrl.Visibility = Visibility.Hidden;
 
@@ -105,9 +105,9 @@ namespace GalreTor.UserForms.ConsolidationForms
 
 			// Button states are recalculated after every reload, so each state change re-enables
 			// or disables the actions.
-			this.buttonDoEdit.IsEnabled = ConsolidationModel.CheckPossibleAction(this.CurrentConsolidation, ConsolidationAvaliableActions.EditConsolidation);
+			this.buttonDoEdit.IsEnabled = ConsolidationModel.CheckPossibleAction(this.CurrentConsolidation, ConsolidationAvaliableActions.Edit);
 			this.buttonDoAcceptToStore.IsEnabled = ConsolidationModel.CheckPossibleAction(this.CurrentConsolidation, ConsolidationAvaliableActions.AcceptToStore);
-			this.buttonDoSetRoute.IsEnabled = ConsolidationModel.CheckPossibleAction(this.CurrentConsolidation, ConsolidationAvaliableActions.SetRoute);
+			this.buttonDoSetRoute.IsEnabled = ConsolidationModel.CheckPossibleAction(this.CurrentConsolidation, ConsolidationAvaliableActions.SelectRoute);
 			this.buttonDoSetTransit.IsEnabled = ConsolidationModel.CheckPossibleAction(this.CurrentConsolidation, ConsolidationAvaliableActions.SetTransit);
 
 		}
@@ -331,18 +331,18 @@ namespace GalreTor.UserForms.ConsolidationForms
 				Documents documentOutFile = DocumentsModel.CreateDocument(
 				data,
 				DocumentTemplatesScope.Consolidation,
-				DocumentTemplatesArticul.ConsolidationTtn
+				DocumentTemplatesArticul.ConsolidationTTN
 				);
 
 				bool isPoolDocumentsToPrinter = ParentWindow.PoolDocumentsToPrinter;
 
 				if (isPoolDocumentsToPrinter)
 				{
-					Utils.Utils.PrintDocument(DocumentTemplatesArticul.ConsolidationTtn, documentOutFile, copies);
+					Utils.Utils.PrintDocument(DocumentTemplatesArticul.ConsolidationTTN, documentOutFile, copies);
 				}
 				else
 				{
-					Utils.Utils.SaveDocument(DocumentTemplatesArticul.ConsolidationTtn, documentOutFile);
+					Utils.Utils.SaveDocument(DocumentTemplatesArticul.ConsolidationTTN, documentOutFile);
 				}
 			}
 			catch (Exception ex)
@@ -402,18 +402,18 @@ namespace GalreTor.UserForms.ConsolidationForms
 				Documents documentOutFile = DocumentsModel.CreateDocument(
 				data,
 				DocumentTemplatesScope.Consolidation,
-				DocumentTemplatesArticul.ConsolidationRegistryForWebCargo
+				DocumentTemplatesArticul.ConsolidationVnukovoCargo
 				);
 
 				bool isPoolDocumentsToPrinter = ParentWindow.PoolDocumentsToPrinter;
 
 				if (isPoolDocumentsToPrinter)
 				{
-					Utils.Utils.PrintDocument(DocumentTemplatesArticul.ConsolidationRegistryForWebCargo, documentOutFile, copies);
+					Utils.Utils.PrintDocument(DocumentTemplatesArticul.ConsolidationVnukovoCargo, documentOutFile, copies);
 				}
 				else
 				{
-					Utils.Utils.SaveDocument(DocumentTemplatesArticul.ConsolidationRegistryForWebCargo, documentOutFile);
+					Utils.Utils.SaveDocument(DocumentTemplatesArticul.ConsolidationVnukovoCargo, documentOutFile);
 				}
 			}
 			catch (Exception ex)

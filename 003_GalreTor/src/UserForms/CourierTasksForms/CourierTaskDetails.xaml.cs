@@ -65,8 +65,8 @@ namespace GalreTor.UserForms.CourierTasksForms
             this.Title += " № " + CurrentCourierTask.ID;                 
             
             courierTaskDetailsShortCtrl.Init(CurrentCourierTask);            
-            viewHistoryCtrl.Init(HistoryScope.CourierTasks, CurrentCourierTask);
-            viewCommentsCtrl.Init(CommentsScope.CourierTasks, CurrentCourierTask, CurrentUser);
+            viewHistoryCtrl.Init(HistoryScope.CourierTask, CurrentCourierTask);
+            viewCommentsCtrl.Init(CommentsScope.CourierTask, CurrentCourierTask, CurrentUser);
             // Each comment added in the comments control is logged to the operations journal.
             viewCommentsCtrl.CommentAdded += new EventHandler(viewCommentsCtrl_CommentAdded);
         }

@@ -67,7 +67,7 @@ namespace GalreTor.UserForms.CourierTasksForms
                 Bill bObj = BillModel.GetByIDPub(IDPub);
                 if (bObj != null)
                 {
-                    bool AccessControl = CurrentUser.IsUserInRole(RoleArticul.ADMIN);
+                    bool AccessControl = CurrentUser.IsUserInRole(RoleArticul.Administrator);
 
                     if (!AccessControl)
                     {    
@@ -95,7 +95,7 @@ namespace GalreTor.UserForms.CourierTasksForms
                         bool IsAllow = AllowStatus.Contains(bObj.StatusArticul) &&
                             (bObj.StatusArticul != "delivery" ||
                                 bObj.LastExecuteStatusEnum == null
-                                || bObj.LastExecuteStatusEnum == CourierTaskStatus.Sucess);
+                                || bObj.LastExecuteStatusEnum == CourierTaskStatus.Success);
 
 
 

@@ -103,7 +103,7 @@ namespace GalreTor.UserForms.CourierTasksForms
                         {
                             // Role and agent only decide who may act; the request status is
                             // checked separately, so an allowed user can still be refused here.
-                            if (RequestModel.CheckPossibleAction(rObj, RequestAvaliableActions.CreateCourierTaskFence, CurrentUser.UserID))
+                            if (RequestModel.CheckPossibleAction(rObj, RequestAvaliableActions.SetCourierTask, CurrentUser.UserID))
                             {
                                 createCourierTaskFenceCtrl.Init(rObj, CurrentUser, null);
                             }

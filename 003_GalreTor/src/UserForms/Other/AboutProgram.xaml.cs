@@ -12,9 +12,7 @@ namespace GalreTor.UserForms.Other
         {
             InitializeComponent();
 
-            // The relative file name is resolved against the current working directory, not the
-            // assembly location, so a different working directory can make this lookup fail.
-            System.Diagnostics.FileVersionInfo fileInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo("GalreTor.exe");
+            System.Diagnostics.FileVersionInfo fileInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo(typeof(App).Assembly.Location);
             this.labelVersion.Content = fileInfo.FileVersion;
         }
     }

@@ -79,7 +79,7 @@ namespace GalreTor.UserForms.RequestForms
             #region Init Services
             // A null contragent loads the services available before any client is chosen. The one
             // marked IsGeneral becomes the default. If none is marked, nothing is preselected.
-            List<Service> serviceList = ServiceModel.GetAllByContragentID(null);
+            List<Service> serviceList = ServiceModel.GetAllByContragentID(null, false);
             Service defautlService = serviceList.Find(p => p.IsGeneral == true);
 
             this.comboBoxBillService.ItemsSource = serviceList;
@@ -90,10 +90,10 @@ namespace GalreTor.UserForms.RequestForms
             #endregion
 
             #region Init PayType
-            List<PayType> payTypeList = PayTypeManager.GetAll();
+            List<PayType> payTypeList = PayTypeManager.GetAll(false);
             // The placeholder uses ID -1 so it can never match a real pay type. It stays selected
             // until the user picks one.
-            PayType defaultPayType = new PayType(-1, "Выберите способ оплаты");
+            PayType defaultPayType = new PayType(-1, "Выберите способ оплаты", null, false, null);
             payTypeList.Insert(0, defaultPayType);
 
             this.comboBoxBillPayType.ItemsSource = payTypeList;
@@ -101,8 +101,8 @@ namespace GalreTor.UserForms.RequestForms
             #endregion
 
             #region Init CargoType
-            List<CargoType> cargoTypeList = CargoTypeManager.GetAll();
-            CargoType defaultCargoType = new CargoType(-1, "Выберите вид груза");
+            List<CargoType> cargoTypeList = CargoTypeManager.GetAll(false);
+            CargoType defaultCargoType = new CargoType(-1, "Выберите вид груза", false, 0, null, false);
             cargoTypeList.Insert(0, defaultCargoType);
 
             this.comboBoxBillCargoType.ItemsSource = cargoTypeList;
@@ -120,7 +120,7 @@ namespace GalreTor.UserForms.RequestForms
             #endregion
 
             #region Init agent contragent
-            this.contragentSelectCtrl_Request.Init(ContragentSelectScope.Agent);
+            this.contragentSelectCtrl_Request.Init(ContragentSelectScope.Agent, null);
             #endregion
         }
         #endregion
@@ -143,7 +143,7 @@ namespace GalreTor.UserForms.RequestForms
             #region Set Service
             // Replacing ItemsSource drops the current service. The default is reselected only if
             // this client's list has an IsGeneral entry.
-            List<Service> serviceList = ServiceModel.GetAllByContragentID(clientID);
+            List<Service> serviceList = ServiceModel.GetAllByContragentID(clientID, false);
 
             Service defautlService = serviceList.Find(p => p.IsGeneral == true);
 
@@ -223,7 +223,7 @@ namespace GalreTor.UserForms.RequestForms
             // agent. With zero or several agents the choice is left to the user.
             if (this.contragentSelectCtrl_Request.SelectedObj == null)
             {
-                List<Contragent> agents = ContragentModel.GetAgentByPlaceID(psea.ID, psea.Scope);
+                List<Contragent> agents = ContragentModel.GetAgentByPlaceID(psea.ID, psea.Scope, false);
                 if (agents.Count == 1)
                 {
                     this.contragentSelectCtrl_Request.Init(this.contragentSelectCtrl_Request.Scope, agents[0]);

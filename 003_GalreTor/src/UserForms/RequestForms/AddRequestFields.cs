@@ -141,14 +141,14 @@ namespace GalreTor.UserForms.RequestForms
                     // Exact type comparison is used, so any Place that is neither Country nor
                     // Region, including subclasses of them, maps to CitiesOnly.
                     if(p.GetType() == typeof(Country))
-                        return RegionsBindingScope.CountriesOnly;
+                        return RegionsBindingScope.Country;
                     else if(p.GetType() == typeof(Region))
-                        return RegionsBindingScope.RegionsOnly;
+                        return RegionsBindingScope.Region;
                     else
-                        return RegionsBindingScope.CitiesOnly;
+                        return RegionsBindingScope.City;
                 }
                 else
-                    return RegionsBindingScope.CountriesOnly;
+                    return RegionsBindingScope.Country;
             }
         }
 
@@ -457,14 +457,14 @@ namespace GalreTor.UserForms.RequestForms
                 if (p != null)
                 {
                     if (p.GetType() == typeof(Country))
-                        return RegionsBindingScope.CountriesOnly;
+                        return RegionsBindingScope.Country;
                     else if (p.GetType() == typeof(Region))
-                        return RegionsBindingScope.RegionsOnly;
+                        return RegionsBindingScope.Region;
                     else
-                        return RegionsBindingScope.CitiesOnly;
+                        return RegionsBindingScope.City;
                 }
                 else
-                    return RegionsBindingScope.CountriesOnly;
+                    return RegionsBindingScope.Country;
             }
         }
 

@@ -68,12 +68,12 @@ namespace GalreTor.UserForms.RequestForms
 
             requestDetailsShortCtrl.Init(CurrentRequest);
             dataGridBills.ItemsSource = GetDataGridBillsBindCollection();
-            viewHistoryCtrl.Init(HistoryScope.RequestsItemCard, CurrentRequest);
-            viewCommentsCtrl.Init(CommentsScope.RequestsCard, CurrentRequest, CurrentUser);
+            viewHistoryCtrl.Init(HistoryScope.Request, CurrentRequest);
+            viewCommentsCtrl.Init(CommentsScope.Request, CurrentRequest, CurrentUser);
             if (RequestModel.CheckPossibleAction(CurrentRequest, RequestAvaliableActions.SetTrace, CurrentUser.UserID))
             {
                 setTraceCtrl.Visibility = System.Windows.Visibility.Visible;
-                setTraceCtrl.Init(TraceScope.RequestsCard, CurrentRequest, CurrentUser);
+                setTraceCtrl.Init(TraceScope.Request, CurrentRequest, CurrentUser);
                 removeTraceCtrl.Visibility = System.Windows.Visibility.Hidden;
             }
 
@@ -81,14 +81,14 @@ namespace GalreTor.UserForms.RequestForms
             {
                 setTraceCtrl.Visibility = System.Windows.Visibility.Hidden;
                 removeTraceCtrl.Visibility = System.Windows.Visibility.Visible;
-                removeTraceCtrl.Init(TraceScope.RequestsCard, CurrentRequest, CurrentUser);
+                removeTraceCtrl.Init(TraceScope.Request, CurrentRequest, CurrentUser);
             }
 
             setTraceCtrl.TraceSetted += new EventHandler(setTraceCtrl_TraceSetted);
             removeTraceCtrl.TraceRemoved += new EventHandler(removeTraceCtrl_TraceRemoved);
-            ButtonDoEdit.IsEnabled = RequestModel.CheckPossibleAction(CurrentRequest, RequestAvaliableActions.CardEdit, CurrentUser.UserID);
+            ButtonDoEdit.IsEnabled = RequestModel.CheckPossibleAction(CurrentRequest, RequestAvaliableActions.Edit, CurrentUser.UserID);
 
-            if (RequestModel.CheckPossibleAction(CurrentRequest, RequestAvaliableActions.CreateCourierTask, CurrentUser.UserID))
+            if (RequestModel.CheckPossibleAction(CurrentRequest, RequestAvaliableActions.SetCourierTask, CurrentUser.UserID))
             {
                 courierTasksDetailsShortCtrl.Visibility = Visibility.Hidden;
                 createCourierTaskFenceCtrl.Visibility = Visibility.Visible;
@@ -99,7 +99,7 @@ namespace GalreTor.UserForms.RequestForms
             {
                 courierTasksDetailsShortCtrl.Visibility = Visibility.Visible;
                 createCourierTaskFenceCtrl.Visibility = Visibility.Collapsed;
-                courierTasksDetailsShortCtrl.Init(CurrentRequest, CourierTaskObjectScope.RequestsCard);
+                courierTasksDetailsShortCtrl.Init(CurrentRequest, CourierTaskObjectScope.Request);
             }
 
             viewCommentsCtrl.CommentAdded += new EventHandler(viewCommentsCtrl_CommentAdded);

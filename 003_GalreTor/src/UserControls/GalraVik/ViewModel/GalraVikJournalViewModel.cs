@@ -320,9 +320,9 @@ namespace GalreTor.UserControls.GalraVik.ViewModel
                     break;
             }
 
-            GalraVik.Data.ApiRequest request = new GalraVik.Data.ApiRequest(login, password, commandName, parameters, AllowCaching);
+            global::GalraVik.Data.ApiRequest request = new global::GalraVik.Data.ApiRequest(login, password, commandName, parameters, AllowCaching);
 
-            GalraVik.Model.ApiModel model = new GalraVik.Model.ApiModel();
+            global::GalraVik.Model.ApiModel model = new global::GalraVik.Model.ApiModel();
             // Only the serialized text is kept; DoRequest sends RequestString as it stands,
             // including any manual edits made after this call.
             RequestString = model.GetRequestString(request);

@@ -98,7 +98,7 @@ namespace GalreTor.UserControls.ReportControls.ViewModels
 
             // Runs on a worker thread, so it must rely only on the args dictionary and not on view
             // model properties.
-            var document = DocumentsModel.CreateDocument(args, DocumentTemplatesScope.returns, DocumentTemplatesArticul.templateReportReturns);
+            var document = DocumentsModel.CreateDocument(args, DocumentTemplatesScope.Report, DocumentTemplatesArticul.ReportActiveBills);
             e.Result = document;
         }
 
@@ -365,26 +365,26 @@ namespace GalreTor.UserControls.ReportControls.ViewModels
                 ErrorMessage = "Отчет формируется в фоновом режиме.";
                 string placeStr = String.Empty;
                 int placeId = 0;
-                RegionsBindingScope scope = RegionsBindingScope.RegionsBindingInCountry;
+                RegionsBindingScope scope = RegionsBindingScope.Country;
                 // The narrowest filled level wins: city over region over country. With only a
                 // country picked, the scope is country and placeId is the country's ID.
                 if (SelectedCity != null && SelectedCity.ID != 0)
                 {
                     placeStr = SelectedCity.ToString() + " (город)";
                     placeId = SelectedCity.ID;
-                    scope = RegionsBindingScope.RegionsBindingInCity;
+                    scope = RegionsBindingScope.City;
                 }
                 else if (SelectedRegion != null && SelectedRegion.ID != 0)
                 {
                     placeStr = SelectedRegion.ToString() + " (регион)";
                     placeId = SelectedRegion.ID;
-                    scope = RegionsBindingScope.RegionsBindingInRegion;
+                    scope = RegionsBindingScope.Region;
                 }
                 else if(SelectedCountry != null && SelectedCountry.ID != 0)
                 {
                     placeStr = SelectedCountry.ToString() + " (страна)";
                     placeId = SelectedCountry.ID;
-                    scope = RegionsBindingScope.RegionsBindingInCountry;
+                    scope = RegionsBindingScope.Country;
                 }
 
                 // Every bill status except fence, deliverycomplete and closewithtrace counts as

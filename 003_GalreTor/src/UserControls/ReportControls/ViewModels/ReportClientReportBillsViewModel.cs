@@ -329,7 +329,7 @@ namespace GalreTor.UserControls.ReportControls.ViewModels
             
             // Runs on the worker thread, so it must not touch bound properties; it only gets the
             // argument dictionary built beforehand.
-            Documents result = DocumentsModel.CreateDocument(o, DocumentTemplatesScope.Report, DocumentTemplatesArticul.ClientBills);
+            Documents result = DocumentsModel.CreateDocument(o, DocumentTemplatesScope.Report, DocumentTemplatesArticul.ClientReportBills);
             
             e.Result = result;
         }

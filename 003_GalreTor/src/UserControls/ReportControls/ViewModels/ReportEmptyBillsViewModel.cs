@@ -189,7 +189,7 @@ namespace GalreTor.UserControls.ReportControls.ViewModels
 
             // Worker thread: builds the document from the prepared arguments only, touching no
             // bound properties.
-            Documents result = DocumentsModel.CreateDocument(o, DocumentTemplatesScope.Report, DocumentTemplatesArticul.EmptyBills);
+            Documents result = DocumentsModel.CreateDocument(o, DocumentTemplatesScope.Report, DocumentTemplatesArticul.ReportEmptyBills);
 
             e.Result = result;
         }

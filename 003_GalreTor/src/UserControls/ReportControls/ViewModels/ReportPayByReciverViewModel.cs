@@ -154,7 +154,7 @@ namespace GalreTor.UserControls.ReportControls.ViewModels
             var parms = (Dictionary<string, object>)e.Argument;
             // This runs on a worker thread, so it touches only the passed dictionary and no bound
             // properties.
-            var result = DocumentsModel.CreateDocument(parms, DocumentTemplatesScope.Reports, DocumentTemplatesArticul.PayByRecReportTemplate);
+            var result = DocumentsModel.CreateDocument(parms, DocumentTemplatesScope.Report, DocumentTemplatesArticul.ReportPayByReciver);
 
             e.Result = result;
         }

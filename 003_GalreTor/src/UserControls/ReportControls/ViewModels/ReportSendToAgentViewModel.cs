@@ -243,7 +243,7 @@ namespace GalreTor.UserControls.ReportControls.ViewModels
             var worker = sender as System.ComponentModel.BackgroundWorker;
 
             var parms = (Dictionary<string, object>)e.Argument;
-            var result = DocumentsModel.CreateDocument(parms, DocumentTemplatesScope.Reports, DocumentTemplatesArticul.ToAgentTemplate);
+            var result = DocumentsModel.CreateDocument(parms, DocumentTemplatesScope.Report, DocumentTemplatesArticul.ReportSendToAgent);
 
             e.Result = result;
         }

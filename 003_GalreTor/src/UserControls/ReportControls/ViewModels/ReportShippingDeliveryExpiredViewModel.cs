@@ -160,7 +160,7 @@ namespace GalreTor.UserControls.ReportControls.ViewModels
 
             var parms = (Dictionary<string, object>)e.Argument;
             // This report takes its template from the Common scope, not from Reports.
-            var result = DocumentsModel.CreateDocument(parms, DocumentTemplatesScope.Common, DocumentTemplatesArticul.DeliveryExpiredReportTemplate);
+            var result = DocumentsModel.CreateDocument(parms, DocumentTemplatesScope.Bill, DocumentTemplatesArticul.BillShippingDeliveryExpired);
 
             e.Result = result;
         }

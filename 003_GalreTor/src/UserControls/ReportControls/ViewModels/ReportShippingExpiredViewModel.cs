@@ -111,7 +111,7 @@ namespace GalreTor.UserControls.ReportControls.ViewModels
             reportData = (Dictionary<string, object>)e.Argument;
 
             //Запускаем формирование документа
-            DaltaNia.Data.Documents doc = DaltaNia.Model.DocumentsModel.CreateDocument(reportData, DaltaNia.Data.DocumentTemplatesScope.Report, DaltaNia.Data.DocumentTemplatesArticul.ExpiredShipping);
+            DaltaNia.Data.Documents doc = DaltaNia.Model.DocumentsModel.CreateDocument(reportData, DaltaNia.Data.DocumentTemplatesScope.Bill, DaltaNia.Data.DocumentTemplatesArticul.BillShippingExpired);
 
             //Отдаем результат
             e.Result = doc;

@@ -567,7 +567,7 @@ namespace GalreTor.UserControls.RequestControls.ViewModels
         protected void LoadClients()
         {
 
-            var contragents = ContragentModel.GetByContragentType(ContragentType.CLIENT).OrderBy<Contragent, string>(p => p.Name);
+            var contragents = ContragentModel.GetByContragentType(ContragentType.Client).OrderBy<Contragent, string>(p => p.Name);
             Clients = new ObservableCollection<Contragent>(contragents);
 
         }
@@ -575,7 +575,7 @@ namespace GalreTor.UserControls.RequestControls.ViewModels
         protected void LoadPayTypes()
         {
 
-            PayTypes = new ObservableCollection<PayType>(PayTypeManager.GetAll());
+            PayTypes = new ObservableCollection<PayType>(PayTypeManager.GetAll(false));
 
         }
 
@@ -597,9 +597,9 @@ namespace GalreTor.UserControls.RequestControls.ViewModels
 
             // The country id is kept as a text constant and converted here. Convert.ToInt32 throws
             // if it is not a whole number.
-            Int32 countryId = Convert.ToInt32(ConstantsModel.GetByArticul(ConstantsArticul.COUNTRY_ID_SETTING_VALUE).Value);
+            Int32 countryId = Convert.ToInt32(ConstantsModel.GetByArticul(ConstantsArticul.DefaultCountryID).Value);
 
-            RegionsTo = new ObservableCollection<Region>(RegionManager.GetByCountryId(countryId));
+            RegionsTo = new ObservableCollection<Region>(RegionManager.GetByCountryId(countryId, false));
 
         }
 
@@ -613,7 +613,7 @@ namespace GalreTor.UserControls.RequestControls.ViewModels
             if (ToRegion != null)
             {
 
-                CitiesTo = new ObservableCollection<City>(CityManager.GetByRegionId(ToRegion.ID));
+                CitiesTo = new ObservableCollection<City>(CityManager.GetByRegionId(ToRegion.ID, false));
 
             }
             else
@@ -995,13 +995,13 @@ namespace GalreTor.UserControls.RequestControls.ViewModels
 
             // The country setting and the full region, city and cargo type lists are fetched once.
             // They are then shared by every row instead of being queried per row.
-            int countryId = Convert.ToInt32(ConstantsModel.GetByArticul(ConstantsArticul.COUNTRY_ID_SETTING_VALUE).Value);
+            int countryId = Convert.ToInt32(ConstantsModel.GetByArticul(ConstantsArticul.DefaultCountryID).Value);
 
             var namedCities = new List<MassRequestToSingleRecieverData>();
 
-            var regiosNamed = RegionManager.GetByCountryId(countryId);
-            var citiesNamed = CityManager.GetByCountryId(countryId);
-            var cargoTypes = CargoTypeManager.GetAll();
+            var regiosNamed = RegionManager.GetByCountryId(countryId, false);
+            var citiesNamed = CityManager.GetByCountryId(countryId, false);
+            var cargoTypes = CargoTypeManager.GetAll(false);
 
             foreach (List<string> rowValues in exRead.CellsInterval[0].Values)
             {
@@ -1202,23 +1202,23 @@ namespace GalreTor.UserControls.RequestControls.ViewModels
                     
                     //Создадим новую заявку в базе
                     Int32 requestID = DaltaNia.Model.RequestModel.Add(
-                        cStatus_ContragentID: Client.ID,
-                        cStatus_PlaceID: massReq.placeFromID.Value,
-                        cStatus_Scope: massReq.placeFromScope.Value, 
-                        cStatus_TypeID: 0, //Статус 'Ожидает обработки'
-                        cStatus_CompanyID: Client.CompanyID, //Компания
-                        cStatus_Adress: massReq.RequestAddress, // Адрес получателя
-                        cStatus_CompanyName: massReq.RequestCompanyName, //Имя получателя
-                        cStatus_Phone: massReq.RequestPhone, //Номер телефона получателя
-                        cStatus_EMail: String.Empty, //Адрес email получателя
-                        cStatus_Description: massReq.RequestDescription, //Описание заявки
-                        cStatus_RequestLoadingDateTime: massReq.RequestLoadingDateTime, //Время вывоза заявки
-                        cStatus_IsOuther: false, //Документ является сторонним
-                        cStatus_Sender: massReq.RequestSenderName, 
-                        cStatus_BillID: null,
-                        cStatus_BillWinguid: null, 
-                        cStatus_RequestWinguid: null, 
-                        cStatus_Summ: null
+                        clientID: Client.ID,
+                        placeFromID: massReq.placeFromID.Value,
+                        placeFromScope: massReq.placeFromScope.Value, 
+                        userID: 0, //Пользователь не указан
+                        companyID: Client.CompanyID, //Компания
+                        contactAddress: massReq.RequestAddress, // Адрес получателя
+                        contactName: massReq.RequestCompanyName, //Имя получателя
+                        contactPhone: massReq.RequestPhone, //Номер телефона получателя
+                        contactEMail: String.Empty, //Адрес email получателя
+                        description: massReq.RequestDescription, //Описание заявки
+                        loadingDateTime: massReq.RequestLoadingDateTime, //Время вывоза заявки
+                        isHighPriority: false, //Обычный приоритет
+                        senderName: massReq.RequestSenderName, 
+                        agentId: null,
+                        moscowStreetSSFID: null, 
+                        moscowHouseSSFID: null, 
+                        approximateWeight: null
                     );
 
                     #region Автоматическое создание накладной из заявки
@@ -1226,7 +1226,7 @@ namespace GalreTor.UserControls.RequestControls.ViewModels
                     //Создаем накладную
 
                     Int32 billsToRegionScopeId = 0;
-                    RegionsBindingScope billsToRegionScope = RegionsBindingScope.OtherGlobal;
+                    RegionsBindingScope billsToRegionScope = RegionsBindingScope.Country;
 
                     // A city gives the most precise tariff destination, with the region as
                     // fallback. City is never validated, so the region scope is used whenever no

@@ -16,7 +16,7 @@ namespace GalreTor.UserControls.RequestControls.ViewModels
         {
             // The template is fetched as soon as the event args are created, so every raise
             // carries the CSV template for mass requests to a single receiver.
-            Template = DocumentTemplatesModel.GetByArticul(DocumentTemplatesArticul.CsvRequestMassToSingleReceiver);
+            Template = DocumentTemplatesModel.GetByArticul(DocumentTemplatesArticul.MassRequestToSingleReceiver);
         }
     }
 
