@@ -34,11 +34,20 @@ namespace GalreTor.UserForms.RequestForms
             CurrentUser = currentUser;
 
             requestDetailsShortCtrl.Init(CurrentRequest);
+            contragentSelectCtrl.Init(UserControls.Custom.ContragentSelectScope.Agent, null);
         }
 
         private void DoSetAgent_Click(object sender, RoutedEventArgs e)
         {
-
+            // Without a chosen agent the selector shows its required-field error and nothing is saved.
+            contragentSelectCtrl.ForceValidate();
+            Contragent agent = contragentSelectCtrl.SelectedObj;
+            if (agent != null)
+            {
+                RequestModel.SetAgent(CurrentRequest.ID, agent.ID, CurrentUser.UserID);
+                ExecuteMessage = "Заявке № " + CurrentRequest.ID + " назначен агент " + agent.Name;
+                DialogResult = true;
+            }
         }
     }
 }
