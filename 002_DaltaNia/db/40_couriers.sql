@@ -1,5 +1,6 @@
 -- Couriers, their class tree and the places they serve (CourierManager, CourierTreeManager, CourierInPlaceManager).
 -- A courier is deleted by CourierUpd with a DeleteDate; ShowDel = 1 shows deleted couriers too.
+-- A place is served when it lies inside a courier's place: PlaceWithin() (30_requests.sql).
 
 CREATE TABLE CourierTree (
   ID INT AUTO_INCREMENT PRIMARY KEY,
@@ -31,24 +32,6 @@ CREATE TABLE CourierInPlace (
 );
 
 DELIMITER //
-
--- 1 when place (PlaceID, PlaceScope) is the area (AreaID, AreaScope) or lies inside it
--- (a city in a region or country, a region in a country).
-CREATE FUNCTION CourierPlaceWithin(PlaceID INT, PlaceScope VARCHAR(20), AreaID INT, AreaScope VARCHAR(20))
-RETURNS BOOLEAN READS SQL DATA
-BEGIN
-  IF UPPER(PlaceScope) = UPPER(AreaScope) THEN RETURN PlaceID = AreaID; END IF;
-  IF UPPER(AreaScope) = 'REGION' AND UPPER(PlaceScope) = 'CITY' THEN
-    RETURN EXISTS (SELECT 1 FROM City c WHERE c.ID = PlaceID AND c.RegionID = AreaID);
-  END IF;
-  IF UPPER(AreaScope) = 'COUNTRY' AND UPPER(PlaceScope) = 'REGION' THEN
-    RETURN EXISTS (SELECT 1 FROM Region r WHERE r.ID = PlaceID AND r.CountryID = AreaID);
-  END IF;
-  IF UPPER(AreaScope) = 'COUNTRY' AND UPPER(PlaceScope) = 'CITY' THEN
-    RETURN EXISTS (SELECT 1 FROM City c JOIN Region r ON r.ID = c.RegionID WHERE c.ID = PlaceID AND r.CountryID = AreaID);
-  END IF;
-  RETURN FALSE;
-END //
 
 CREATE PROCEDURE CourierAdd(IN CourierTreeID INT, IN LastName VARCHAR(255), IN FirstName VARCHAR(255),
   IN Patronymic VARCHAR(255), IN Description TEXT)
@@ -84,7 +67,7 @@ BEGIN
   SELECT c.* FROM Courier c
   WHERE (ShowDel OR c.DeleteDate IS NULL)
     AND EXISTS (SELECT 1 FROM CourierInPlace p WHERE p.CourierID = c.ID
-                AND CourierPlaceWithin(p.PlaceID, p.PlaceScope, UserInPlaceID, UserInPlaceScope))
+                AND PlaceWithin(p.PlaceID, p.PlaceScope, UserInPlaceID, UserInPlaceScope))
   ORDER BY c.LastName, c.FirstName, c.Patronymic;
 END //
 
@@ -94,7 +77,7 @@ BEGIN
   SELECT c.* FROM Courier c
   WHERE (ShowDel OR c.DeleteDate IS NULL)
     AND EXISTS (SELECT 1 FROM CourierInPlace p WHERE p.CourierID = c.ID
-                AND CourierPlaceWithin(p.PlaceID, p.PlaceScope, PlaceID, PlaceScope))
+                AND PlaceWithin(p.PlaceID, p.PlaceScope, PlaceID, PlaceScope))
   ORDER BY c.LastName, c.FirstName, c.Patronymic;
 END //
 
@@ -200,7 +183,7 @@ CREATE PROCEDURE CourierInPlaceDelAllNestedObjects(IN CourierID INT, IN Scope VA
 BEGIN
   DELETE p FROM CourierInPlace p
   WHERE p.CourierID = CourierID AND UPPER(p.PlaceScope) <> UPPER(Scope)
-    AND CourierPlaceWithin(p.PlaceID, p.PlaceScope, ObjectID, Scope);
+    AND PlaceWithin(p.PlaceID, p.PlaceScope, ObjectID, Scope);
 END //
 
 CREATE PROCEDURE CourierInPlaceSelect(IN ID INT, IN CourierID INT, IN PlaceID INT, IN PlaceScope VARCHAR(20))

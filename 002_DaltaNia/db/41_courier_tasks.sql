@@ -74,7 +74,7 @@ BEGIN
     AND (ObjectID IS NULL OR (t.ObjectID = ObjectID AND t.ObjectScope = ObjectScope))
     AND (CourierID IS NULL OR t.CourierID = CourierID)
     AND (ManagerID IS NULL OR t.ManagerID = ManagerID)
-    AND (PlaceID IS NULL OR CourierPlaceWithin(t.PlaceID, t.PlaceScope, PlaceID, PlaceScope))
+    AND (PlaceID IS NULL OR PlaceWithin(t.PlaceID, t.PlaceScope, PlaceID, PlaceScope))
     AND (IsDelivery IS NULL OR t.IsDelivery = IsDelivery)
     AND (Status IS NULL OR t.Status = Status)
     AND (DateFrom IS NULL OR t.ExecutionDate >= DateFrom)
@@ -185,7 +185,7 @@ BEGIN
     LEFT JOIN Courier c ON c.ID = t.CourierID
     LEFT JOIN Bill b ON t.ObjectScope = 'Bill' AND b.ID = t.ObjectID
     LEFT JOIN Request r ON r.ID = IF(t.ObjectScope = 'Bill', b.RequestID, t.ObjectID)
-    WHERE CourierPlaceWithin(t.PlaceID, t.PlaceScope, PlaceID, PlaceScope)
+    WHERE PlaceWithin(t.PlaceID, t.PlaceScope, PlaceID, PlaceScope)
       AND t.ExecutionDate >= DateFrom AND t.ExecutionDate <= DateTo
       AND (UserAgentsIDsStr IS NULL OR FIND_IN_SET(r.AgentID, REPLACE(UserAgentsIDsStr, ';', ',')) > 0)
       AND ((t.IsDelivery AND ShowTaskIsDelivery) OR (NOT t.IsDelivery AND ShowTaskIsFence))

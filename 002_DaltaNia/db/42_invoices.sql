@@ -43,27 +43,21 @@ BEGIN
   ORDER BY i.CreateDate, i.ID;
 END //
 
--- Bill lines of an invoice with the bill's and its request's columns the invoice print reads.
+-- Bill lines of an invoice with the bill's (BillView, part 3) and its request's columns the invoice print reads.
 CREATE PROCEDURE BillInInvoiceSelect(IN ID INT, IN BillID INT, IN InvoiceID INT)
 BEGIN
-  SELECT bi.ID, bi.BillID, bi.InvoiceID, bi.ServiceID, bi.ExServiceArticul, sv.Name AS ServiceName,
-    b.IDPub AS BillIDPub, b.Description, b.ProjectName, b.AcceptToStoreDate, b.SpecialInstructions, b.DeclaredValue,
-    b.Width, b.Length, b.Height, b.InitialPrice, b.DiscountPrice AS TotalPrice, b.NumberOfSeats, b.Weight,
-    b.PlaceFromID, b.PlaceFromScope, PlaceName(b.PlaceFromID, b.PlaceFromScope) AS FromName,
-    PlaceFullName(b.PlaceFromID, b.PlaceFromScope) AS FullFromName,
-    b.PlaceToID, b.PlaceToScope, PlaceName(b.PlaceToID, b.PlaceToScope) AS ToName,
-    PlaceFullName(b.PlaceToID, b.PlaceToScope) AS FullToName,
-    r.IsHighPriority, ct.Name AS CargoTypeName, pt.Name AS PayTypeName, b.PayTypeID, pt.Articul AS PayTypeArticul,
-    r.LoadingDateTime AS LoadingDate, r.ContactAddress AS FromAddress, b.ContactAddress AS ToAddress,
-    r.ContactName AS SenderContactName, b.ContactName AS ReciverContactName, r.SenderName, b.ContactCompany,
-    par.Name AS SenderParName,
+  SELECT bi.ID, bi.BillID, bi.InvoiceID, bi.ServiceID, bi.ExServiceArticul, IFNULL(sv.Name, v.ServiceName) AS ServiceName,
+    v.IDPub AS BillIDPub, v.Description, v.ProjectName, v.AcceptToStoreDate, v.SpecialInstructions, v.DeclaredValue,
+    v.Width, v.Length, v.Height, v.InitialPrice, v.DiscountPrice AS TotalPrice, v.NumberOfSeats, v.Weight,
+    v.PlaceFromID, v.PlaceFromScope, v.FromName, v.FullFromName, v.PlaceToID, v.PlaceToScope, v.ToName, v.FullToName,
+    v.IsHighPriority, v.CargoTypeName, v.PayTypeName, v.PayTypeID, v.PayTypeArticul, v.LoadingDateTime AS LoadingDate,
+    r.ContactAddress AS FromAddress, v.ContactAddress AS ToAddress, r.ContactName AS SenderContactName,
+    v.ContactName AS ReciverContactName, v.SenderName, v.ContactCompany, par.Name AS SenderParName,
     (SELECT e.Price FROM BillExService e WHERE e.BillID = bi.BillID AND e.ExServiceArticul = bi.ExServiceArticul LIMIT 1) AS ExServicePrice
   FROM BillInInvoice bi
-  JOIN Bill b ON b.ID = bi.BillID
-  JOIN Request r ON r.ID = b.RequestID
-  LEFT JOIN Service sv ON sv.ID = IFNULL(bi.ServiceID, b.ServiceID)
-  LEFT JOIN CargoType ct ON ct.ID = b.CargoTypeID
-  LEFT JOIN PayType pt ON pt.ID = b.PayTypeID
+  JOIN BillView v ON v.ID = bi.BillID
+  JOIN Request r ON r.ID = v.RequestID
+  LEFT JOIN Service sv ON sv.ID = bi.ServiceID
   LEFT JOIN Contragent cl ON cl.ID = r.ClientID
   LEFT JOIN Contragent par ON par.ID = cl.ParID
   WHERE (ID IS NULL OR bi.ID = ID) AND (BillID IS NULL OR bi.BillID = BillID) AND (InvoiceID IS NULL OR bi.InvoiceID = InvoiceID)
