@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using DaltaNia.Data;
 using DaltaNia.Manager;
+using DaltaNia.Model;
 using Xunit;
 
 namespace DaltaNia.Tests
@@ -84,6 +85,23 @@ namespace DaltaNia.Tests
             Assert.Equal("Удален комментарий №" + c.ID, deleted.Message);
             Assert.Equal(9, deleted.AuthorID);
             Assert.False(deleted.ShowToClient);
+        }
+
+        [Fact]
+        public void RequestHistoryAndCommentsAlsoListItsBillsEntries()
+        {
+            int regionId;
+            int city = RequestTests.NewCity(out regionId);
+            int requestId = RequestTests.NewRequest(city, RequestTests.UniqueId());
+            int billId = BillModel.Add(BillModel.ComputeNewBillIDPub(requestId), requestId, city, RegionsBindingScope.City, 1, null, null, null, null, null,
+                1, null, null, null, null, null, null, null, null, null, null, null, BillModel.GetStartBillStatus(false).ID,
+                null, null, null, null, null, null);
+            string mark = PlacesTests.Unique("накладная");
+            HistoryManager.Add(billId, HistoryScope.Bill, mark, 7, "B", true);
+            CommentsManager.Add(billId, CommentsScope.Bill, 7, mark, false, "B");
+
+            Assert.Contains(HistoryManager.GetByRequestID(requestId), h => h.Message == mark && h.Scope == HistoryScope.Bill);
+            Assert.Contains(CommentsManager.GetByRequestID(requestId), c => c.Comment == mark && c.Scope == CommentsScope.Bill);
         }
     }
 }

@@ -162,6 +162,21 @@ namespace DaltaNia.Tests
         }
 
         [Fact]
+        public void ATraceInUseCountsItsObjectsAndCannotBeDeleted()
+        {
+            int regionId;
+            int requestId = RequestTests.NewRequest(RequestTests.NewCity(out regionId), RequestTests.UniqueId());
+            string name = PlacesTests.Unique("Трэйс");
+            TraceModel.Add(TraceScope.Request, name, "", true, 1);
+            Trace t = TraceModel.GetByScope(TraceScope.Request, true).Single(x => x.Name == name);
+            Assert.True(t.CanDelete);
+
+            RequestModel.SetTrace(requestId, t.ID, "потерян", 1);
+            Assert.Equal(1, TraceModel.GetByID(t.ID).CountTracedObjects);
+            Assert.False(TraceModel.GetAll(true).Single(x => x.ID == t.ID).CanDelete);
+        }
+
+        [Fact]
         public void EachTraceScopeListsAShippedTrace()
         {
             foreach (TraceScope scope in Enum.GetValues(typeof(TraceScope)))
