@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Linq;
+using DaltaNia.Manager;
+using DaltaNia.Model;
+using GalraVik.Data;
+using GalraVik.Model;
+using MySqlConnector;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace GalraVik.Tests
+{
+    /// <summary>The API's commands and refusals through ApiModel.Eval, against MariaDB.</summary>
+    public class ApiTests
+    {
+        internal const string Password = "secret";
+
+        internal static string Unique(string prefix)
+        {
+            return prefix + Guid.NewGuid().ToString("N").Substring(0, 10);
+        }
+
+        /// <summary>A new user with its membership rows and its Users row; returns the login as it is sent.</summary>
+        internal static string NewUser(out int userId, bool approved = true, bool lockedOut = false)
+        {
+            string login = Unique("api");
+            userId = new Random().Next(1000000, int.MaxValue);
+            using (var conn = new MySqlConnection(ConfigurationManager.ConnectionStrings["aspnetdbEntitiesApi"].ConnectionString))
+            using (var cmd = new MySqlCommand("INSERT INTO aspnet_Users (ApplicationId, UserId, UserName, LoweredUserName) VALUES (@App, @Id, @Login, @Login);" +
+                "INSERT INTO aspnet_Membership (ApplicationId, UserId, Password, IsApproved, IsLockedOut) VALUES (@App, @Id, @Password, @Approved, @Locked)", conn))
+            {
+                cmd.Parameters.AddWithValue("@App", Guid.Empty);
+                cmd.Parameters.AddWithValue("@Id", Guid.NewGuid());
+                cmd.Parameters.AddWithValue("@Login", login);
+                cmd.Parameters.AddWithValue("@Password", Password);
+                cmd.Parameters.AddWithValue("@Approved", approved);
+                cmd.Parameters.AddWithValue("@Locked", lockedOut);
+                conn.Open();
+                cmd.ExecuteNonQuery();
+            }
+            UsersModel.AddOrUpdate(userId, login.ToUpper(), login, 1);
+            return login;
+        }
+
+        internal static string NewUser()
+        {
+            int userId;
+            return NewUser(out userId);
+        }
+
+        internal static JObject Eval(string login, string command, Dictionary<string, object> parameters = null, bool allowCaching = false, string password = Password)
+        {
+            return JObject.Parse(new ApiModel().Eval(new ApiRequest(login, password, command, parameters, allowCaching)));
+        }
+
+        /// <summary>A country, a region and a city whose names all hold the returned token.</summary>
+        internal static string NewPlaces()
+        {
+            string token = Unique("Место");
+            CountryManager.Add("Страна" + token, 1, true, 1);
+            int countryId = CountryManager.GetByName("Страна" + token, false).ID;
+            int regionId = RegionManager.Add(countryId, "Область" + token, 1, 1);
+            CityManager.Add(regionId, "Город" + token, 1, false, 1);
+            return token;
+        }
+
+        private static List<string> Names(JObject resp, string list)
+        {
+            return resp["ResponseData"][list] == null ? new List<string>() : resp["ResponseData"][list].Select(p => (string)p["Name"]).ToList();
+        }
+
+        [Fact]
+        public void PlaceGetAllAndPlaceSearch()
+        {
+            string login = NewUser();
+            string token = NewPlaces();
+
+            JObject all = Eval(login, "PLACEGETALL");
+            Assert.Equal(0, (int)all["ErrorCode"]);
+            Assert.Contains("Страна" + token, Names(all, "Countries"));
+            Assert.Contains("Область" + token, Names(all, "Regions"));
+            Assert.Contains("Город" + token, Names(all, "Cities"));
+
+            JObject found = Eval(login, "placesearch", new Dictionary<string, object> { { "SearchString", token } });
+            Assert.Equal(new[] { "Страна" + token }, Names(found, "Countries"));
+            Assert.Equal(new[] { "Область" + token }, Names(found, "Regions"));
+            Assert.Equal(new[] { "Город" + token }, Names(found, "Cities"));
+        }
+
+        [Fact]
+        public void RequestWithoutLoginPasswordOrCommandOrWithBadCredentialsIsRefused()
+        {
+            string login = NewUser();
+            Assert.Equal("InvalidRequestFormat", (string)Eval(null, "PLACEGETALL")["ErrorName"]);
+            Assert.Equal("InvalidRequestFormat", (string)Eval(login, "PLACEGETALL", password: "")["ErrorName"]);
+            Assert.Equal(1, (int)Eval(login, null)["ErrorCode"]);
+
+            int userId;
+            Assert.Equal(4, (int)Eval(login, "PLACEGETALL", password: "wrong")["ErrorCode"]);
+            Assert.Equal("AuthorizationError", (string)Eval(NewUser(out userId, approved: false), "PLACEGETALL")["ErrorName"]);
+            Assert.Equal("AuthorizationError", (string)Eval(NewUser(out userId, lockedOut: true), "PLACEGETALL")["ErrorName"]);
+            Assert.Equal("AuthorizationError", (string)Eval(Unique("nobody"), "PLACEGETALL")["ErrorName"]);
+        }
+
+        [Fact]
+        public void UnknownCommandAndMissingParameterAreRefused()
+        {
+            string login = NewUser();
+            Assert.Equal("CommandNotFound", (string)Eval(login, "NOSUCHCOMMAND")["ErrorName"]);
+
+            JObject resp = Eval(login, "PLACESEARCH", new Dictionary<string, object>());
+            Assert.Equal(3, (int)resp["ErrorCode"]);
+            Assert.Equal("SEARCHSTRING", (string)resp["ErrorDescription"]);
+        }
+
+        [Fact]
+        public void AllowCachingAnswersTheSecondRequestFromTheCache()
+        {
+            string login = NewUser();
+            string token = NewPlaces();
+            var parameters = new Dictionary<string, object> { { "SEARCHSTRING", token } };
+
+            JObject first = Eval(login, "PLACESEARCH", parameters, true);
+            Assert.False((bool)first["IsCachedData"]);
+
+            // A city added meanwhile is not in the cached answer.
+            CityManager.Add(RegionManager.Search(token, false)[0].ID, "Новый" + token, 2, false, 1);
+            JObject second = Eval(login, "PLACESEARCH", parameters, true);
+            Assert.True((bool)second["IsCachedData"]);
+            Assert.Equal(new[] { "Город" + token }, Names(second, "Cities"));
+
+            Assert.Equal(2, Names(Eval(login, "PLACESEARCH", parameters), "Cities").Count);
+        }
+    }
+}
