@@ -90,6 +90,19 @@ namespace GalraVik.Tests
         }
 
         [Fact]
+        public void CargoTypeGetAllAndPayTypeGetAll()
+        {
+            string login = NewUser();
+            string cargoType = Unique("Груз");
+            string payType = Unique("Оплата");
+            CargoTypeManager.Add(cargoType, true, 1, false, 1);
+            PayTypeManager.Add(payType, Unique("A"), false, 1);
+
+            Assert.Contains(cargoType, Names(Eval(login, "CARGOTYPEGETALL"), "CargoTypes"));
+            Assert.Contains(payType, Names(Eval(login, "PAYTYPEGETALL"), "PayTypes"));
+        }
+
+        [Fact]
         public void RequestWithoutLoginPasswordOrCommandOrWithBadCredentialsIsRefused()
         {
             string login = NewUser();
