@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
+using DaltaNia.Data;
 using DaltaNia.Manager;
 using DaltaNia.Model;
 using GalraVik.Data;
@@ -87,6 +88,85 @@ namespace GalraVik.Tests
             Assert.Equal(new[] { "Страна" + token }, Names(found, "Countries"));
             Assert.Equal(new[] { "Область" + token }, Names(found, "Regions"));
             Assert.Equal(new[] { "Город" + token }, Names(found, "Cities"));
+        }
+
+        private static int NewContragent(bool isClient, bool isCarrier = false)
+        {
+            return ContragentModel.Add(false, null, null, "", Unique("Контрагент"), "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", 1,
+                isClient, false, isCarrier, null, "", null, null, null, true, false, 1);
+        }
+
+        private static List<int> Ids(JObject resp, string list)
+        {
+            return resp["ResponseData"][list].Select(p => (int)p["ID"]).ToList();
+        }
+
+        [Fact]
+        public void ContragentGetAllAndProjectsOfTheUsersOwnContragents()
+        {
+            int userId;
+            string login = NewUser(out userId);
+            int mine = NewContragent(false, isCarrier: true);
+            int other = NewContragent(true);
+            ContragentModel.AddContragentToUser(userId, mine, 1);
+            string project = Unique("Проект");
+            ContragentModel.AddContragentProject(mine, project, 1);
+
+            Assert.Equal(new[] { mine }, Ids(Eval(login, "CONTRAGENTGETALL"), "Contragents"));
+            JObject projects = Eval(login, "CONTRAGENTPROJECTSGETBYCONTRAGENTID", new Dictionary<string, object> { { "ContragentID", mine } });
+            Assert.Equal(project, (string)projects["ResponseData"]["ContragentProjects"].Single()["Name"]);
+            Assert.Equal("InsufficientRights", (string)Eval(login, "CONTRAGENTPROJECTSGETBYCONTRAGENTID",
+                new Dictionary<string, object> { { "ContragentID", other } })["ErrorName"]);
+        }
+
+        [Fact]
+        public void ServiceGetAllByContragentIdListsTheClientsBoundServices()
+        {
+            int userId;
+            string login = NewUser(out userId);
+            int client = NewContragent(true);
+            ContragentModel.AddContragentToUser(userId, client, 1);
+            string bound = Unique("Услуга");
+            string notBound = Unique("Услуга");
+            ContragentServiceBindingManager.Add(client, ServiceModel.Add(bound, 1, false, 0, 0, 0, 0, 0, 0, 0, null, 1), false, 1);
+            ServiceModel.Add(notBound, 1, false, 0, 0, 0, 0, 0, 0, 0, null, 1);
+
+            List<string> names = Names(Eval(login, "SERVICEGETALLBYCONTRAGENTID", new Dictionary<string, object> { { "ContragentID", client } }), "Services");
+            Assert.Contains(bound, names);
+            Assert.DoesNotContain(notBound, names);
+        }
+
+        [Fact]
+        public void ServiceComputeTariffPricesFromTheZoneTariff()
+        {
+            int userId;
+            string login = NewUser(out userId);
+            int client = NewContragent(true);
+            ContragentModel.AddContragentToUser(userId, client, 1);
+            int service = ServiceModel.Add(Unique("Услуга"), 1, false, 0, 2, 0, 0, 0, 0, 0, null, 1);
+            ContragentServiceBindingManager.Add(client, service, false, 1);
+            int city = CityManager.Search(NewPlaces(), false).Single().ID;
+            int zone = ServiceZoneManager.Add(service, "Зона", 1);
+            ServiceZoneBindingManager.Add(zone, RegionsBindingScope.City, city, 1);
+            ServiceZoneMatrixManager.Add(service, zone, zone, zone, 1);
+            string cargoType = Unique("Груз");
+            CargoTypeManager.Add(cargoType, true, 1, false, 1);
+            int cargoTypeId = CargoTypeManager.GetByName(cargoType, false).ID;
+            ServiceTarifModel.Add(cargoTypeId, zone, 100, 10, 5, 0, 0, 0, 1);
+            ServiceDeliveryTimesModel.Add(service, cargoTypeId, city, RegionsBindingScope.City, city, RegionsBindingScope.City, 2, 4, 1);
+
+            JObject resp = Eval(login, "SERVICECOMPUTETARIFF", new Dictionary<string, object>
+            {
+                { "ClientID", client.ToString() }, { "ServiceID", service.ToString() }, { "PayTypeID", "1" }, { "CargoTypeID", cargoTypeId.ToString() },
+                { "PlaceFromID", city.ToString() }, { "PlaceFromScope", "City" }, { "PlaceToID", city.ToString() }, { "PlaceToScope", "city" },
+                { "Weight", "3" }, { "Width", "" }, { "Length", "" }, { "Height", "" }, { "DeclaredValue", "0" }, { "NumbersOfSeats", "1" },
+                { "CODSumm", "" }, { "ExServices", new JArray("Pallet") }
+            });
+            // 3 kg over threshold 0: base 100 + first kg 10 + 2 more kg at 5; the pallet costs 2 a kg.
+            Assert.Equal(120, (double)resp["ResponseData"]["InitialPrice"]);
+            Assert.Equal(6, (double)resp["ResponseData"]["ExServicePrices"]["Pallet"]);
+            Assert.Equal(2, (int)resp["ResponseData"]["DeliveryTimeMin"]);
+            Assert.Equal(4, (int)resp["ResponseData"]["DeliveryTimeMax"]);
         }
 
         [Fact]
