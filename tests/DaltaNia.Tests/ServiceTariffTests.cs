@@ -181,6 +181,24 @@ namespace DaltaNia.Tests
         }
 
         [Fact]
+        public void IntervalDiscountAppliesOnlyWhenThePriceIsWithinItsBounds()
+        {
+            var p = NewPricedService();
+            int client = ContragentTests.NewContragent(PlacesTests.Unique("Клиент"));
+            ContragentDiscountBindingManager.Add(client, p.Service, 20, false, 100, 190, p.A.City, RegionsBindingScope.City, p.B.Region, RegionsBindingScope.Region, null, 1);
+            ContragentDiscountBindingManager.Add(client, p.Service, 50, false, 191, 500, p.A.City, RegionsBindingScope.City, p.B.Region, RegionsBindingScope.Region, null, 1);
+
+            // 5 kg at threshold 0: 100 + 50 + ceil(5 - 1) * 10 = 190, inside 100..190 only: 20% off = 152.
+            double initial;
+            int min, max;
+            Dictionary<ExServiceArticul, double> extras;
+            double price = ServiceTarifModel.ComputeTarif(client, p.A.City, RegionsBindingScope.City, p.B.City, RegionsBindingScope.City, p.Service, p.Cargo, 5,
+                out initial, out min, out max, 0, null, null, null, new StringBuilder(), new List<ExServiceArticul>(), null, null, 1, out extras);
+            Assert.Equal(190, initial, 6);
+            Assert.Equal(152, price, 6);
+        }
+
+        [Fact]
         public void ComputeTarifRefusesAPlaceNoZoneCovers()
         {
             var p = NewPricedService();
