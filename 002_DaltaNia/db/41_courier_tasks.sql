@@ -55,6 +55,10 @@ INSERT INTO CourierTaskFailReason (Name, Description, IsDelivery, IsTrace) VALUE
 ('Неверный адрес забора', NULL, 0, 1),
 ('Отправитель отменил заявку', NULL, 0, 1);
 
+-- The cargo type CourierTaskModel.Add gives a return-documents bill, looked up by this name.
+INSERT INTO CargoType (Name, HaveWeight, Position)
+SELECT 'Business Pack', 1, 0 FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM CargoType c WHERE c.Name = 'Business Pack');
+
 DELIMITER //
 
 -- Task rows with the place name, the courier's names and the agent of the task's request
@@ -69,7 +73,7 @@ BEGIN
   FROM CourierTask t
   LEFT JOIN Courier c ON c.ID = t.CourierID
   LEFT JOIN Bill b ON t.ObjectScope = 'Bill' AND b.ID = t.ObjectID
-  LEFT JOIN Request r ON r.ID = IF(t.ObjectScope = 'Bill', b.RequestID, t.ObjectID)
+  LEFT JOIN Request r ON r.ID = b.RequestID OR (t.ObjectScope = 'Request' AND r.ID = t.ObjectID)
   WHERE (ID IS NULL OR t.ID = ID)
     AND (ObjectID IS NULL OR (t.ObjectID = ObjectID AND t.ObjectScope = ObjectScope))
     AND (CourierID IS NULL OR t.CourierID = CourierID)
@@ -184,7 +188,7 @@ BEGIN
     FROM CourierTask t
     LEFT JOIN Courier c ON c.ID = t.CourierID
     LEFT JOIN Bill b ON t.ObjectScope = 'Bill' AND b.ID = t.ObjectID
-    LEFT JOIN Request r ON r.ID = IF(t.ObjectScope = 'Bill', b.RequestID, t.ObjectID)
+    LEFT JOIN Request r ON r.ID = b.RequestID OR (t.ObjectScope = 'Request' AND r.ID = t.ObjectID)
     WHERE PlaceWithin(t.PlaceID, t.PlaceScope, PlaceID, PlaceScope)
       AND t.ExecutionDate >= DateFrom AND t.ExecutionDate <= DateTo
       AND (UserAgentsIDsStr IS NULL OR FIND_IN_SET(r.AgentID, REPLACE(UserAgentsIDsStr, ';', ',')) > 0)

@@ -22,10 +22,11 @@ namespace DaltaNia.Tests
                 "заявка", DateTime.Now, false, "ООО Отправитель", agentId);
         }
 
-        internal static int AddBill(int requestId, int cityId, int? serviceId = null, int? cargoTypeId = null, double? weight = 2.5)
+        internal static int AddBill(int requestId, int cityId, int? serviceId = null, int? cargoTypeId = null, double? weight = 2.5,
+            int? payTypeId = null)
         {
             return BillModel.Add(PlacesTests.Unique("Н"), requestId, cityId, RegionsBindingScope.City, 1, "ул. Получателя, 2", "Получатель",
-                "222", "r@x.ru", "груз", 1, null, weight, null, null, 1000, 900, 1, 3, cargoTypeId, null, serviceId,
+                "222", "r@x.ru", "груз", 1, null, weight, null, null, 1000, 900, 1, 3, cargoTypeId, payTypeId, serviceId,
                 BillModel.GetStartBillStatus(false).ID, "ООО Получатель", null, null, null, null, "Проект");
         }
 
@@ -81,6 +82,28 @@ namespace DaltaNia.Tests
             Assert.Equal("Иванов", task.ClientLFP);
             Assert.Equal(handedOver, task.ExecutedDate);
             Assert.Equal("deliverycomplete", BillModel.GetByID(billId).StatusArticul);
+        }
+
+        [Fact]
+        public void DeliveryWithReturnDocumentsMakesOneReturnBillWithAPickupTask()
+        {
+            var places = CourierTests.AddPlaces();
+            Courier courier = CourierTests.AddCourier();
+            int serviceId = ServiceModel.Add(PlacesTests.Unique("Услуга"), 1, true, 0, 0, 0, 0, 0, 0, 0, null, 1);
+            int billId = AddBill(AddRequest(places.Item3, AddAgent()), places.Item3, serviceId,
+                CargoTypeManager.GetByName("Business Pack", false).ID, 1, PayTypeManager.GetAll(false).First().ID);
+            Bill bill = BillModel.GetByID(billId);
+            BillExServiceModel.Add(bill, ExServiceArticul.ReturnDocuments, 1, 0);
+
+            AddTask(billId, CourierTaskObjectScope.Bill, courier.ID, true, places.Item3);
+            Bill returnBill = BillModel.GetByIDPub(bill.IDPub + "v");
+            CourierTask pickup = CourierTaskModel.GetByObjectID(returnBill.RequestID, CourierTaskObjectScope.Request).Single();
+            Assert.False(pickup.IsDelivery);
+            Assert.Equal(courier.ID, pickup.CourierID);
+
+            AddTask(billId, CourierTaskObjectScope.Bill, courier.ID, true, places.Item3);
+            Assert.Single(CourierTaskModel.GetByObjectID(returnBill.RequestID, CourierTaskObjectScope.Request));
+            Assert.Contains(HistoryManager.GetByBillID(billId), h => h.Message.StartsWith("Возвратная накладная уже была"));
         }
 
         [Fact]
