@@ -5,8 +5,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
 using Xceed.Wpf.Toolkit;
-using Xceed.Wpf.Toolkit.PropertyGrid;
-using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
 using Xceed.Wpf.Toolkit.Primitives;
 using DaltaNia.Data;
 using DaltaNia.Manager;
@@ -330,7 +328,7 @@ namespace GalreTor.UserControls.BillControls
                 dataGridAddedBills.ItemsSource = null;
 
                 // Сбрасываем выбранное значение по клиенту
-                this.clientSelectCtrl.Init(null);
+                this.clientSelectCtrl.Init(null, false);
 
                 // Обновляем журналы на основной форме
                 RefreshJournals("BillJournal");
