@@ -60,4 +60,5 @@ INSERT INTO Trace (Scope, Name, Description, IsActive) VALUES
   ('Bill', 'Прочее', NULL, 1),
   ('Consolidation', 'Прочее', NULL, 1),
   ('Invoice', 'Прочее', NULL, 1),
-  ('AgentInvoice', 'Прочее', NULL, 1);
+  ('AgentInvoice', 'Прочее', NULL, 1),
+  ('HIDDEN_TRACES', 'Прочее', NULL, 1);

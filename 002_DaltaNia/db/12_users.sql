@@ -34,7 +34,8 @@ CREATE TABLE UserInPlace (
 );
 
 -- One role for each RoleArticul, as RoleManager.GetRoleArticulString writes it.
-INSERT INTO Role (Articul) VALUES ('Agent'), ('Manager'), ('Storekeeper'), ('Finance'), ('Client'), ('Administrator');
+INSERT INTO Role (Articul) VALUES ('Agent'), ('Manager'), ('Storekeeper'), ('Finance'), ('Client'), ('Administrator'),
+  ('OfficeManager'), ('BillController'), ('BillingManager'), ('ClientManager'), ('Operator');
 
 DELIMITER //
 

@@ -88,7 +88,7 @@ namespace DaltaNia.Tests
             Assert.Equal(id, byClient.Single().ID);
             int execute = StatusModel.GetByArticul("execute", StatusScope.Request).ID;
             Assert.Empty(RequestModel.GetByClientIDAndPlaceFromAndStatuses(clientId, new List<int> { execute }, fromRegion, RegionsBindingScope.Region, from, to));
-            Assert.Equal(id, RequestModel.GetByContragentsAndStatuses(clientId + ";1", create + ";" + execute).Single().ID);
+            Assert.Equal(id, RequestModel.GetByContragentsAndStatuses(clientId + ";" + UniqueId(), create + ";" + execute).Single().ID);
         }
 
         [Fact]
