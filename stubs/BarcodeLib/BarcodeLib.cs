@@ -37,9 +37,18 @@ namespace BarcodeLib
         public void SaveImage(Stream stream, SaveTypes fileType)
         {
             using (Image image = Draw())
+            using (MemoryStream ms = new MemoryStream())
             {
                 ImageFormat format = fileType == SaveTypes.PNG ? ImageFormat.Png : fileType == SaveTypes.BMP ? ImageFormat.Bmp : ImageFormat.Jpeg;
-                image.Save(stream, format);
+                image.Save(ms, format);
+                byte[] data = ms.ToArray();
+                // libgdiplus writes the JFIF header without a density (units 0), which reads back as
+                // 0 dpi; GDI+ writes 96 dpi, and callers size the picture from it.
+                if (format == ImageFormat.Jpeg && data.Length > 17 && data[6] == 'J' && data[13] == 0)
+                {
+                    data[13] = 1; data[14] = 0; data[15] = 96; data[16] = 0; data[17] = 96;
+                }
+                stream.Write(data, 0, data.Length);
             }
         }
 

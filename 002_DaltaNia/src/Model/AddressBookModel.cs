@@ -98,9 +98,9 @@ namespace DaltaNia.Model {
                             contactName,
                             contactAddress,
                             contactEMail,
+                            contactPhone,
                             contactFax,
                             addressee,
-                            contactPhone,
                             addressBookScope);
                     }
                 } catch (Exception error) {

@@ -15,6 +15,14 @@ namespace DaltaNia.Model
 	public partial class DocumentsModel
 	{
 		/// <summary>
+		/// The CSV reports write code page 1251, which .NET offers only through this provider.
+		/// </summary>
+		static DocumentsModel()
+		{
+			System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+		}
+
+		/// <summary>
 		/// Picks the builder from the scope and articul pair and returns its document. Any pair not
 		/// listed below returns null, so callers must handle a null result. documentData is
 		/// converted with "as", so data of the wrong type reaches the builder as null instead of
