@@ -1,12 +1,15 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using DaltaNia.Data;
 using DaltaNia.Manager;
 using DaltaNia.Model;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using Xunit;
+using DW = DocumentFormat.OpenXml.Drawing.Spreadsheet;
 
 namespace DaltaNia.Tests
 {
@@ -34,6 +37,262 @@ namespace DaltaNia.Tests
             Documents doc = DocumentsModel.CreateDocument(data, scope, articul);
             Assert.Equal(DocumentTemplatesFileType.Excel, doc.FileType);
             return Cells(doc.FileData);
+        }
+
+        /// <summary>Width in EMU of each picture placed on the first sheet.</summary>
+        private static List<long> Pictures(byte[] xlsx)
+        {
+            using (SpreadsheetDocument doc = SpreadsheetDocument.Open(new MemoryStream(xlsx), false))
+            {
+                DrawingsPart drawings = doc.WorkbookPart.WorksheetParts.First().DrawingsPart;
+                return drawings.WorksheetDrawing.Elements<DW.AbsoluteAnchor>().Select(a => a.Extent.Cx.Value).ToList();
+            }
+        }
+
+        private static string Csv(object data, DocumentTemplatesScope scope, DocumentTemplatesArticul articul)
+        {
+            Documents doc = DocumentsModel.CreateDocument(data, scope, articul);
+            Assert.Equal(DocumentTemplatesFileType.CSV, doc.FileType);
+            return Encoding.GetEncoding(1251).GetString(doc.FileData);
+        }
+
+        /// <summary>A bill of a new request of a new agent, in a new city (one seat, 2.5 kg, 1000 / 900), numbered as the client numbers it.</summary>
+        private static Bill NewBill(out int cityId, out int agentId)
+        {
+            cityId = CourierTests.AddPlaces().Item3;
+            agentId = CourierTaskTests.AddAgent();
+            int requestId = CourierTaskTests.AddRequest(cityId, agentId);
+            return BillModel.GetByID(BillModel.Add(BillModel.ComputeNewBillIDPub(requestId), requestId, cityId, RegionsBindingScope.City, 1, "ул. Получателя, 2",
+                "Получатель", "222", "r@x.ru", "груз", 1, null, 2.5, null, null, 1000, 900, 1, 3, null, null, null, BillModel.GetStartBillStatus(false).ID,
+                "ООО Получатель", null, null, null, null, "Проект"));
+        }
+
+        private static Bill NewBill()
+        {
+            int cityId, agentId;
+            return NewBill(out cityId, out agentId);
+        }
+
+        [Fact]
+        public void BillAndBillDoubleCarryTheNumberAndItsBarcodePicture()
+        {
+            Bill b = NewBill();
+
+            Documents bill = DocumentsModel.CreateDocument(b, DocumentTemplatesScope.Bill, DocumentTemplatesArticul.Bill);
+            Assert.Equal(b.IDPub, Cells(bill.FileData)["B2"]);
+            Assert.Equal("ООО Отправитель", Cells(bill.FileData)["B12"]);
+            // 190 px at 96 dpi, 9525 EMU a pixel
+            Assert.Equal(new List<long> { 1809750 }, Pictures(bill.FileData));
+
+            Documents copies = DocumentsModel.CreateDocument(b, DocumentTemplatesScope.Bill, DocumentTemplatesArticul.BillDouble);
+            Assert.Equal(b.IDPub, Cells(copies.FileData)["B30"]);
+            Assert.Equal("2.5", Cells(copies.FileData)["D44"]);
+            Assert.Equal(2, Pictures(copies.FileData).Count);
+        }
+
+        [Fact]
+        public void LabelsGiveOneBlockPerSeatForOneBillOrAList()
+        {
+            Bill b = BillTests.NewBill(false, 2);
+
+            Dictionary<string, string> one = Create(b, DocumentTemplatesScope.Bill, DocumentTemplatesArticul.BillLabel);
+            Assert.Equal(b.IDPub, one["A20"]);
+            Assert.Equal("2", one["A22"]);
+            Assert.False(one.ContainsKey("A39"));
+
+            Bill other = NewBill();
+            Dictionary<string, string> mass = Create(new List<Bill> { other, b }, DocumentTemplatesScope.Bill, DocumentTemplatesArticul.BillLabel);
+            Assert.Equal(other.IDPub, mass["A1"]);
+            Assert.Equal(b.IDPub, mass["A39"]);
+            Assert.False(mass.ContainsKey("A58"));
+        }
+
+        [Fact]
+        public void BillAddFromFileWritesOneRowPerBillWithTheChosenPlaceAndServices()
+        {
+            int cityId, agentId;
+            Bill b = NewBill(out cityId, out agentId);
+            Request r = RequestModel.GetById(b.RequestID);
+            Dictionary<string, object> data = new Dictionary<string, object> { { "Request", r }, { "BillNumber", 2 }, { "ServiceID", null },
+                { "ServiceName", null }, { "ToID", cityId }, { "ToScope", RegionsBindingScope.City }, { "ExServices", new List<ExServiceArticul> { ExServiceArticul.Pallet } },
+                { "NumberOfSeats", 3 }, { "CODSumm", null }, { "PayTypeID", null }, { "PayTypeName", null }, { "CargoTypeID", null }, { "CargoTypeName", null },
+                { "IsCache", null }, { "IsCacheName", null } };
+
+            Dictionary<string, string> cells = Create(data, DocumentTemplatesScope.Bill, DocumentTemplatesArticul.BillAddFromFile);
+            Assert.Equal(r.ID.ToString("D6"), cells["B2"]);
+            Assert.Equal(CityManager.GetById(cityId, false).Name, cells["E15"]);
+            Assert.Equal("3", cells["K15"]);
+            Assert.Equal("Да", cells["U14"]);
+            Assert.False(cells.ContainsKey("A16"));
+        }
+
+        [Fact]
+        public void ShippingExpiredReportsListTheOverdueDaysAndTheDeliveryOneAlsoAsCsv()
+        {
+            Bill b = NewBill();
+            Dictionary<string, object> data = new Dictionary<string, object> { { "bills", new List<Bill> { b } },
+                { "expireddays", new Dictionary<int, double> { { b.ID, 2.6 } } }, { "useCSV", false } };
+
+            Dictionary<string, string> cells = Create(data, DocumentTemplatesScope.Bill, DocumentTemplatesArticul.BillShippingExpired);
+            Assert.Equal(b.IDPub, cells["B5"]);
+            Assert.Equal("3", cells["I5"]);
+            Assert.Equal(b.IDPub, Create(data, DocumentTemplatesScope.Bill, DocumentTemplatesArticul.BillShippingDeliveryExpired)["B5"]);
+
+            data["useCSV"] = true;
+            Assert.Contains("1;" + b.IDPub + ";", Csv(data, DocumentTemplatesScope.Bill, DocumentTemplatesArticul.BillShippingDeliveryExpired));
+        }
+
+        [Fact]
+        public void ConsolidationDocumentsCarryItsNumberBillsAndAgent()
+        {
+            int cityId, agentId;
+            Bill b = NewBill(out cityId, out agentId);
+            int id = ConsolidationModel.Add("П-1", cityId, RegionsBindingScope.City, cityId, RegionsBindingScope.City, 12.6, 3, 1, "Опись", agentId,
+                null, null, null, null, null, new List<Bill> { b }, 1, 10, 20, 30);
+            Dictionary<string, object> data = new Dictionary<string, object> { { "Consolidation", ConsolidationModel.GetByID(id) }, { "SenderName", "Склад" } };
+
+            Documents manifest = DocumentsModel.CreateDocument(data, DocumentTemplatesScope.Consolidation, DocumentTemplatesArticul.ConsolidationManifest);
+            Dictionary<string, string> cells = Cells(manifest.FileData);
+            Assert.Equal(id.ToString(), cells["B2"]);
+            Assert.Equal(b.IDPub, cells["C10"]);
+            Assert.Equal("2.5", cells["F11"]);
+            Assert.Single(Pictures(manifest.FileData));
+
+            Assert.Equal("13", Create(data, DocumentTemplatesScope.Consolidation, DocumentTemplatesArticul.ConsolidationTTN)["B10"]);
+            string agent = ContragentModel.GetById(agentId, true).Name;
+            Assert.Equal(agent, Create(data, DocumentTemplatesScope.Consolidation, DocumentTemplatesArticul.ConsolidationLabel)["B4"]);
+            Assert.StartsWith(agent, Create(data, DocumentTemplatesScope.Consolidation, DocumentTemplatesArticul.ConsolidationVnukovoCargo)["B2"]);
+        }
+
+        [Fact]
+        public void RoutingSheetsHaveTwoRowsPerTaskAndTheTotalsBelow()
+        {
+            int cityId, agentId;
+            Bill b = NewBill(out cityId, out agentId);
+            Courier courier = CourierTests.AddCourier();
+            List<CourierTask> tasks = new List<CourierTask>();
+            foreach (double weight in new[] { 1.5, 2.25 })
+            {
+                tasks.Add(CourierTaskModel.GetByID(CourierTaskModel.Add(b.ID, CourierTaskObjectScope.Bill, 1, courier.ID, true, CourierTaskStatus.Active,
+                    "ул. Задачи, 3", DateTime.Today.AddDays(1), cityId, RegionsBindingScope.City, false, "Контакт", "", "", "", "Компания", null, 1, weight, b.IDPub, 1)));
+            }
+            Dictionary<string, object> data = new Dictionary<string, object> { { "Tasks", tasks }, { "Author", "Диспетчер" }, { "Basis", "План" }, { "Office", "Склад" } };
+
+            Dictionary<string, string> delivery = Create(data, DocumentTemplatesScope.CourierTask, DocumentTemplatesArticul.CourierTaskRoutingSheetDelivery);
+            Assert.Equal(courier.LFP, delivery["B2"]);
+            Assert.Equal(b.IDPub, delivery["B8"]);
+            Assert.Equal("2", delivery["B10"]);
+            Assert.Equal("3.75", delivery["D10"]);
+            Assert.Equal("3.75", Create(data, DocumentTemplatesScope.CourierTask, DocumentTemplatesArticul.CourierTaskRoutingSheetFence)["D10"]);
+        }
+
+        [Fact]
+        public void ReportsListTheBillsAsSheetOrCsv()
+        {
+            Bill b = NewBill();
+            Dictionary<string, object> data = new Dictionary<string, object> { { "period", "январь" }, { "contragentName", "Клиент" }, { "agentName", "Агент" },
+                { "placeStr", "Тула" }, { "bills", new List<Bill> { b } }, { "usecsv", false } };
+
+            Dictionary<string, string> client = Create(data, DocumentTemplatesScope.Report, DocumentTemplatesArticul.ClientReportBills);
+            Assert.Equal("январь", client["B2"]);
+            Assert.Equal(b.IDPub, client["C6"]);
+            Dictionary<string, string> pay = Create(data, DocumentTemplatesScope.Report, DocumentTemplatesArticul.ReportPayByReciver);
+            Assert.Equal(b.IDPub, pay["B5"]);
+            Assert.Equal("900.00", pay["T6"]);
+            Assert.Equal(b.IDPub, Create(data, DocumentTemplatesScope.Report, DocumentTemplatesArticul.ReportSendToAgent)["C6"]);
+            Assert.Equal(b.RequestID.ToString(), Create(data, DocumentTemplatesScope.Report, DocumentTemplatesArticul.ReportEmptyBills)["C5"]);
+            Assert.Equal(b.IDPub, Create(data, DocumentTemplatesScope.Report, DocumentTemplatesArticul.ReportActiveBills)["A6"]);
+
+            data["usecsv"] = true;
+            foreach (DocumentTemplatesArticul articul in new[] { DocumentTemplatesArticul.ClientReportBills, DocumentTemplatesArticul.ReportPayByReciver,
+                DocumentTemplatesArticul.ReportSendToAgent, DocumentTemplatesArticul.ReportEmptyBills, DocumentTemplatesArticul.ReportActiveBills })
+            {
+                Assert.Contains(b.IDPub, Csv(data, DocumentTemplatesScope.Report, articul));
+            }
+        }
+
+        [Fact]
+        public void InvoiceHasASectionPerServiceWithItsBills()
+        {
+            int cityId, agentId;
+            Bill b = NewBill(out cityId, out agentId);
+            int serviceId = ServiceModel.Add(PlacesTests.Unique("Услуга"), 1, true, 0, 0, 0, 0, 0, 0, 0, null, 1);
+            int id = InvoiceModel.Add(CourierTaskTests.AddAgent(), agentId);
+            InvoiceModel.AddBillInInvoice(id, b.ID, b.IDPub, serviceId, null, agentId);
+
+            Dictionary<string, string> cells = Create(InvoiceModel.GetByID(id), DocumentTemplatesScope.Invoice, DocumentTemplatesArticul.Invoice);
+            Assert.StartsWith(id.ToString("D6") + " от ", cells["B2"]);
+            Assert.StartsWith("Услуга: ", cells["A7"]);
+            Assert.Equal(b.IDPub, cells["B8"]);
+            Assert.Equal("Услуга: Сбор за объявленную стоимость", cells["A9"]);
+            Assert.Equal("900.00", cells["X8"]);
+            Assert.Equal("900", cells["X10"]);
+        }
+
+        [Fact]
+        public void AgentInvoiceListsRequestsThenBillsWithTheTotal()
+        {
+            int cityId, agentId;
+            Bill b = NewBill(out cityId, out agentId);
+            int id = AgentInvoiceModel.AgentInvoiceAdd(StatusModel.GetByArticul("create", StatusScope.AgentInvoice).ID, agentId, 1);
+            AgentInvoiceModel.RequestInAgentInvoiceAdd(id, b.RequestID, 1);
+            AgentInvoiceModel.BillInAgentInvoiceAdd(id, b.ID, 1);
+            AgentInvoiceModel.BillInAgentInvoiceUpd(AgentInvoiceModel.BillInAgentInvoiceGetByBillID(b.ID).Single().ID, 300, 1);
+
+            Dictionary<string, string> cells = Create(AgentInvoiceModel.AgentInvoiceGetByID(id), DocumentTemplatesScope.AgentInvoice, DocumentTemplatesArticul.AgentInvoice);
+            Assert.Equal("Заявки", cells["A6"]);
+            Assert.Equal(b.RequestID.ToString(), cells["B7"]);
+            Assert.Equal("Накладные", cells["A8"]);
+            Assert.Equal(b.ID.ToString(), cells["B9"]);
+            Assert.Equal("300", cells["H10"]);
+        }
+
+        [Fact]
+        public void AddressBookTemplateFilledByTheClientImportsItsValidRows()
+        {
+            int contragentId = CourierTaskTests.AddAgent();
+            int cityId = CourierTests.AddPlaces().Item3;
+            Documents doc = DocumentsModel.CreateDocument(new Dictionary<string, object> { { "ContragentID", contragentId }, { "ContragentName", "Клиент" } },
+                DocumentTemplatesScope.Other, DocumentTemplatesArticul.AddressBookAddFromFile);
+            Assert.Equal(contragentId.ToString(), Cells(doc.FileData)["B5"]);
+
+            byte[] file = AddRows(doc.FileData, 8,
+                new[] { "Получатель", "Иванов", "ул. Мира, 1", "111", "222", "ivanov@mail.ru", "Город", cityId.ToString(), "Филиал" },
+                new[] { "Кто-то", "Петров", "ул. Мира, 2", "", "", "", "Город", cityId.ToString(), "" });
+            string verified = AddressBookModel.ImportFromFile(file, true);
+            Assert.Contains("Строка 8. Строка не содержит ошибок", verified);
+            Assert.Contains("Строка 9. Поле Привязка заполнено не корректно", verified);
+            Assert.Empty(AddressBookModel.GetBySenderID(contragentId));
+
+            AddressBookModel.ImportFromFile(file, false);
+            AddressBook entry = AddressBookModel.GetBySenderID(contragentId).Single();
+            Assert.Equal("Иванов", entry.ContactName);
+            Assert.Equal("111", entry.ContactPhone);
+            Assert.Equal("Филиал", entry.Addressee);
+            Assert.Equal(AddressBookScope.Reciver, entry.Scope);
+            Assert.Equal(cityId, entry.PlaceToID);
+        }
+
+        /// <summary>The workbook with text rows added to its first sheet from row firstRow on, as a user fills it.</summary>
+        private static byte[] AddRows(byte[] xlsx, int firstRow, params string[][] rows)
+        {
+            MemoryStream mem = new MemoryStream();
+            mem.Write(xlsx, 0, xlsx.Length);
+            using (SpreadsheetDocument doc = SpreadsheetDocument.Open(mem, true))
+            {
+                SheetData sheetData = doc.WorkbookPart.WorksheetParts.First().Worksheet.GetFirstChild<SheetData>();
+                for (int i = 0; i < rows.Length; i++)
+                {
+                    Row row = new Row { RowIndex = (uint)(firstRow + i) };
+                    for (int c = 0; c < rows[i].Length; c++)
+                    {
+                        row.Append(new Cell { CellReference = (char)('A' + c) + (firstRow + i).ToString(), DataType = CellValues.InlineString,
+                            InlineString = new InlineString(new Text(rows[i][c])) });
+                    }
+                    sheetData.Append(row);
+                }
+            }
+            return mem.ToArray();
         }
 
         [Fact]
