@@ -186,29 +186,59 @@ namespace DaltaNia.Tests
             Assert.Equal("3.75", Create(data, DocumentTemplatesScope.CourierTask, DocumentTemplatesArticul.CourierTaskRoutingSheetFence)["D10"]);
         }
 
+        /// <summary>What the report view models pass: period, names, the bills and the CSV switch.</summary>
+        private static Dictionary<string, object> ReportData(Bill b, bool csv)
+        {
+            return new Dictionary<string, object> { { "period", "январь" }, { "contragentName", "Клиент" }, { "agentName", "Агент" },
+                { "placeStr", "Тула" }, { "bills", new List<Bill> { b } }, { "usecsv", csv } };
+        }
+
         [Fact]
-        public void ReportsListTheBillsAsSheetOrCsv()
+        public void ClientReportBillsListsTheBillsAsSheetOrCsv()
         {
             Bill b = NewBill();
-            Dictionary<string, object> data = new Dictionary<string, object> { { "period", "январь" }, { "contragentName", "Клиент" }, { "agentName", "Агент" },
-                { "placeStr", "Тула" }, { "bills", new List<Bill> { b } }, { "usecsv", false } };
+            Dictionary<string, string> cells = Create(ReportData(b, false), DocumentTemplatesScope.Report, DocumentTemplatesArticul.ClientReportBills);
+            Assert.Equal("январь", cells["B2"]);
+            Assert.Equal(b.IDPub, cells["C6"]);
+            Assert.Contains(b.IDPub, Csv(ReportData(b, true), DocumentTemplatesScope.Report, DocumentTemplatesArticul.ClientReportBills));
+        }
 
-            Dictionary<string, string> client = Create(data, DocumentTemplatesScope.Report, DocumentTemplatesArticul.ClientReportBills);
-            Assert.Equal("январь", client["B2"]);
-            Assert.Equal(b.IDPub, client["C6"]);
-            Dictionary<string, string> pay = Create(data, DocumentTemplatesScope.Report, DocumentTemplatesArticul.ReportPayByReciver);
-            Assert.Equal(b.IDPub, pay["B5"]);
-            Assert.Equal("900.00", pay["T6"]);
-            Assert.Equal(b.IDPub, Create(data, DocumentTemplatesScope.Report, DocumentTemplatesArticul.ReportSendToAgent)["C6"]);
-            Assert.Equal(b.RequestID.ToString(), Create(data, DocumentTemplatesScope.Report, DocumentTemplatesArticul.ReportEmptyBills)["C5"]);
-            Assert.Equal(b.IDPub, Create(data, DocumentTemplatesScope.Report, DocumentTemplatesArticul.ReportActiveBills)["A6"]);
+        [Fact]
+        public void ReportPayByReciverTotalsTheDiscountPricesAsSheetOrCsv()
+        {
+            Bill b = NewBill();
+            Dictionary<string, string> cells = Create(ReportData(b, false), DocumentTemplatesScope.Report, DocumentTemplatesArticul.ReportPayByReciver);
+            Assert.Equal(b.IDPub, cells["B5"]);
+            Assert.Equal("900.00", cells["T6"]);
+            Assert.Contains("№ " + b.IDPub + ";", Csv(ReportData(b, true), DocumentTemplatesScope.Report, DocumentTemplatesArticul.ReportPayByReciver));
+        }
 
-            data["usecsv"] = true;
-            foreach (DocumentTemplatesArticul articul in new[] { DocumentTemplatesArticul.ClientReportBills, DocumentTemplatesArticul.ReportPayByReciver,
-                DocumentTemplatesArticul.ReportSendToAgent, DocumentTemplatesArticul.ReportEmptyBills, DocumentTemplatesArticul.ReportActiveBills })
-            {
-                Assert.Contains(b.IDPub, Csv(data, DocumentTemplatesScope.Report, articul));
-            }
+        [Fact]
+        public void ReportSendToAgentListsTheBillsAsSheetOrCsv()
+        {
+            Bill b = NewBill();
+            Dictionary<string, string> cells = Create(ReportData(b, false), DocumentTemplatesScope.Report, DocumentTemplatesArticul.ReportSendToAgent);
+            Assert.Equal("Агент", cells["B3"]);
+            Assert.Equal(b.IDPub, cells["C6"]);
+            Assert.Contains("№ " + b.IDPub + ";", Csv(ReportData(b, true), DocumentTemplatesScope.Report, DocumentTemplatesArticul.ReportSendToAgent));
+        }
+
+        [Fact]
+        public void ReportEmptyBillsListsTheBillsAsSheetOrCsv()
+        {
+            Bill b = NewBill();
+            Assert.Equal(b.RequestID.ToString(), Create(ReportData(b, false), DocumentTemplatesScope.Report, DocumentTemplatesArticul.ReportEmptyBills)["C5"]);
+            Assert.Contains("1;" + b.IDPub + ";" + b.RequestID + ";", Csv(ReportData(b, true), DocumentTemplatesScope.Report, DocumentTemplatesArticul.ReportEmptyBills));
+        }
+
+        [Fact]
+        public void ReportActiveBillsListsTheBillsAsSheetOrCsv()
+        {
+            Bill b = NewBill();
+            Dictionary<string, string> cells = Create(ReportData(b, false), DocumentTemplatesScope.Report, DocumentTemplatesArticul.ReportActiveBills);
+            Assert.Equal("Тула", cells["B3"]);
+            Assert.Equal(b.IDPub, cells["A6"]);
+            Assert.Contains(b.IDPub + ";", Csv(ReportData(b, true), DocumentTemplatesScope.Report, DocumentTemplatesArticul.ReportActiveBills));
         }
 
         [Fact]
