@@ -74,6 +74,28 @@ namespace DaltaNia.Tests
         }
 
         [Fact]
+        public void BillJournalByPlaceStatusesAndSearchIsPaged()
+        {
+            int regionId;
+            int cityId = RequestTests.NewCity(out regionId);
+            int requestId = RequestTests.NewRequest(cityId, RequestTests.UniqueId());
+            int fence = BillTests.NewBill(requestId, cityId, RegionsBindingScope.City, 5, false);
+            int received = BillTests.NewBill(requestId, cityId, RegionsBindingScope.City, 5, true);
+            DateTime from = DateTime.Now.AddHours(-1), to = DateTime.Now.AddHours(1);
+            string statuses = Status("fence") + ";" + Status("received");
+
+            Assert.Equal(new[] { fence, received }.OrderBy(x => x), BillModel.GetByPlaceFromAndPlaceTo_BillJournal_New(regionId, RegionsBindingScope.Region, 5,
+                from, to, "CreateDate", null, null, statuses, null, null).Select(b => b.ID).OrderBy(x => x));
+            Assert.Equal(new[] { received }, BillModel.GetByPlaceFromAndPlaceTo_BillJournal_New(regionId, RegionsBindingScope.Region, 5,
+                from, to, "CreateDate", null, null, Status("received").ToString(), null, null).Select(b => b.ID));
+            Assert.Equal(new[] { fence }, BillModel.GetByPlaceFromAndPlaceTo_BillJournal_New(regionId, RegionsBindingScope.Region, 5,
+                from, to, "CreateDate", null, null, statuses, BillModel.GetByID(fence).IDPub, null).Select(b => b.ID));
+            Assert.Single(BillModel.GetByPlaceFromAndPlaceTo_BillJournal_New(regionId, RegionsBindingScope.Region, 5, from, to, "CreateDate", 1, 1, statuses, null, null));
+            Assert.Empty(BillModel.GetByPlaceFromAndPlaceTo_BillJournal_New(regionId, RegionsBindingScope.Region, 5,
+                DateTime.Now.AddDays(-5), DateTime.Now.AddDays(-4), "CreateDate", null, null, statuses, null, null));
+        }
+
+        [Fact]
         public void ShippingAndDeliveryExpiredBills()
         {
             int regionId;
