@@ -143,6 +143,9 @@ namespace DaltaNia.Tests
         {
             int regionId;
             int cityId = RequestTests.NewCity(out regionId);
+            // The code's Moscow regions are ids 80 and 82: the other bill's city must lie outside them.
+            while (regionId == 80 || regionId == 82)
+                cityId = RequestTests.NewCity(out regionId);
             int clientId = RequestTests.UniqueId();
             int requestId = RequestTests.NewRequest(cityId, RequestTests.UniqueId(), clientId);
             int id = BillTests.NewBill(requestId, 80, RegionsBindingScope.Region, 5, true);
