@@ -3,7 +3,8 @@
 // connection string or "name=X" from the config's connectionStrings; each DbSet<T> property is an
 // IQueryable<T> over all rows of table T (columns set on T's properties of the same name), read
 // once per context; a virtual navigation property to another entity is filled with that entity's
-// row sharing the key UserId (aspnet_Users.aspnet_Membership). Nothing is ever written.
+// row sharing the key UserId (aspnet_Users.aspnet_Membership). Strings in a query compare ignoring
+// case, as the database's collation does. Nothing is ever written.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -95,7 +96,7 @@ namespace System.Data.Entity
 
         internal DbSet(DbContext context)
         {
-            rows = new Lazy<IQueryable<TEntity>>(() => ((List<TEntity>)context.ReadTable(typeof(TEntity), null, true)).AsQueryable());
+            rows = new Lazy<IQueryable<TEntity>>(() => new IgnoreCaseQuery<TEntity>(((List<TEntity>)context.ReadTable(typeof(TEntity), null, true)).AsQueryable()));
         }
 
         public Type ElementType { get { return typeof(TEntity); } }
@@ -107,6 +108,58 @@ namespace System.Data.Entity
         public IEnumerator<TEntity> GetEnumerator() { return rows.Value.GetEnumerator(); }
 
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    /// <summary>A query whose operators go through IgnoreCaseProvider.</summary>
+    internal class IgnoreCaseQuery<T> : IOrderedQueryable<T>
+    {
+        private readonly IQueryable<T> inner;
+
+        internal IgnoreCaseQuery(IQueryable<T> inner)
+        {
+            this.inner = inner;
+        }
+
+        public Type ElementType { get { return typeof(T); } }
+
+        public Expression Expression { get { return inner.Expression; } }
+
+        public IQueryProvider Provider { get { return new IgnoreCaseProvider(inner.Provider); } }
+
+        public IEnumerator<T> GetEnumerator() { return inner.GetEnumerator(); }
+
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    /// <summary>Rewrites a == b and a != b on strings to string.Equals ignoring case, then hands the query on.</summary>
+    internal class IgnoreCaseProvider : ExpressionVisitor, IQueryProvider
+    {
+        private static readonly MethodInfo EqualsIgnoreCase = typeof(string).GetMethod("Equals", new[] { typeof(string), typeof(string), typeof(StringComparison) });
+
+        private readonly IQueryProvider inner;
+
+        internal IgnoreCaseProvider(IQueryProvider inner)
+        {
+            this.inner = inner;
+        }
+
+        protected override Expression VisitBinary(BinaryExpression node)
+        {
+            if ((node.NodeType == ExpressionType.Equal || node.NodeType == ExpressionType.NotEqual) && node.Left.Type == typeof(string))
+            {
+                Expression equal = Expression.Call(EqualsIgnoreCase, Visit(node.Left), Visit(node.Right), Expression.Constant(StringComparison.OrdinalIgnoreCase));
+                return node.NodeType == ExpressionType.Equal ? equal : Expression.Not(equal);
+            }
+            return base.VisitBinary(node);
+        }
+
+        public IQueryable CreateQuery(Expression expression) { return inner.CreateQuery(Visit(expression)); }
+
+        public IQueryable<TElement> CreateQuery<TElement>(Expression expression) { return new IgnoreCaseQuery<TElement>(inner.CreateQuery<TElement>(Visit(expression))); }
+
+        public object Execute(Expression expression) { return inner.Execute(Visit(expression)); }
+
+        public TResult Execute<TResult>(Expression expression) { return inner.Execute<TResult>(Visit(expression)); }
     }
 }
 

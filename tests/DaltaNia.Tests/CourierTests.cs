@@ -39,7 +39,7 @@ namespace DaltaNia.Tests
             Courier edited = CourierManager.GetByID(c.ID, false);
             Assert.Equal("Пётр", edited.FirstName);
             Assert.Equal("ночной", edited.Description);
-            Assert.Single(CourierManager.SearchByName(c.LastName.Substring(3) + " Пётр", false));
+            Assert.Equal(c.LastName + " Пётр Иванович", CourierManager.SearchByName(c.LastName.Substring(3) + " Пётр", false).Single().ToString());
 
             CourierManager.Upd(c.ID, null, c.LastName, "Пётр", "Иванович", "ночной", DateTime.Now, 1);
             Assert.Null(CourierManager.GetByID(c.ID, false));

@@ -86,6 +86,7 @@ namespace DaltaNia.Tests
             Assert.Contains(cityName, p.FullPlaceName);
             Assert.Null(p.IsResidentPlace);
             Assert.Equal(p.ID, UsersModel.GetByUserID(userId).UserInPlace.Single().ID);
+            Assert.Equal(p.FullPlaceName, UsersModel.GetByUserID(userId).UserInPlace.Single().ToString());
             Assert.Equal(userId, UserInPlaceManager.GetByPlaceId(cityId, RegionsBindingScope.City).Single().UserID);
 
             UserInPlaceManager.Upd(p.ID, true, 1);

@@ -198,6 +198,13 @@ namespace GalraVik.Tests
         }
 
         [Fact]
+        public void LoginTypedInAnotherCaseSignsIn()
+        {
+            string login = NewUser();
+            Assert.Equal("NoErrors", (string)Eval(login.ToUpper(), "PAYTYPEGETALL")["ErrorName"]);
+        }
+
+        [Fact]
         public void UnknownCommandAndMissingParameterAreRefused()
         {
             string login = NewUser();
@@ -225,6 +232,23 @@ namespace GalraVik.Tests
             Assert.Equal(new[] { "Город" + token }, Names(second, "Cities"));
 
             Assert.Equal(2, Names(Eval(login, "PLACESEARCH", parameters), "Cities").Count);
+        }
+
+        [Fact]
+        public void CachedAnswerGoesBackOnlyToTheUserItWasMadeFor()
+        {
+            int firstId, secondId;
+            string first = NewUser(out firstId), second = NewUser(out secondId);
+            int mine = NewContragent(true);
+            ContragentModel.AddContragentToUser(firstId, mine, 1);
+            var parameters = new Dictionary<string, object> { { "ContragentID", mine } };
+            Assert.Equal("NoErrors", (string)Eval(first, "CONTRAGENTPROJECTSGETBYCONTRAGENTID", parameters, true)["ErrorName"]);
+            Assert.Equal(new[] { mine }, Ids(Eval(first, "CONTRAGENTGETALL", null, true), "Contragents"));
+
+            Assert.Equal("InsufficientRights", (string)Eval(second, "CONTRAGENTPROJECTSGETBYCONTRAGENTID", parameters, true)["ErrorName"]);
+            JObject all = Eval(second, "CONTRAGENTGETALL", null, true);
+            Assert.False((bool)all["IsCachedData"]);
+            Assert.DoesNotContain(mine, Ids(all, "Contragents"));
         }
     }
 }

@@ -23,6 +23,7 @@ namespace GalraVik.Data
       get
       {
         StringBuilder cacheKey = new StringBuilder();
+        cacheKey.Append(this.Login).Append(_cacheKeyDelimeter);
         cacheKey.Append(this.Command).Append(_cacheKeyDelimeter);
 
         if (this.Parameters != null)

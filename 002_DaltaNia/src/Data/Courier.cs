@@ -81,5 +81,10 @@ namespace DaltaNia.Data
             this.Description = description;
             this.DeleteDate = deleteDate;
         }
+
+        public override string ToString()
+        {
+            return FullName;
+        }
     }
 }

@@ -61,5 +61,10 @@ namespace DaltaNia.Data
             this.FullPlaceName = fullPlaceName;
             this.IsResidentPlace = isResidentPlace;
         }
+
+        public override string ToString()
+        {
+            return FullPlaceName;
+        }
     }
 }

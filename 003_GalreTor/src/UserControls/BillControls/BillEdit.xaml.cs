@@ -95,8 +95,6 @@ namespace GalreTor.UserControls.BillControls
                     try
                     {
                         var element_c = elem as ComboBox;
-                        // comboBoxBillProject has no SelectedItem binding, so it ends up here and
-                        // is skipped silently.
                         element_c.GetBindingExpression(ComboBox.SelectedItemProperty).UpdateSource();
                     }
                     catch (Exception error_during_update)

@@ -76,7 +76,7 @@ namespace GalreTor.UserForms.ConsolidationForms
             ContextMenu contextMenu = (ContextMenu)menuItem.Parent;
             DataGrid dataGrid = (DataGrid)contextMenu.PlacementTarget;
 
-            Bill curObj = (Bill)dataGrid.SelectedCells[0].Item;
+            Bill curObj = BillModel.GetByID(((AcceptToStoreBill)dataGrid.SelectedCells[0].Item).ID);
 
             WriteToOperationsJournal("Карточка накладной № " + curObj.IDPub);
             BillDetails BD = new BillDetails(curObj, CurrentUser, ParentWindow);
