@@ -217,13 +217,15 @@ BEGIN
   ORDER BY v.CreateDate DESC, v.ID DESC;
 END //
 
--- Requests the agent carried out in the period (created then, no longer active) and not yet in an
--- agent invoice (RequestInAgentInvoice, part 4).
+-- Requests the agent carried out in the period (created then, no longer active) whose last invoice of this
+-- agent (RequestInAgentInvoice, part 4), if any, is closed with trace.
 CREATE PROCEDURE RequestGetAvaliableToAgentInvoice(IN AgentID INT, IN DateFrom DATETIME, IN DateTo DATETIME)
 BEGIN
   SELECT v.* FROM RequestView v
   WHERE v.AgentID = AgentID AND v.CreateDate BETWEEN DateFrom AND DateTo AND v.StatusIsActive = 0
-    AND NOT EXISTS (SELECT 1 FROM RequestInAgentInvoice ri WHERE ri.RequestID = v.ID)
+    AND IFNULL((SELECT s.Articul FROM RequestInAgentInvoice ri JOIN AgentInvoice ai ON ai.ID = ri.AgentInvoiceID
+                JOIN Status s ON s.ID = ai.StatusID WHERE ri.RequestID = v.ID AND ai.AgentID = AgentID
+                ORDER BY ai.CreateDate DESC, ai.ID DESC LIMIT 1), 'closewithtrace') = 'closewithtrace'
   ORDER BY v.CreateDate, v.ID;
 END //
 

@@ -304,16 +304,21 @@ BEGIN
   SELECT v.* FROM BillView v WHERE v.RequestClientID = ContragentID AND v.StatusIsActive = 0 ORDER BY v.CreateDate, v.ID;
 END //
 
--- Bills created in the period whose request or consolidation the agent carried, finished and not yet in
--- one of the agent's invoices (BillInAgentInvoice, part 4).
+-- Bills created in the period whose request or consolidation the agent carried, finished; their
+-- LastInvoiceStatusArticul is the status of the bill's last invoice of this agent (BillInAgentInvoice, part 4),
+-- NULL when it has none, for BillModel.GetAvaliableToAgentInvoice to decide on.
 CREATE PROCEDURE BillGetAvaliableToAgentInvoice(IN AgentID INT, IN DateFrom DATETIME, IN DateTo DATETIME)
 BEGIN
-  SELECT v.* FROM BillView v
-  WHERE (v.RequestAgentID = AgentID OR v.ConsolidationAgentID = AgentID) AND v.CreateDate BETWEEN DateFrom AND DateTo
-    AND v.StatusIsActive = 0
-    AND NOT EXISTS (SELECT 1 FROM BillInAgentInvoice bai JOIN AgentInvoice ai ON ai.ID = bai.AgentInvoiceID
-                    WHERE bai.BillID = v.ID AND ai.AgentID = AgentID)
-  ORDER BY v.CreateDate, v.ID;
+  DROP TEMPORARY TABLE IF EXISTS BillAvaliableToAgentInvoice;
+  CREATE TEMPORARY TABLE BillAvaliableToAgentInvoice AS
+    SELECT v.* FROM BillView v
+    WHERE (v.RequestAgentID = AgentID OR v.ConsolidationAgentID = AgentID) AND v.CreateDate BETWEEN DateFrom AND DateTo
+      AND v.StatusIsActive = 0;
+  UPDATE BillAvaliableToAgentInvoice v SET v.LastInvoiceStatusArticul =
+    (SELECT s.Articul FROM BillInAgentInvoice bai JOIN AgentInvoice ai ON ai.ID = bai.AgentInvoiceID JOIN Status s ON s.ID = ai.StatusID
+     WHERE bai.BillID = v.ID AND ai.AgentID = AgentID ORDER BY ai.CreateDate DESC, ai.ID DESC LIMIT 1);
+  SELECT v.* FROM BillAvaliableToAgentInvoice v ORDER BY v.CreateDate, v.ID;
+  DROP TEMPORARY TABLE BillAvaliableToAgentInvoice;
 END //
 
 CREATE PROCEDURE BillGetByPlaceFrom(IN PlaceFromID INT, IN PlaceFromScope VARCHAR(20))
@@ -366,13 +371,13 @@ BEGIN
   ORDER BY v.CreateDate, v.ID;
 END //
 
--- Bills going to the place in the statuses; a NULL agent list shows all, else only bills whose request
+-- Bills going to the place in the statuses; a NULL agent list shows all, else only bills whose consolidation
 -- agent is in the list or which the user created.
 CREATE PROCEDURE BillGetByPlaceToAndStatusIDs(IN StatusIDs TEXT, IN PlaceID INT, IN PlaceScope VARCHAR(20), IN UserAgentsIDsStr TEXT, IN UserId INT)
 BEGIN
   SELECT v.* FROM BillView v
   WHERE IdInList(v.StatusID, StatusIDs) AND PlaceWithin(v.PlaceToID, v.PlaceToScope, PlaceID, PlaceScope)
-    AND (UserAgentsIDsStr IS NULL OR IdInList(v.RequestAgentID, UserAgentsIDsStr) OR v.UserID = UserId)
+    AND (UserAgentsIDsStr IS NULL OR IdInList(v.ConsolidationAgentID, UserAgentsIDsStr) OR v.UserID = UserId)
   ORDER BY v.CreateDate, v.ID;
 END //
 

@@ -162,7 +162,8 @@ BEGIN
 END //
 
 -- The task journal: tasks in the place, executed between the dates, of the listed agents
--- (';'-separated ids, NULL: all), directions and statuses (';'-separated), of the manager
+-- (';'-separated ids, NULL: all; a task on a bill belongs to the bill's consolidation agent, one on a
+-- request to the request's agent), directions and statuses (';'-separated), of the manager
 -- (0: every manager), matching SearchStr in id, object number, address, contact, company or courier;
 -- ordered by OrderBy (ID, CREATEDATE, EXECUTIONDATE, STATUS, COURIER; ' DESC' reverses) and cut to
 -- the 1-based rows RowNumberStart..RowNumberEnd (NULL: open).
@@ -187,11 +188,12 @@ BEGIN
         t.ExecutionDate, t.ID) AS RowNumber
     FROM CourierTask t
     LEFT JOIN Courier c ON c.ID = t.CourierID
-    LEFT JOIN Bill b ON t.ObjectScope = 'Bill' AND b.ID = t.ObjectID
+    LEFT JOIN BillView b ON t.ObjectScope = 'Bill' AND b.ID = t.ObjectID
     LEFT JOIN Request r ON r.ID = b.RequestID OR (t.ObjectScope = 'Request' AND r.ID = t.ObjectID)
     WHERE PlaceWithin(t.PlaceID, t.PlaceScope, PlaceID, PlaceScope)
       AND t.ExecutionDate >= DateFrom AND t.ExecutionDate <= DateTo
-      AND (UserAgentsIDsStr IS NULL OR FIND_IN_SET(r.AgentID, REPLACE(UserAgentsIDsStr, ';', ',')) > 0)
+      AND (UserAgentsIDsStr IS NULL OR FIND_IN_SET(IF(t.ObjectScope = 'Bill', b.ConsolidationAgentID, r.AgentID),
+           REPLACE(UserAgentsIDsStr, ';', ',')) > 0)
       AND ((t.IsDelivery AND ShowTaskIsDelivery) OR (NOT t.IsDelivery AND ShowTaskIsFence))
       AND FIND_IN_SET(t.Status, REPLACE(AvalStatuses, ';', ',')) > 0
       AND (ManagerID = 0 OR t.ManagerID = ManagerID)

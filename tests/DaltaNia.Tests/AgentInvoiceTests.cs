@@ -70,6 +70,38 @@ namespace DaltaNia.Tests
             Assert.Empty(AgentInvoiceModel.AgentInvoiceGetByBillID(r.BillID));
         }
 
+        /// <summary>Traces the agent invoice and closes it with the trace.</summary>
+        private static void CloseWithTrace(int invoiceId)
+        {
+            AgentInvoiceModel.AgentInvoiceSetTrace(invoiceId, TraceModel.GetByScope(TraceScope.AgentInvoice, true).First().ID, "", 1);
+            AgentInvoiceModel.AgentInvoiceSetStatus(invoiceId, StatusModel.GetByArticul("closewithtrace", StatusScope.AgentInvoice), 1);
+        }
+
+        [Fact]
+        public void BillIsOfferedByItsLastAgentInvoiceNotByClientInvoices()
+        {
+            Rows r = AddRows();
+            DateTime from = DateTime.Today, to = DateTime.Today.AddDays(1);
+            BillModel.SetStatus(r.BillID, StatusModel.GetByArticul("deliverycomplete", StatusScope.Bill), 1, false);
+            int clientInvoiceId = InvoiceModel.Add(CourierTaskTests.AddAgent(), r.AgentID);
+            InvoiceModel.AddBillInInvoice(clientInvoiceId, r.BillID, BillModel.GetByID(r.BillID).IDPub, r.ServiceID, null, r.AgentID);
+            Assert.Contains(BillModel.GetAvaliableToAgentInvoice(r.AgentID, from, to), b => b.ID == r.BillID);
+
+            AgentInvoiceModel.BillInAgentInvoiceAdd(r.InvoiceID, r.BillID, r.AuthorID);
+            Assert.DoesNotContain(BillModel.GetAvaliableToAgentInvoice(r.AgentID, from, to), b => b.ID == r.BillID);
+            CloseWithTrace(r.InvoiceID);
+            Assert.Contains(BillModel.GetAvaliableToAgentInvoice(r.AgentID, from, to), b => b.ID == r.BillID);
+        }
+
+        [Fact]
+        public void RequestOfAnAgentInvoiceClosedWithTraceIsOfferedAgain()
+        {
+            Rows r = AddRows();
+            AgentInvoiceModel.RequestInAgentInvoiceAdd(r.InvoiceID, r.RequestID, r.AuthorID);
+            CloseWithTrace(r.InvoiceID);
+            Assert.Contains(RequestModel.GetAvaliableToAgentInvoice(r.AgentID, DateTime.Today, DateTime.Today.AddDays(1)), q => q.ID == r.RequestID);
+        }
+
         [Fact]
         public void FixTariffPricesLinesFromTheNearestTariffAndUnfixClearsThem()
         {

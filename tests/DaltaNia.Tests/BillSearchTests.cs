@@ -134,8 +134,8 @@ namespace DaltaNia.Tests
             Assert.Equal(id, BillModel.GetByPlaceTo(toCity, RegionsBindingScope.City).Single().ID);
             Assert.Equal(id, BillModel.GetByPlaceFrom(fromCity, RegionsBindingScope.City).Single().ID);
             Assert.Equal(id, BillModel.GetByPlaceFromAndPlaceToAndStatusIDs(toRegion, RegionsBindingScope.Region, new List<int> { Status("received") }).Single().ID);
-            Assert.Equal(id, BillModel.GetByPlaceToAndStatusIDs(toRegion, RegionsBindingScope.Region, new List<int> { Status("received") }, new List<int> { agentId }, 1).Single().ID);
-            Assert.Empty(BillModel.GetByPlaceToAndStatusIDs(toRegion, RegionsBindingScope.Region, new List<int> { Status("received") }, new List<int> { agentId + 1 }, 1));
+            Assert.Equal(id, BillModel.GetByPlaceToAndStatusIDs(toRegion, RegionsBindingScope.Region, new List<int> { Status("received") }, new List<int> { agentId }, 5).Single().ID);
+            Assert.Empty(BillModel.GetByPlaceToAndStatusIDs(toRegion, RegionsBindingScope.Region, new List<int> { Status("received") }, new List<int> { agentId }, 1));
         }
 
         [Fact]

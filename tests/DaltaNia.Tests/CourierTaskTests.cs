@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using DaltaNia.Data;
 using DaltaNia.Manager;
@@ -35,6 +36,54 @@ namespace DaltaNia.Tests
             return CourierTaskModel.Add(objectId, scope, managerId, courierId, isDelivery, CourierTaskStatus.Active, "ул. Задачи, 3",
                 DateTime.Today.AddDays(1).AddHours(10), placeId, RegionsBindingScope.City, false, "Контакт", "", "", "",
                 "Компания", null, null, null, objectId.ToString(), 1);
+        }
+
+        /// <summary>Agent A's request in one city with a bill to another, brought there in a consolidation of agent B.</summary>
+        private static Bill AddBillOfTwoAgents(out int agentA, out int agentB, out int cityTo)
+        {
+            int cityFrom = CourierTests.AddPlaces().Item3;
+            cityTo = CourierTests.AddPlaces().Item3;
+            agentA = AddAgent();
+            agentB = AddAgent();
+            Bill bill = BillModel.GetByID(AddBill(AddRequest(cityFrom, agentA), cityTo));
+            ConsolidationModel.Add("П", cityFrom, RegionsBindingScope.City, cityTo, RegionsBindingScope.City, 0, 1, 1, "", agentB,
+                null, null, null, null, null, new List<Bill> { bill }, 1, 0, 0, 0);
+            BillModel.SetStatus(bill.ID, StatusModel.GetByArticul("transitcomplete", StatusScope.Bill), 1, true);
+            return BillModel.GetByID(bill.ID);
+        }
+
+        /// <summary>A new user bound to the agent, and the agents' ids as the screens take them.</summary>
+        private static List<int> UserAgents(int agentId, out int userId)
+        {
+            userId = new Random().Next(1000000, int.MaxValue);
+            ContragentModel.AddContragentToUser(userId, agentId, 1);
+            return ContragentModel.GetByUserId(userId, ContragentType.Agent, false, false).Select(p => p.ID).ToList();
+        }
+
+        [Fact]
+        public void DeliveryListShowsTheBillsOfTheConsolidationAgent()
+        {
+            int agentA, agentB, cityTo, userA, userB;
+            Bill bill = AddBillOfTwoAgents(out agentA, out agentB, out cityTo);
+            List<int> statusIDs = new[] { "transitcomplete", "deliverydelay", "deliveryexpired", "delivery" }
+                .Select(a => StatusModel.GetByArticul(a, StatusScope.Bill).ID).ToList();
+            List<int> agentsOfB = UserAgents(agentB, out userB), agentsOfA = UserAgents(agentA, out userA);
+            Assert.Contains(BillModel.GetByPlaceToAndStatusIDs(cityTo, RegionsBindingScope.City, statusIDs, agentsOfB, userB), b => b.ID == bill.ID);
+            Assert.DoesNotContain(BillModel.GetByPlaceToAndStatusIDs(cityTo, RegionsBindingScope.City, statusIDs, agentsOfA, userA), b => b.ID == bill.ID);
+        }
+
+        [Fact]
+        public void JournalShowsADeliveryTaskToTheBillsConsolidationAgent()
+        {
+            int agentA, agentB, cityTo, userA, userB;
+            Bill bill = AddBillOfTwoAgents(out agentA, out agentB, out cityTo);
+            List<int> agentsOfB = UserAgents(agentB, out userB), agentsOfA = UserAgents(agentA, out userA);
+            int id = AddTask(bill.ID, CourierTaskObjectScope.Bill, CourierTests.AddCourier().ID, true, cityTo, userB);
+            Func<List<int>, List<CourierTask>> journal = agents => CourierTaskModel.CourierTaskGetToCourierTasksJournal(cityTo,
+                RegionsBindingScope.City, DateTime.Today, DateTime.Today.AddDays(2), 10, 0, string.Join(";", agents), "ExecutionDate DESC",
+                true, true, CourierTaskModel.GetAllActiveStatuses(), 0, "");
+            Assert.Equal(id, journal(agentsOfB).Single().ID);
+            Assert.Empty(journal(agentsOfA));
         }
 
         [Fact]
