@@ -74,7 +74,9 @@ namespace DaltaNia.Tests
         public void FixTariffPricesLinesFromTheNearestTariffAndUnfixClearsThem()
         {
             Rows r = AddRows();
+            int light = CourierTaskTests.AddBill(r.RequestID, r.Places.Item3, r.ServiceID, r.CargoTypeID, 1);
             AgentInvoiceModel.BillInAgentInvoiceAdd(r.InvoiceID, r.BillID, r.AuthorID);
+            AgentInvoiceModel.BillInAgentInvoiceAdd(r.InvoiceID, light, r.AuthorID);
             AgentInvoiceModel.RequestInAgentInvoiceAdd(r.InvoiceID, r.RequestID, r.AuthorID);
 
             // No tariff yet: fixing fails and prices nothing.
@@ -90,13 +92,14 @@ namespace DaltaNia.Tests
 
             Assert.False(AgentInvoiceModel.FixTariff(AgentInvoiceModel.AgentInvoiceGetByID(r.InvoiceID), r.AuthorID));
             Assert.NotNull(AgentInvoiceModel.AgentInvoiceGetByID(r.InvoiceID).FixedDate);
-            // 2.5 kg: base + one kilo + 2 started kilos after it.
-            Assert.Equal(100 + 50 + 2 * 30, AgentInvoiceModel.BillInAgentInvoiceGetByAgentInvoiceID(r.InvoiceID).Single().Price);
-            Assert.Equal(10 + 5 + 2 * 2, AgentInvoiceModel.RequestInAgentInvoiceGetByAgentInvoiceID(r.InvoiceID).Single().Price);
+            // 2.5 kg: base + one kilo + 2 started kilos after it; 1 kg: base + one kilo. The request sums its two bills.
+            Assert.Equal(100 + 50 + 2 * 30, AgentInvoiceModel.BillInAgentInvoiceGetByBillID(r.BillID).Single().Price);
+            Assert.Equal(100 + 50, AgentInvoiceModel.BillInAgentInvoiceGetByBillID(light).Single().Price);
+            Assert.Equal(10 + 5 + 2 * 2 + 10 + 5, AgentInvoiceModel.RequestInAgentInvoiceGetByAgentInvoiceID(r.InvoiceID).Single().Price);
 
             AgentInvoiceModel.UnfixTariff(AgentInvoiceModel.AgentInvoiceGetByID(r.InvoiceID), r.AuthorID);
             Assert.Null(AgentInvoiceModel.AgentInvoiceGetByID(r.InvoiceID).FixedDate);
-            Assert.Null(AgentInvoiceModel.BillInAgentInvoiceGetByAgentInvoiceID(r.InvoiceID).Single().Price);
+            Assert.All(AgentInvoiceModel.BillInAgentInvoiceGetByAgentInvoiceID(r.InvoiceID), l => Assert.Null(l.Price));
             Assert.Null(AgentInvoiceModel.RequestInAgentInvoiceGetByAgentInvoiceID(r.InvoiceID).Single().Price);
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -57,14 +58,14 @@ namespace DaltaNia.Tests
         }
 
         /// <summary>A bill of a new request of a new agent, in a new city (one seat, 2.5 kg, 1000 / 900), numbered as the client numbers it.</summary>
-        private static Bill NewBill(out int cityId, out int agentId)
+        private static Bill NewBill(out int cityId, out int agentId, int? serviceId = null, double? declaredValue = null)
         {
             cityId = CourierTests.AddPlaces().Item3;
             agentId = CourierTaskTests.AddAgent();
             int requestId = CourierTaskTests.AddRequest(cityId, agentId);
             return BillModel.GetByID(BillModel.Add(BillModel.ComputeNewBillIDPub(requestId), requestId, cityId, RegionsBindingScope.City, 1, "ул. Получателя, 2",
-                "Получатель", "222", "r@x.ru", "груз", 1, null, 2.5, null, null, 1000, 900, 1, 3, null, null, null, BillModel.GetStartBillStatus(false).ID,
-                "ООО Получатель", null, null, null, null, "Проект"));
+                "Получатель", "222", "r@x.ru", "груз", 1, null, 2.5, null, null, 1000, 900, 1, 3, null, null, serviceId, BillModel.GetStartBillStatus(false).ID,
+                "ООО Получатель", declaredValue, null, null, null, "Проект"));
         }
 
         private static Bill NewBill()
@@ -74,19 +75,29 @@ namespace DaltaNia.Tests
         }
 
         [Fact]
-        public void BillAndBillDoubleCarryTheNumberAndItsBarcodePicture()
+        public void BillAndBillDoubleCarryTheNumberPlacesAndBarcodePicture()
         {
-            Bill b = NewBill();
+            int cityId, agentId;
+            Bill b = NewBill(out cityId, out agentId);
+            City city = CityManager.GetById(cityId, false);
+            string[] place = { CountryManager.GetById(city.Region.CountryID, false).Name, city.Region.Name, city.Name };
 
             Documents bill = DocumentsModel.CreateDocument(b, DocumentTemplatesScope.Bill, DocumentTemplatesArticul.Bill);
-            Assert.Equal(b.IDPub, Cells(bill.FileData)["B2"]);
-            Assert.Equal("ООО Отправитель", Cells(bill.FileData)["B12"]);
+            Dictionary<string, string> cells = Cells(bill.FileData);
+            Assert.Equal(b.IDPub, cells["B2"]);
+            Assert.Equal("ООО Отправитель", cells["B12"]);
+            // Sender country, region and city in B8:B10, the receiver's in D8:D10.
+            Assert.Equal(place, new[] { cells["B8"], cells["B9"], cells["B10"] });
+            Assert.Equal(place, new[] { cells["D8"], cells["D9"], cells["D10"] });
             // 190 px at 96 dpi, 9525 EMU a pixel
             Assert.Equal(new List<long> { 1809750 }, Pictures(bill.FileData));
 
             Documents copies = DocumentsModel.CreateDocument(b, DocumentTemplatesScope.Bill, DocumentTemplatesArticul.BillDouble);
-            Assert.Equal(b.IDPub, Cells(copies.FileData)["B30"]);
-            Assert.Equal("2.5", Cells(copies.FileData)["D44"]);
+            cells = Cells(copies.FileData);
+            Assert.Equal(b.IDPub, cells["B30"]);
+            Assert.Equal("2.5", cells["D44"]);
+            Assert.Equal(place, new[] { cells["B36"], cells["B37"], cells["B38"] });
+            Assert.Equal(place, new[] { cells["D36"], cells["D37"], cells["D38"] });
             Assert.Equal(2, Pictures(copies.FileData).Count);
         }
 
@@ -143,6 +154,17 @@ namespace DaltaNia.Tests
         }
 
         [Fact]
+        public void DeliveryExpiredReportOfAPeriodWithoutBillsIsEmpty()
+        {
+            SLAManager.Add(new DateTime(new Random().Next(3000, 9000), 12, 31), false, "Будни", 1);
+            Dictionary<int, double> expiredDays;
+            List<Bill> bills = BillModel.GetDeliveryExpiredBills(new DateTime(1990, 1, 1), new DateTime(1990, 1, 1, 23, 59, 59), out expiredDays);
+            Assert.Empty(bills);
+            Dictionary<string, object> data = new Dictionary<string, object> { { "bills", bills }, { "expireddays", expiredDays }, { "useCSV", false } };
+            Assert.Equal("", Create(data, DocumentTemplatesScope.Bill, DocumentTemplatesArticul.BillShippingDeliveryExpired)["B5"]);
+        }
+
+        [Fact]
         public void ConsolidationDocumentsCarryItsNumberBillsAndAgent()
         {
             int cityId, agentId;
@@ -167,6 +189,7 @@ namespace DaltaNia.Tests
         [Fact]
         public void RoutingSheetsHaveTwoRowsPerTaskAndTheTotalsBelow()
         {
+            CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
             int cityId, agentId;
             Bill b = NewBill(out cityId, out agentId);
             Courier courier = CourierTests.AddCourier();
@@ -183,7 +206,9 @@ namespace DaltaNia.Tests
             Assert.Equal(b.IDPub, delivery["B8"]);
             Assert.Equal("2", delivery["B10"]);
             Assert.Equal("3.75", delivery["D10"]);
-            Assert.Equal("3.75", Create(data, DocumentTemplatesScope.CourierTask, DocumentTemplatesArticul.CourierTaskRoutingSheetFence)["D10"]);
+            Dictionary<string, string> fence = Create(data, DocumentTemplatesScope.CourierTask, DocumentTemplatesArticul.CourierTaskRoutingSheetFence);
+            Assert.Equal("2.25", fence["D9"]);
+            Assert.Equal("3.75", fence["D10"]);
         }
 
         /// <summary>What the report view models pass: period, names, the bills and the CSV switch.</summary>
@@ -200,17 +225,26 @@ namespace DaltaNia.Tests
             Dictionary<string, string> cells = Create(ReportData(b, false), DocumentTemplatesScope.Report, DocumentTemplatesArticul.ClientReportBills);
             Assert.Equal("январь", cells["B2"]);
             Assert.Equal(b.IDPub, cells["C6"]);
-            Assert.Contains(b.IDPub, Csv(ReportData(b, true), DocumentTemplatesScope.Report, DocumentTemplatesArticul.ClientReportBills));
+            string[] lines = Csv(ReportData(b, true), DocumentTemplatesScope.Report, DocumentTemplatesArticul.ClientReportBills).Split('\n');
+            string[] head = lines[2].Split(';'), row = lines[3].Split(';');
+            Assert.Equal(head.Length, row.Length);
+            Assert.Equal(b.RequestID.ToString(), row[Array.IndexOf(head, "Номер заявки")]);
+            Assert.Equal("ООО Отправитель", row[Array.IndexOf(head, "Отправитель")]);
         }
 
         [Fact]
         public void ReportPayByReciverTotalsTheDiscountPricesAsSheetOrCsv()
         {
             Bill b = NewBill();
+            BillExServiceModel.Add(b, ExServiceArticul.Pallet, 1, 100);
+            // Without discount 1000 - 100 = 900; discount (1000 - 900 + 100) / 1000 = 20 %; with it 720.
             Dictionary<string, string> cells = Create(ReportData(b, false), DocumentTemplatesScope.Report, DocumentTemplatesArticul.ReportPayByReciver);
             Assert.Equal(b.IDPub, cells["B5"]);
+            Assert.Equal(new[] { "900.00", "20.00", "720.00" }, new[] { cells["O5"], cells["P5"], cells["Q5"] });
             Assert.Equal("900.00", cells["T6"]);
-            Assert.Contains("№ " + b.IDPub + ";", Csv(ReportData(b, true), DocumentTemplatesScope.Report, DocumentTemplatesArticul.ReportPayByReciver));
+            string csv = Csv(ReportData(b, true), DocumentTemplatesScope.Report, DocumentTemplatesArticul.ReportPayByReciver);
+            Assert.Contains("№ " + b.IDPub + ";", csv);
+            Assert.Contains(";900,00;20,00;720,00;", csv);
         }
 
         [Fact]
@@ -242,39 +276,48 @@ namespace DaltaNia.Tests
         }
 
         [Fact]
-        public void InvoiceHasASectionPerServiceWithItsBills()
+        public void InvoiceHasASectionPerServiceWithItsBillsThenTheFeeAndTheExtraServices()
         {
             int cityId, agentId;
-            Bill b = NewBill(out cityId, out agentId);
-            int serviceId = ServiceModel.Add(PlacesTests.Unique("Услуга"), 1, true, 0, 0, 0, 0, 0, 0, 0, null, 1);
+            // Insurance 1 % of the declared 20000 is a fee of 200.
+            int serviceId = ServiceModel.Add(PlacesTests.Unique("Услуга"), 1, true, 1, 0, 0, 0, 0, 0, 0, null, 1);
+            Bill b = NewBill(out cityId, out agentId, serviceId, 20000);
+            BillExServiceModel.Add(b, ExServiceArticul.Pallet, 1, 150);
             int id = InvoiceModel.Add(CourierTaskTests.AddAgent(), agentId);
             InvoiceModel.AddBillInInvoice(id, b.ID, b.IDPub, serviceId, null, agentId);
+            InvoiceModel.AddBillInInvoice(id, b.ID, b.IDPub, null, ExServiceArticul.Pallet, agentId);
 
             Dictionary<string, string> cells = Create(InvoiceModel.GetByID(id), DocumentTemplatesScope.Invoice, DocumentTemplatesArticul.Invoice);
             Assert.StartsWith(id.ToString("D6") + " от ", cells["B2"]);
             Assert.StartsWith("Услуга: ", cells["A7"]);
             Assert.Equal(b.IDPub, cells["B8"]);
+            // Without discount 1000 - 200 - 150 = 650; discount (200 + 1000 - 900 + 150) / 1000 = 45 %.
+            Assert.Equal(new[] { "650.00", "45.00", "357.50" }, new[] { cells["V8"], cells["W8"], cells["X8"] });
             Assert.Equal("Услуга: Сбор за объявленную стоимость", cells["A9"]);
-            Assert.Equal("900.00", cells["X8"]);
-            Assert.Equal("900", cells["X10"]);
+            Assert.Equal(new[] { b.IDPub, "200.00" }, new[] { cells["B10"], cells["X10"] });
+            Assert.Equal("Услуга: " + ExServiceBindingModel.GetExServiceArticulStrDisplay(ExServiceArticul.Pallet), cells["A11"]);
+            Assert.Equal(b.IDPub, cells["B12"]);
+            Assert.False(cells.ContainsKey("B13"));
         }
 
         [Fact]
         public void AgentInvoiceListsRequestsThenBillsWithTheTotal()
         {
+            CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
             int cityId, agentId;
             Bill b = NewBill(out cityId, out agentId);
             int id = AgentInvoiceModel.AgentInvoiceAdd(StatusModel.GetByArticul("create", StatusScope.AgentInvoice).ID, agentId, 1);
             AgentInvoiceModel.RequestInAgentInvoiceAdd(id, b.RequestID, 1);
             AgentInvoiceModel.BillInAgentInvoiceAdd(id, b.ID, 1);
-            AgentInvoiceModel.BillInAgentInvoiceUpd(AgentInvoiceModel.BillInAgentInvoiceGetByBillID(b.ID).Single().ID, 300, 1);
+            AgentInvoiceModel.RequestInAgentInvoiceUpd(AgentInvoiceModel.RequestInAgentInvoiceGetByRequestID(b.RequestID).Single().ID, 7.5, 1);
+            AgentInvoiceModel.BillInAgentInvoiceUpd(AgentInvoiceModel.BillInAgentInvoiceGetByBillID(b.ID).Single().ID, 120.5, 1);
 
             Dictionary<string, string> cells = Create(AgentInvoiceModel.AgentInvoiceGetByID(id), DocumentTemplatesScope.AgentInvoice, DocumentTemplatesArticul.AgentInvoice);
             Assert.Equal("Заявки", cells["A6"]);
             Assert.Equal(b.RequestID.ToString(), cells["B7"]);
             Assert.Equal("Накладные", cells["A8"]);
             Assert.Equal(b.ID.ToString(), cells["B9"]);
-            Assert.Equal("300", cells["H10"]);
+            Assert.Equal(new[] { "7.5", "120.5", "128" }, new[] { cells["H7"], cells["H9"], cells["H10"] });
         }
 
         [Fact]

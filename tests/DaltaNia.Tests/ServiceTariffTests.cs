@@ -199,16 +199,42 @@ namespace DaltaNia.Tests
         }
 
         [Fact]
-        public void ComputeTarifRefusesAPlaceNoZoneCovers()
+        public void ComputeTarifRefusesAPlaceNoZoneCoversAndACargoTypeWithoutTariff()
         {
             var p = NewPricedService();
             var elsewhere = ContragentTests.NewCity();
+            int untariffed = NewCargoType(true);
             double initial;
             int min, max;
             Dictionary<ExServiceArticul, double> extras;
             Exception e = Assert.Throws<Exception>(() => ServiceTarifModel.ComputeTarif(null, p.A.City, RegionsBindingScope.City, elsewhere.City, RegionsBindingScope.City,
                 p.Service, p.Cargo, 5, out initial, out min, out max, 0, null, null, null, new StringBuilder(), new List<ExServiceArticul>(), null, null, 1, out extras));
             Assert.Equal("Не найдено ни одного тарифа для заданных параметров.", e.Message);
+            // The zone pair is found, but it has no tariff row for this cargo type.
+            e = Assert.Throws<Exception>(() => ServiceTarifModel.ComputeTarif(null, p.A.City, RegionsBindingScope.City, p.B.City, RegionsBindingScope.City,
+                p.Service, untariffed, 5, out initial, out min, out max, 0, null, null, null, new StringBuilder(), new List<ExServiceArticul>(), null, null, 1, out extras));
+            Assert.Equal("Не найдено ни одного тарифа для заданных параметров.", e.Message);
+        }
+
+        [Fact]
+        public void CloneCopiesEachTariffOnceWithItsCargoType()
+        {
+            var p = NewPricedService();
+            int other = NewCargoType(true);
+            ServiceTarifModel.Add(other, ServiceTarifModel.GetByServiceID(p.Service).First().ZoneID, 300, 20, 10, 1, 1, 0, 1);
+            string name = PlacesTests.Unique("Копия");
+            ServiceModel.Clone(p.Service, name, false, true, true, true, true, false, 1);
+            int clone = ServiceModel.GetByName(name, false).ID;
+
+            Func<int, IEnumerable<string>> rows = service => ServiceTarifModel.GetByServiceID(service)
+                .Select(t => t.CargoTypeID + "/" + t.ThresoldWeight + "/" + t.PriceBase).OrderBy(x => x);
+            Assert.Equal(rows(p.Service), rows(clone));
+            // 5 kg of the other cargo type: 300 + 20 + ceil(5 - 1) * 10 = 360, as the source quotes it.
+            double initial;
+            int min, max;
+            Dictionary<ExServiceArticul, double> extras;
+            Assert.Equal(360, ServiceTarifModel.ComputeTarif(null, p.A.City, RegionsBindingScope.City, p.B.City, RegionsBindingScope.City, clone, other, 5,
+                out initial, out min, out max, 0, null, null, null, new StringBuilder(), new List<ExServiceArticul>(), null, null, 1, out extras), 6);
         }
 
         [Fact]

@@ -145,11 +145,10 @@ namespace DaltaNia.Data
             get
             {
                 string rezult = string.Empty;
-                // PlaceToNameFull is read as "country/region/city", split on '/'. Parts are not
-                // trimmed, so spaces around the slashes stay in the result. A missing part gives
-                // an empty string, but a null full name throws.
-                string[] strs = PlaceToNameFull.Split(new char[] { '/' });
-                // The city is the third part. With only "country/region" the result is an empty
+                // PlaceToNameFull is read as "country, region, city" (PlaceFullName), split on ", ".
+                // A missing part gives an empty string, but a null full name throws.
+                string[] strs = PlaceToNameFull.Split(new string[] { ", " }, StringSplitOptions.None);
+                // The city is the third part. With only "country, region" the result is an empty
                 // string.
                 if(strs.Length > 2)
                     rezult = strs[2];
@@ -161,7 +160,7 @@ namespace DaltaNia.Data
             get
             {
                 string rezult = string.Empty;
-                string[] strs = PlaceToNameFull.Split(new char[] { '/' });
+                string[] strs = PlaceToNameFull.Split(new string[] { ", " }, StringSplitOptions.None);
                 // The region is the second part.
                 if (strs.Length > 1)
                     rezult = strs[1];
@@ -173,9 +172,9 @@ namespace DaltaNia.Data
             get
             {
                 string rezult = string.Empty;
-                string[] strs = PlaceToNameFull.Split(new char[] { '/' });
+                string[] strs = PlaceToNameFull.Split(new string[] { ", " }, StringSplitOptions.None);
                 // Split always returns at least one element, so this check always passes. The
-                // whole string is returned when it has no '/'.
+                // whole string is returned when it has no ", ".
                 if (strs.Length > 0)
                     rezult = strs[0];
                 return rezult;
@@ -240,9 +239,9 @@ namespace DaltaNia.Data
             get
             {
                 string rezult = string.Empty;
-                // The "from" names follow the same "country/region/city" layout as
+                // The "from" names follow the same "country, region, city" layout as
                 // PlaceToNameFull, and a null full name throws in the same way.
-                string[] strs = PlaceFromNameFull.Split(new char[] { '/' });
+                string[] strs = PlaceFromNameFull.Split(new string[] { ", " }, StringSplitOptions.None);
                 if (strs.Length > 2)
                     rezult = strs[2];
 
@@ -254,7 +253,7 @@ namespace DaltaNia.Data
             get
             {
                 string rezult = string.Empty;
-                string[] strs = PlaceFromNameFull.Split(new char[] { '/' });
+                string[] strs = PlaceFromNameFull.Split(new string[] { ", " }, StringSplitOptions.None);
                 if (strs.Length > 1)
                     rezult = strs[1];
                 return rezult;
@@ -265,7 +264,7 @@ namespace DaltaNia.Data
             get
             {
                 string rezult = string.Empty;
-                string[] strs = PlaceFromNameFull.Split(new char[] { '/' });
+                string[] strs = PlaceFromNameFull.Split(new string[] { ", " }, StringSplitOptions.None);
                 if (strs.Length > 0)
                     rezult = strs[0];
  

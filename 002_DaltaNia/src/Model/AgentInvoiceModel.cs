@@ -934,7 +934,7 @@ namespace DaltaNia.Model
                 }
                 else
                 {
-                    price += (tObj.PriceBase + tObj.PriceOneKilo);
+                    price += tObj.PriceOneKilo;
                 }
             }
 

@@ -1424,17 +1424,15 @@ namespace DaltaNia.Model
             allBills.RemoveAll(delegate(Bill p) { return p.StatusIsActive; }); //нам нужны только доставленные накладные
             allBills.RemoveAll(delegate(Bill p) { return p.AcceptToStoreDate == null; }); //если не выполнено "на оприходовании", то это уже не наше дело
 
-            // Min and Max return null when every bill has been filtered out.
-            // minAcceptToStoreDate.Value is only read inside the Where lambda, once per SLA row,
-            // so an empty bill list with a non-empty SLA table throws InvalidOperationException
-            // here.
+            // Min and Max return null when every bill has been filtered out; the lifted
+            // comparisons below are then false, so no SLA row is taken and the result is empty.
             DateTime? minAcceptToStoreDate = allBills.Min(delegate(Bill p) { return p.AcceptToStoreDate; });
             DateTime? maxAcceptToStoreDate = allBills.Max(delegate(Bill p) { return p.AcceptToStoreDate; });
             // The SLA range is widened by ten days on each side of the acceptance dates. A bill
             // whose delivery falls more than ten days after the latest acceptance date has its
             // later days missing from slaColl, so those days are all counted.
-            List<SLA> slaColl = DaltaNia.Manager.SLAManager.GetAll().Where(p => p.CalendarDate >= minAcceptToStoreDate.Value.AddDays(-10) &&
-                                                                                        p.CalendarDate <= maxAcceptToStoreDate.Value.AddDays(10)).ToList();
+            List<SLA> slaColl = DaltaNia.Manager.SLAManager.GetAll().Where(p => p.CalendarDate >= minAcceptToStoreDate?.AddDays(-10) &&
+                                                                                        p.CalendarDate <= maxAcceptToStoreDate?.AddDays(10)).ToList();
 
             List<Bill> resColl = new List<Bill>();
             expiredDays = new Dictionary<int, double>();
@@ -1508,12 +1506,12 @@ namespace DaltaNia.Model
 
             List<Bill> billColl = BillManager.GetByStatuses(statuses);
             billColl.RemoveAll(delegate(Bill p) { return p.AcceptToStoreDate == null; }); //отфильтровываем только "прибывших на оприходование"
-            // As in GetDeliveryExpiredBills, an empty billColl leaves this null, and .Value then
-            // throws inside the filter as soon as any SLA row is tested.
+            // As in GetDeliveryExpiredBills, an empty billColl leaves this null, and the lifted
+            // comparison below then takes no SLA row.
             DateTime? minAcceptToStoreDate = billColl.Min(delegate(Bill p) { return p.AcceptToStoreDate; });
             // The SLA rows stop at DateTime.Now and start at the earliest acceptance date. A bill
             // accepted later than that date still uses the same shared list.
-            List<SLA> slaColl = DaltaNia.Manager.SLAManager.GetAll().Where(p => p.CalendarDate >= minAcceptToStoreDate.Value &&
+            List<SLA> slaColl = DaltaNia.Manager.SLAManager.GetAll().Where(p => p.CalendarDate >= minAcceptToStoreDate &&
                                                                                         p.CalendarDate <= DateTime.Now).ToList();
 
             List<Bill> resColl = new List<Bill>();

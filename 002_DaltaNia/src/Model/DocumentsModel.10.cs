@@ -140,7 +140,7 @@ namespace DaltaNia.Model
                         //деления нет
                     }
 
-                    Double noDiscPrice = curBill.InitialPrice ?? 0 - InsPrice - ExServPrice;
+                    Double noDiscPrice = (curBill.InitialPrice ?? 0) - InsPrice - ExServPrice;
                     Double noDiscPriceWithDisc = noDiscPrice - ((noDiscPrice / 100) * DiscPercent);
 
                     csvBuilder.Append(rowI.ToString() + ";");
@@ -279,7 +279,7 @@ namespace DaltaNia.Model
                         //деления нет
                     }
 
-                    Double noDiscPrice = curBill.InitialPrice ?? 0 - InsPrice - ExServPrice;
+                    Double noDiscPrice = (curBill.InitialPrice ?? 0) - InsPrice - ExServPrice;
                     Double noDiscPriceWithDisc = noDiscPrice - ((noDiscPrice / 100) * DiscPercent);
 
                     //подготовка строки

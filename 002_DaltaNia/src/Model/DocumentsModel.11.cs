@@ -37,6 +37,7 @@ namespace DaltaNia.Model
                 sb.Append("п/п;");
                 sb.Append("Дата накл.;");
                 sb.Append("Накладная №;");
+                sb.Append("Номер заявки;");
                 sb.Append("Клиент;");
                 sb.Append("Проект клиента;");
                 sb.Append("Подразделение клиента;");
@@ -94,9 +95,8 @@ namespace DaltaNia.Model
                     sb.Append(index.ToString() + ";");
                     sb.Append(PrepareToCSV(b.AcceptToStoreDateFull) + ";");
                     sb.Append("№ " + b.IDPub + ";");
-                    // This column is headed "Клиент" but carries the RequestID, and the next
-                    // column, headed "Проект клиента", carries the client name; the fields sit one
-                    // column right of the header from here on.
+                    // The RequestID goes under "Номер заявки", then the client name under "Клиент",
+                    // as in the spreadsheet branch.
                     sb.Append(b.RequestID.ToString() + ";");
                     sb.Append(PrepareToCSV(b.ClientName) + ";");
                     // Placeholder columns kept empty so later fields stay aligned with the header.

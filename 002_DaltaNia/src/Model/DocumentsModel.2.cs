@@ -76,7 +76,7 @@ namespace DaltaNia.Model
                 TemplateCell cell2 = new TemplateCell("Услуга: " + service, null, "A", 0, 23, null);
                 row.AddCell(cell2);
                 ewm.AddRow("Table", row);
-                foreach (BillInInvoice item in list.Where(p => p.ServiceName == service))
+                foreach (BillInInvoice item in list.Where(p => p.ServiceName == service && p.ServiceID.HasValue))
                 {
                     CourierTask task = null;
                     if (cList.ContainsKey(item.BillID))
@@ -166,7 +166,7 @@ namespace DaltaNia.Model
                     }
                     #endregion
 
-                    double InitialPrice = item.InitialPrice ?? 0.0 - InsurancePercentValue - ExServiceSum;
+                    double InitialPrice = (item.InitialPrice ?? 0.0) - InsurancePercentValue - ExServiceSum;
                     // Removes ПРС percent from the price. Example: 1000 at 11 gives 1000 − 110 =
                     // 890.
                     double TotalPrice = InitialPrice - (InitialPrice/100 * ПРС);
@@ -248,7 +248,7 @@ namespace DaltaNia.Model
             double defaultDeclaredValue = Convert.ToDouble(ConstantsManager.GetByArticul(ConstantsArticul.DefaultDeclaredValue).Value);
             foreach (string service in mainServiceList)
             {
-                foreach (BillInInvoice item in list.Where(p => p.ServiceName == service))
+                foreach (BillInInvoice item in list.Where(p => p.ServiceName == service && p.ServiceID.HasValue))
                 {
                     double InsurancePercentValue = 0.0;
                     // A bill that never went through the main-service pass gets a fee of 0.

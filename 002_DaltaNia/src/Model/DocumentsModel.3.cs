@@ -56,7 +56,7 @@ namespace DaltaNia.Model
                 ExcelWriterClasses.TemplateCell Cell7 = new ExcelWriterClasses.TemplateCell(Item.Request.ContactAddress, null, "G", 0);
                 // A missing price is written as 0 and also adds 0 to the sum, so the cell and the
                 // total stay consistent.
-                ExcelWriterClasses.TemplateCell Cell8 = new ExcelWriterClasses.TemplateCell((Item.Price ?? 0).ToString(), DocumentFormat.OpenXml.Spreadsheet.CellValues.Number, "H", 0);
+                ExcelWriterClasses.TemplateCell Cell8 = new ExcelWriterClasses.TemplateCell((Item.Price ?? 0).ToString().Replace(',', '.'), DocumentFormat.OpenXml.Spreadsheet.CellValues.Number, "H", 0);
 
                 ExcelWriterClasses.TemplateRow Row = new ExcelWriterClasses.TemplateRow(false);
                 Row.AddCell(Cell1);
@@ -106,7 +106,7 @@ namespace DaltaNia.Model
                 ExcelWriterClasses.TemplateCell Cell5 = new ExcelWriterClasses.TemplateCell(contactFIO, null, "E", 0);  
                 ExcelWriterClasses.TemplateCell Cell6 = new ExcelWriterClasses.TemplateCell(Item.Bill.ProjectName, null, "F", 0);
                 ExcelWriterClasses.TemplateCell Cell7 = new ExcelWriterClasses.TemplateCell(Item.Bill.ContactAddress, null, "G", 0);
-                ExcelWriterClasses.TemplateCell Cell8 = new ExcelWriterClasses.TemplateCell((Item.Price ?? 0).ToString(), DocumentFormat.OpenXml.Spreadsheet.CellValues.Number, "H", 0);
+                ExcelWriterClasses.TemplateCell Cell8 = new ExcelWriterClasses.TemplateCell((Item.Price ?? 0).ToString().Replace(',', '.'), DocumentFormat.OpenXml.Spreadsheet.CellValues.Number, "H", 0);
 
                 ExcelWriterClasses.TemplateRow Row = new ExcelWriterClasses.TemplateRow(false);
                 Row.AddCell(Cell1);

@@ -65,7 +65,7 @@ namespace DaltaNia.Model
                         // of 3.5.
                         if (item.Weight != null)
                         {
-                            str_weight = item.Weight.Value.ToString();
+                            str_weight = item.Weight.Value.ToString().Replace(",", ".");
                             total_weight += item.Weight.Value;
                         }
                         TemplateCell cell_weight = new TemplateCell(str_weight, DocumentFormat.OpenXml.Spreadsheet.CellValues.Number, "D", 1);
@@ -110,7 +110,7 @@ namespace DaltaNia.Model
                     // on the sums built inside it.
                     man.AddCell("CourierTop", new TemplateCell(c.LFP, null));
                     man.AddCell("CourierBottom", new TemplateCell(c.LFP, null));
-                    man.AddCell("TotalWeight", new TemplateCell(total_weight.ToString(), DocumentFormat.OpenXml.Spreadsheet.CellValues.Number));
+                    man.AddCell("TotalWeight", new TemplateCell(total_weight.ToString().Replace(",", "."), DocumentFormat.OpenXml.Spreadsheet.CellValues.Number));
                     man.AddCell("TotalNumberOfSeats", new TemplateCell(total_number.ToString(), DocumentFormat.OpenXml.Spreadsheet.CellValues.Number));
                     // BillCount is the number of tasks, which includes tasks with no weight or
                     // seat count.

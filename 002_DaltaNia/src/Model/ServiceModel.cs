@@ -69,13 +69,9 @@ namespace DaltaNia.Model
                 {
                     foreach (ServiceTarif serviceTarif in ServiceTarifManager.GetByServiceID(oldServiceID))
                     {
-                        foreach (CargoType cargotype in  CargoTypeManager.GetAll(false))
-                        {
-                            CargoType c = cargotype;
-                            // The zone is remapped through zonesID, so every tariff's ZoneID must
-                            // be one of the old service's zones.
-                            ServiceTarifManager.Add(c.ID, zonesID[serviceTarif.ZoneID], serviceTarif.PriceBase, serviceTarif.PriceOneKilo, serviceTarif.PriceNextKilo, serviceTarif.DeliveryTimeMin, serviceTarif.DeliveryTimeMax, serviceTarif.ThresoldWeight, userId);    
-                        }
+                        // The zone is remapped through zonesID, so every tariff's ZoneID must
+                        // be one of the old service's zones.
+                        ServiceTarifManager.Add(serviceTarif.CargoTypeID, zonesID[serviceTarif.ZoneID], serviceTarif.PriceBase, serviceTarif.PriceOneKilo, serviceTarif.PriceNextKilo, serviceTarif.DeliveryTimeMin, serviceTarif.DeliveryTimeMax, serviceTarif.ThresoldWeight, userId);
                     }
                 }
             }

@@ -306,10 +306,10 @@ namespace DaltaNia.Model
                                         // the one used has the highest threshold not above the
                                         // billable weight. For example, with thresholds 0, 10 and
                                         // 50 and a weight of 12.3, the threshold is 10.
-                                        int thresoldWeight = (from p in tariffsTarif
+                                        int? thresoldWeight = (from p in tariffsTarif
                                                               where p.ThresoldWeight <= realWeight
-                                                              select p.ThresoldWeight).Max();
-                                        ServiceTarif tarif = GetByZoneIDAndCargoTypeIDAndThresoldWeight(zone.ZoneResultID, cargoTypeId, thresoldWeight);
+                                                              select (int?)p.ThresoldWeight).Max();
+                                        ServiceTarif tarif = thresoldWeight == null ? null : GetByZoneIDAndCargoTypeIDAndThresoldWeight(zone.ZoneResultID, cargoTypeId, thresoldWeight.Value);
                                         // If no tariff row matches, the search goes on to the next
                                         // destination level rather than stopping.
                                         if (tarif != null)

@@ -20,7 +20,7 @@ namespace GalreTor.Utils
             xlApp.DisplayAlerts = false;
 
             
-            string fileName = DocumentTemplatesModel.GetArticulStr(articul) + ".xlsx";
+            string fileName = DocumentTemplatesModel.GetArticulStr(articul) + (doc.FileType == DocumentTemplatesFileType.CSV ? ".csv" : ".xlsx");
             string path = AppDomain.CurrentDomain.BaseDirectory + @"\" + fileName;
 
             using (FileStream stream = new FileStream(path, FileMode.Create))
