@@ -1,10 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Text;
 using DaltaNia.Data;
 using DaltaNia.Manager;
 using DaltaNia.Model;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
 using Xunit;
+using Reader = DaltaNia.ExcelReaderManager.ExcelReaderManager;
 
 namespace DaltaNia.Tests
 {
@@ -147,6 +153,101 @@ namespace DaltaNia.Tests
             BillExServiceModel.Del(b, pack, 5);
             Assert.Null(BillExServiceModel.GetByBilIDAndExServiceArticul(b.ID, ExServiceArticul.Pack));
             Assert.Equal(ExServiceArticul.Pallet, BillExServiceModel.GetByBillID(b.ID).Single().ExServiceArticul);
+        }
+
+        /// <summary>The first sheet with the given cells set as a user types them (numbers as number cells), rows and cells added where missing.</summary>
+        internal static byte[] Fill(byte[] xlsx, Dictionary<string, object> cells)
+        {
+            MemoryStream mem = new MemoryStream();
+            mem.Write(xlsx, 0, xlsx.Length);
+            using (SpreadsheetDocument doc = SpreadsheetDocument.Open(mem, true))
+            {
+                WorkbookPart wb = doc.WorkbookPart;
+                SheetData data = ((WorksheetPart)wb.GetPartById(wb.Workbook.Sheets.Elements<Sheet>().First().Id)).Worksheet.GetFirstChild<SheetData>();
+                foreach (KeyValuePair<string, object> kv in cells)
+                {
+                    uint r = uint.Parse(new string(kv.Key.Where(char.IsDigit).ToArray()));
+                    Row row = data.Elements<Row>().FirstOrDefault(x => x.RowIndex.Value == r) ?? data.AppendChild(new Row { RowIndex = r });
+                    Cell cell = row.Elements<Cell>().FirstOrDefault(x => x.CellReference.Value == kv.Key) ?? row.AppendChild(new Cell { CellReference = kv.Key });
+                    cell.CellValue = new CellValue(Convert.ToString(kv.Value, CultureInfo.InvariantCulture));
+                    cell.DataType = kv.Value is string ? CellValues.String : CellValues.Number;
+                }
+            }
+            return mem.ToArray();
+        }
+
+        [Fact]
+        public void BillsFromAFileKeepTheScreensExtraServicesAndCodAndGetNumbersOfTheirOwn()
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
+            var p = ServiceTariffTests.NewPricedService();
+            Request r = RequestModel.GetById(RequestTests.NewRequest(p.A.City, RequestTests.UniqueId()));
+            PayType pay = PayTypeManager.GetAll(false).First();
+            CargoType cargo = CargoTypeManager.GetById(p.Cargo, false);
+
+            // "Создать шаблон" (BillAddFromFile.buttonDoCreateTemplate_Click): 3 bills to region B, Pack and C.O.D. 1500 chosen.
+            Documents doc = DocumentsModel.CreateDocument(new Dictionary<string, object> { { "Request", r }, { "BillNumber", 3 }, { "ServiceID", p.Service },
+                { "ServiceName", ServiceModel.GetById(p.Service, false).Name }, { "ToID", p.B.Region }, { "ToScope", RegionsBindingScope.Region },
+                { "ExServices", new List<ExServiceArticul> { ExServiceArticul.Pack, ExServiceArticul.COD } }, { "NumberOfSeats", 2 }, { "CODSumm", 1500 },
+                { "PayTypeID", pay.ID }, { "PayTypeName", pay.Name }, { "CargoTypeID", cargo.ID }, { "CargoTypeName", cargo.Name }, { "IsCache", false },
+                { "IsCacheName", "Нет" } }, DocumentTemplatesScope.Bill, DocumentTemplatesArticul.BillAddFromFile);
+            Dictionary<string, object> cells = new Dictionary<string, object>();
+            for (int row = 14; row <= 16; row++)
+            {
+                cells["F" + row] = "ООО Получатель"; cells["G" + row] = "Иванов"; cells["H" + row] = "ул. Ленина, 1";
+                cells["N" + row] = 12.5; cells["O" + row] = 30; cells["P" + row] = 20; cells["Q" + row] = 10;
+            }
+            cells["K16"] = "два";
+
+            // "Загрузить шаблон" (buttonDoUploadTemplate_Click): its columns U..AC, with the captions over them.
+            Reader erm = new Reader(Fill(doc.FileData, cells));
+            erm.AddIntervalCells(13, 13, "A", "AC");
+            erm.AddIntervalCells(14, null, "A", "AC");
+            erm.ReadDocument();
+            Dictionary<int, ExServiceArticul> flags = new Dictionary<int, ExServiceArticul> { { 20, ExServiceArticul.Pallet }, { 21, ExServiceArticul.Sort },
+                { 22, ExServiceArticul.Pack }, { 23, ExServiceArticul.ReturnDocuments }, { 24, ExServiceArticul.EmptyTravel }, { 25, ExServiceArticul.COD },
+                { 27, ExServiceArticul.Insurance }, { 28, ExServiceArticul.TakeOutOfPack } };
+            List<string> captions = erm.CellsInterval[0].Values[0];
+            Assert.All(flags, f => Assert.Contains(ExServiceBindingModel.GetExServiceArticulStrDisplay(f.Value), captions[f.Key]));
+            Assert.Equal("Сумма C.O.D.", captions[26]);
+
+            Assert.Equal(3, erm.CellsInterval[1].Values.Count);
+            List<string> numbers = new List<string>();
+            foreach (List<string> rec in erm.CellsInterval[1].Values)
+            {
+                int seats;
+                if (!int.TryParse(rec[10].Trim(), out seats))
+                {
+                    continue;   // "Количество мест должно быть целым числом": the row is flagged
+                }
+                List<ExServiceArticul> ex = flags.Where(f => rec[f.Key].Trim().ToUpper() == "ДА").Select(f => f.Value).ToList();
+                double cod = Convert.ToDouble(rec[26].Trim().Replace(".", ","));
+                double weight = Convert.ToDouble(rec[13].Trim().Replace(".", ","));
+                Region reg = RegionManager.GetByCountryId(CountryManager.GetByName(rec[2].Trim(), false).ID, false).Find(x => x.Name == rec[3].Trim());
+                double initial;
+                int min, max;
+                Dictionary<ExServiceArticul, double> prices;
+                double tarif = ServiceTarifModel.ComputeTarif(r.ClientID, r.PlaceFromID, r.PlaceFromScope, reg.ID, RegionsBindingScope.Region,
+                    ServiceModel.GetByName(rec[1].Trim(), false).ID, CargoTypeManager.GetByName(rec[12].Trim(), false).ID, weight, out initial, out min, out max, 0,
+                    30, 20, 10, new StringBuilder(), ex, seats, cod, PayTypeManager.GetAll(false).Find(x => x.Name == rec[17].Trim()).ID, out prices);
+
+                // "Добавить накладные" (buttonDoAddBills_Click): a row without a number gets the request's next one.
+                int id = BillModel.Add(rec[0].Trim() != string.Empty ? rec[0].Trim() : BillModel.ComputeNewBillIDPub(r), r.ID, reg.ID, RegionsBindingScope.Region, 1,
+                    rec[7], rec[6], null, null, null, seats, 30, weight, 20, 10, initial, tarif, min, max, cargo.ID, pay.ID, p.Service,
+                    BillModel.GetStartBillStatus(false).ID, rec[5], 0, false, cod, null, null);
+                Bill b = BillModel.GetByID(id);
+                foreach (ExServiceArticul e in ex)
+                {
+                    BillExServiceModel.Add(b, e, 1, prices[e]);
+                }
+                numbers.Add(b.IDPub);
+                Assert.Equal(2, b.NumberOfSeats);
+                Assert.Equal(12.5, b.Weight);
+                Assert.Equal(1500, b.CODSumm);
+                Assert.Equal(new[] { ExServiceArticul.Pack, ExServiceArticul.COD }, BillExServiceModel.GetByBillID(id).Select(x => x.ExServiceArticul).OrderBy(x => x));
+                Assert.Equal(30, prices[ExServiceArticul.COD], 6);
+            }
+            Assert.Equal(new[] { r.ID.ToString("D6") + "001", r.ID.ToString("D6") + "002" }, numbers);
         }
 
         [Fact]

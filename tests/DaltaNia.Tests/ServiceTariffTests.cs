@@ -143,7 +143,7 @@ namespace DaltaNia.Tests
         }
 
         /// <summary>Service (insurance 1%, COD 2%) whose city A to region B pair gives zone R, with tariffs at 0 and 10 kg.</summary>
-        static (int Service, int Cargo, (int Country, int Region, int City) A, (int Country, int Region, int City) B) NewPricedService()
+        internal static (int Service, int Cargo, (int Country, int Region, int City) A, (int Country, int Region, int City) B) NewPricedService()
         {
             var a = ContragentTests.NewCity();
             var b = ContragentTests.NewCity();

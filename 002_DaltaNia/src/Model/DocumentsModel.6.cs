@@ -248,7 +248,7 @@ namespace DaltaNia.Model
             { 
                 //Заполнение таблицы
                 List<TemplateCell> cells = new List<TemplateCell>();
-                // Every column from A to AA gets a cell, with empty strings for the fields the
+                // Every column from A to AC gets a cell, with empty strings for the fields the
                 // user fills in, so each row has the full column layout the template expects.
                 cells.Add(new TemplateCell(string.Empty, null, "A"));
                 // A name column is filled only when its ID is present, so a name left in dict
@@ -308,7 +308,7 @@ namespace DaltaNia.Model
                 }
                 cells.Add(new TemplateCell(string.Empty, null, "T"));
                 // Each option column gets "Да" if the option occurs at least once in the list;
-                // duplicates change nothing, and an empty list leaves U to Z and AA blank.
+                // duplicates change nothing, and an empty list leaves U to AC blank.
                 if (exServices.Where(p => p == ExServiceArticul.Pallet).Count() > 0)
                 {
                     cells.Add(new TemplateCell("Да", null, "U"));
@@ -361,6 +361,22 @@ namespace DaltaNia.Model
                 {
                     cells.Add(new TemplateCell(string.Empty, null, "Z"));
                     cells.Add(new TemplateCell(string.Empty, null, "AA"));
+                }
+                if (exServices.Where(p => p == ExServiceArticul.Insurance).Count() > 0)
+                {
+                    cells.Add(new TemplateCell("Да", null, "AB"));
+                }
+                else
+                {
+                    cells.Add(new TemplateCell(string.Empty, null, "AB"));
+                }
+                if (exServices.Where(p => p == ExServiceArticul.TakeOutOfPack).Count() > 0)
+                {
+                    cells.Add(new TemplateCell("Да", null, "AC"));
+                }
+                else
+                {
+                    cells.Add(new TemplateCell(string.Empty, null, "AC"));
                 }
                 // The rows here are built with true and the manifest rows with false; the flag's
                 // effect is inside TemplateRow.

@@ -327,7 +327,9 @@ namespace GalreTor.UserControls.BillControls
                 // has an error, so in practice this skips nothing unless BindColl changed.
                 if (!item.IsError)
                 {
-                    id = BillModel.Add(item.IDPub, CurrentRequest.ID, item.ToID, item.ToScope, CurrentUser.UserID, item.ContactAddress, item.ContactName,
+                    // A row without a number gets the request's next one, counting the bills added
+                    // before it.
+                    id = BillModel.Add(item.IDPub != string.Empty ? item.IDPub : BillModel.ComputeNewBillIDPub(CurrentRequest), CurrentRequest.ID, item.ToID, item.ToScope, CurrentUser.UserID, item.ContactAddress, item.ContactName,
                         item.ContactPhone, item.ContactEMail, item.Description, item.NumberOfSeats, item.Width, item.Weight, item.Height, item.Length, item.InitialPrice, item.DiscountPrice,
                         item.DeliveryTimeMin, item.DeliveryTimeMax, item.CargoTypeID, item.PayTypeID, item.ServiceID, item.StartStatusID, item.ContactCompany, item.DeclaredValue,
                         item.IsCache, item.CODSumm, item.TariffInfo.ToString(), null, null, null, item.SpecialInstructions);
@@ -416,7 +418,7 @@ namespace GalreTor.UserControls.BillControls
                 //Чтение файла                
                 ExcelReaderManager erm = new ExcelReaderManager(binImg);
                 //Считываем лист
-                erm.AddIntervalCells(14, null, "A", "AB");
+                erm.AddIntervalCells(14, null, "A", "AC");
                 erm.ReadDocument();
                 //Начальный статус
                 Status startStatus = BillModel.GetStartBillStatus(false);
@@ -472,11 +474,12 @@ namespace GalreTor.UserControls.BillControls
                 string isCache;
                 bool isCacheBool;
                 string summStr;
-                string isCOD;
+                string isPallet;
                 string isDocs;
                 string isInsurance;
-                string isReversDoc;
+                string isSort;
                 string isRepack;
+                string isEmptyTravel;
                 string isTakeWithOutPack;
                 string codStr;
                 string codSummStr;
@@ -498,7 +501,7 @@ namespace GalreTor.UserControls.BillControls
                 StringBuilder cancelTariffReason;
                 double exPricesSumm;
                 BillAddFromFileObjects obj;
-                // Each record holds columns A to AB read from row 14 onward, so indexes 0 to 27
+                // Each record holds columns A to AC read from row 14 onward, so indexes 0 to 28
                 // match the template columns in that order.
                 foreach (List<string> rec in erm.CellsInterval[0].Values)
                 {
@@ -541,15 +544,20 @@ namespace GalreTor.UserControls.BillControls
                     isCache = rec[18].Trim();
                     isCacheBool = false;
                     summStr = rec[19].Trim();
-                    isCOD = rec[20].Trim();
-                    isDocs = rec[21].Trim();
-                    isInsurance = rec[22].Trim();
-                    isReversDoc = rec[23].Trim();
-                    isRepack = rec[24].Trim();
-                    isTakeWithOutPack = rec[25].Trim();
+                    isPallet = rec[20].Trim();
+                    isSort = rec[21].Trim();
+                    isRepack = rec[22].Trim();
+                    isDocs = rec[23].Trim();
+                    isEmptyTravel = rec[24].Trim();
+                    isInsurance = rec[27].Trim();
+                    isTakeWithOutPack = rec[28].Trim();
                     exServices = new List<ExServiceArticul>();
                     // Yes/No flags are compared case-insensitively against "ДА"; any other text,
                     // including an empty cell, means no.
+                    if (isPallet.ToUpper() == "ДА")
+                    {
+                        exServices.Add(ExServiceArticul.Pallet);
+                    }
                     if (isDocs.ToUpper() == "ДА")
                     {
                         exServices.Add(ExServiceArticul.ReturnDocuments);
@@ -558,9 +566,9 @@ namespace GalreTor.UserControls.BillControls
                     {
                         exServices.Add(ExServiceArticul.Insurance);
                     }
-                    if (isReversDoc.ToUpper() == "ДА")
+                    if (isSort.ToUpper() == "ДА")
                     {
-                        exServices.Add(ExServiceArticul.ReturnDocuments);
+                        exServices.Add(ExServiceArticul.Sort);
                     }
                     if (isRepack.ToUpper() == "ДА")
                     {
@@ -570,8 +578,12 @@ namespace GalreTor.UserControls.BillControls
                     {
                         exServices.Add(ExServiceArticul.TakeOutOfPack);
                     }
-                    codStr = rec[26].Trim();
-                    codSummStr = rec[27].Trim().Replace(".", ",");    //Сумма C.O.D.
+                    if (isEmptyTravel.ToUpper() == "ДА")
+                    {
+                        exServices.Add(ExServiceArticul.EmptyTravel);
+                    }
+                    codStr = rec[25].Trim();
+                    codSummStr = rec[26].Trim().Replace(".", ",");    //Сумма C.O.D.
                     codDummDouble = 0;
                     // The C.O.D. service is added only when its sum parses; a non-numeric sum
                     // marks the row as an error.
@@ -590,14 +602,10 @@ namespace GalreTor.UserControls.BillControls
                     }
                     //Проверка всего того что заполняется
                     //1. Номер накладной (если указано)
-                    if (idPub == string.Empty)
-                    {
-                        // An empty waybill number gets a new one generated for the request; a
-                        // given number must not already exist in the database. Duplicates within
-                        // the same file are not checked against each other.
-                        idPub = BillModel.ComputeNewBillIDPub(CurrentRequest);
-                    }
-                    else
+                    // An empty waybill number stays empty here and is generated when the bills are
+                    // added; a given number must not already exist in the database. Duplicates
+                    // within the same file are not checked against each other.
+                    if (idPub != string.Empty)
                     {
                         bill = BillModel.GetByIDPub(idPub);
                         if (bill != null)
@@ -984,7 +992,7 @@ namespace GalreTor.UserControls.BillControls
                         // bills are saved.
                         tarif = ServiceTarifModel.ComputeTarif(CurrentRequest.ClientID, CurrentRequest.PlaceFromID, CurrentRequest.PlaceFromScope, toID,
                             toScope, serviceID, cargoTypeID, weight, out exPricesSumm, out tarifIdForServices, out tarifIdForBill, declaredValue, width, height, length, cancelTariffReason,
-                            exServices, numberOfSeats, 0, payTypeID, out exPrices);
+                            exServices, numberOfSeats, codDummDouble, payTypeID, out exPrices);
                     }
 
                     // A zero tariff marks the row as an error whether it came from the lookup or
@@ -1002,7 +1010,7 @@ namespace GalreTor.UserControls.BillControls
                         toRegionID, toCityStr, toCityID, toID, toScope, toName, toContactFIO, toAddress, toPhone, toEMail, dcr, numberOfSeats,
                         declaredValueStr, declaredValue, cargoType, cargoTypeID, weightStr, weight, widthStr, width, heightStr, height, lengthStr, length,
                         payType, payTypeID, isCache, isCacheBool, summStr, exPricesSumm, tarif, tarifIdForServices, tarifIdForBill, startStatus.ID, exServices, codDummDouble, 
-                        exPrices, isCOD);
+                        exPrices, null);
                     BindColl.Add(obj);
                 }
 
