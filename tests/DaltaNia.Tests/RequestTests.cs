@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Text;
 using DaltaNia.Data;
 using DaltaNia.Manager;
 using DaltaNia.Model;
 using Xunit;
+using Reader = DaltaNia.ExcelReaderManager.ExcelReaderManager;
 
 namespace DaltaNia.Tests
 {
@@ -120,6 +123,80 @@ namespace DaltaNia.Tests
             int agentId = UniqueId();
             RequestModel.SetAgent(id, agentId, 5);
             Assert.Equal(agentId, RequestModel.GetById(id).AgentID);
+        }
+
+        [Fact]
+        public void MassRequestsToOneReceiverFromTheTemplateCarryTheirPlacesCargoAndWeights()
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
+            var p = ServiceTariffTests.NewPricedService();
+            int client = ContragentTests.NewContragent(PlacesTests.Unique("Клиент"));
+            CargoType cargo = CargoTypeManager.GetById(p.Cargo, false);
+
+            // The template of "Массовый сбор грузов" filled from row 16: two rows from city A, the third from a region that does not exist.
+            Dictionary<string, object> cells = new Dictionary<string, object>();
+            for (int row = 16; row <= 18; row++)
+            {
+                cells["A" + row] = "ООО Склад " + row; cells["B" + row] = "111-" + row; cells["C" + row] = RegionManager.GetById(p.A.Region, false).Name;
+                cells["E" + row] = CityManager.GetById(p.A.City, false).Name; cells["G" + row] = "ул. Ленина, 1"; cells["H" + row] = "оф. 2";
+                cells["I" + row] = "Коробки"; cells["J" + row] = "Петров"; cells["K" + row] = "К-" + row; cells["L" + row] = 2; cells["M" + row] = 12.5;
+                cells["Q" + row] = cargo.Name; cells["R" + row] = 30; cells["S" + row] = 20; cells["T" + row] = 10;
+            }
+            cells["C18"] = "Нет такого региона";
+            Reader exRead = new Reader(BillTests.Fill(DocumentTemplatesModel.GetByArticul(DocumentTemplatesArticul.MassRequestToSingleReceiver).FileData, cells));
+            exRead.AddIntervalCells(16, null, "A", "T");
+            exRead.AddIntervalCells(15, 15, "R", "T");
+            exRead.ReadDocument();
+            Assert.Equal(new[] { "Ширина, см", "Высота, см", "Длина, см" }, exRead.CellsInterval[1].Values[0]);
+
+            // DoUploadTemplate and MassRequestToSingleRecieverData: the places of the country, matched by name; CheckIsError.
+            List<Region> regions = RegionManager.GetByCountryId(p.A.Country, false);
+            List<City> cities = CityManager.GetByCountryId(p.A.Country, false);
+            List<int> requests = new List<int>();
+            foreach (List<string> v in exRead.CellsInterval[0].Values)
+            {
+                Region region = regions.SingleOrDefault(x => x.Name.ToUpper() == v[2].Trim().ToUpper());
+                City city = region == null ? null : cities.SingleOrDefault(x => x.RegionID == region.ID && x.Name.ToUpper() == v[4].Trim().ToUpper());
+                CargoType cargoType = CargoTypeManager.GetAll(false).SingleOrDefault(x => x.Name.ToUpper() == v[16].Trim().ToUpper());
+                int seats = Convert.ToInt32(v[11].Trim());
+                double weight = Convert.ToDouble(v[12].Trim().Replace(".", ","));
+                double width = Convert.ToDouble(v[17].Trim().Replace(".", ",")), height = Convert.ToDouble(v[18].Trim().Replace(".", ",")), length = Convert.ToDouble(v[19].Trim().Replace(".", ","));
+                if (v[0].Trim() == "" || v[9].Trim() == "" || region == null || cargoType == null || seats == 0 || !(cargoType.HaveWeight && weight != 0 && length != 0 && height != 0))
+                {
+                    continue;   // the row is marked in error
+                }
+
+                // CreateRequestsExecute: the request from the row's place, its bill to the receiver's region B.
+                int requestId = RequestModel.Add(client, city.ID, RegionsBindingScope.City, 0, ContragentModel.GetById(client, false).CompanyID,
+                    v[6].Trim() + " " + v[7].Trim(), v[0].Trim(), v[1].Trim(), String.Empty, v[8].Trim(), null, false, v[9].Trim(), null, null, null, weight);
+                StringBuilder log = new StringBuilder();
+                double initial;
+                int min, max;
+                Dictionary<ExServiceArticul, double> payments;
+                double tariff = ServiceTarifModel.ComputeTarif(client, city.ID, RegionsBindingScope.City, p.B.Region, RegionsBindingScope.Region, p.Service, cargoType.ID,
+                    BillModel.GetTariffWeight(weight, BillModel.GetVolumeWeight(width, height, length)), out initial, out min, out max, 0, width, height, length, log,
+                    new List<ExServiceArticul>(), seats, 0, 1, out payments);
+                BillModel.Add(BillModel.ComputeNewBillIDPub(requestId), requestId, p.B.Region, RegionsBindingScope.Region, 0, "ул. Получателя, 2", "Иванов", "222",
+                    "r@x.ru", v[10].Trim(), seats, width, weight, height, length, initial, tariff, min, max, cargoType.ID, 1, p.Service,
+                    BillModel.GetStartBillStatus(false).ID, "ООО Получатель", null, false, 0, log.ToString(), null, null, null, v[10].Trim());
+                requests.Add(requestId);
+            }
+
+            Assert.Equal(3, exRead.CellsInterval[0].Values.Count);
+            Assert.Equal(2, requests.Count);
+            for (int i = 0; i < 2; i++)
+            {
+                Request r = RequestModel.GetById(requests[i]);
+                Assert.Equal((p.A.City, "ООО Склад " + (16 + i), "Петров", "111-" + (16 + i)), (r.PlaceFromID, r.ContactName, r.SenderName, r.ContactPhone));
+                Assert.Equal(12.5, r.ApproximateWeight);
+                Bill b = r.Bills.Single();
+                Assert.Equal(p.B.Region, b.PlaceToID);
+                Assert.Equal(p.Cargo, b.CargoTypeID);
+                Assert.Equal(2, b.NumberOfSeats);
+                Assert.Equal(12.5, b.Weight);
+                Assert.Equal(30, b.Width);
+                Assert.Equal("К-" + (16 + i), b.Description);
+            }
         }
 
         [Fact]

@@ -641,9 +641,9 @@ namespace GalreTor.UserControls.RequestControls.ViewModels
 
             ExcelReaderManager exRead = new ExcelReaderManager(templateData);
 
-            // Consignment rows cover columns A to Q. That gives 17 values per row, read below as
-            // indices 0 to 16.
-            exRead.AddIntervalCells(16, null, "A", "Q");
+            // Consignment rows cover columns A to T. That gives 20 values per row, read below as
+            // indices 0 to 19.
+            exRead.AddIntervalCells(16, null, "A", "T");
 
             exRead.AddSingleCell(4, "B");
 
@@ -1058,7 +1058,7 @@ namespace GalreTor.UserControls.RequestControls.ViewModels
                     try
                     {
 
-                        billCargoFactWeight = Convert.ToDouble(rowValues[12].Trim());
+                        billCargoFactWeight = Convert.ToDouble(rowValues[12].Trim().Replace(".", ","));
 
                     }
                     catch { };
@@ -1100,8 +1100,8 @@ namespace GalreTor.UserControls.RequestControls.ViewModels
                 //Вес. ДЛЯ. ТАРИФА
                 double billCargoTariffWeight = 0;
 
-                // Column 13 is the tariff weight. It is read after columns 14 and 15, but each
-                // value goes to its own constructor argument, so the reading order has no effect.
+                // Column 13 is the tariff weight. It is read after columns 14 and 15; none of the
+                // three is passed on to the row.
                 if (!String.IsNullOrEmpty(rowValues[13].Trim()))
                 {
 
@@ -1117,26 +1117,62 @@ namespace GalreTor.UserControls.RequestControls.ViewModels
 
                 string billCargoIntenseName = rowValues[16].Trim();
 
+                //Ширина
+                double billCargoWidth = 0;
+
+                try
+                {
+
+                    billCargoWidth = Convert.ToDouble(rowValues[17].Trim().Replace(".", ","));
+
+                }
+                catch { };
+
+                //Высота
+                double billCargoHeight = 0;
+
+                try
+                {
+
+                    billCargoHeight = Convert.ToDouble(rowValues[18].Trim().Replace(".", ","));
+
+                }
+                catch { };
+
+                //Длина
+                double billCargoLength = 0;
+
+                try
+                {
+
+                    billCargoLength = Convert.ToDouble(rowValues[19].Trim().Replace(".", ","));
+
+                }
+                catch { };
+
+                // Each value goes to the parameter of the same meaning; the filters, the tariff and
+                // volume weights and the volume have none. The file holds no loading date, so it
+                // is left empty and the request gets none.
                 namedCities.Add(new MassRequestToSingleRecieverData(
                     billCompanyName,
-                    billCompanyPhone,
-                    billCompanyRegionName,
-                    billCompanyRegionFilter,
-                    billCompanyCityName,
-                    billCompanyCityFilter,
-                    billCargoName,
                     billSender,
-                    billClientBillNumber,
+                    billCompanyRegionName,
+                    billCompanyCityName,
+                    billAddress,
+                    billCompanyAdress,
+                    billCompanyPhone,
+                    billCargoName,
+                    billCargoIntenseName,
                     billCargoCount,
                     billCargoFactWeight,
-                    billCargoObemWeight,
-                    billCargoObemVal,
-                    billCargoTariffWeight,
-                    billCargoIntenseName
+                    billCargoWidth,
+                    billCargoHeight,
+                    billCargoLength,
+                    billClientBillNumber
                     , regiosNamed
                     , citiesNamed
                     , cargoTypes
-                    , billCompanyAdress
+                    , String.Empty
                     )
                 );
 
@@ -1218,7 +1254,7 @@ namespace GalreTor.UserControls.RequestControls.ViewModels
                         agentId: null,
                         moscowStreetSSFID: null, 
                         moscowHouseSSFID: null, 
-                        approximateWeight: null
+                        approximateWeight: massReq.BillWeigth
                     );
 
                     #region Автоматическое создание накладной из заявки
