@@ -57,14 +57,14 @@ namespace DaltaNia.Tests
             return Encoding.GetEncoding(1251).GetString(doc.FileData);
         }
 
-        /// <summary>A bill of a new request of a new agent, in a new city (one seat, 2.5 kg, 1000 / 900), numbered as the client numbers it.</summary>
-        private static Bill NewBill(out int cityId, out int agentId, int? serviceId = null, double? declaredValue = null)
+        /// <summary>A bill of a new request of a new agent, in a new city (one seat, 2.5 kg, 1000 / 900 unless given), numbered as the client numbers it.</summary>
+        private static Bill NewBill(out int cityId, out int agentId, int? serviceId = null, double? declaredValue = null, double initialPrice = 1000, double totalPrice = 900)
         {
             cityId = CourierTests.AddPlaces().Item3;
             agentId = CourierTaskTests.AddAgent();
             int requestId = CourierTaskTests.AddRequest(cityId, agentId);
             return BillModel.GetByID(BillModel.Add(BillModel.ComputeNewBillIDPub(requestId), requestId, cityId, RegionsBindingScope.City, 1, "ул. Получателя, 2",
-                "Получатель", "222", "r@x.ru", "груз", 1, null, 2.5, null, null, 1000, 900, 1, 3, null, null, serviceId, BillModel.GetStartBillStatus(false).ID,
+                "Получатель", "222", "r@x.ru", "груз", 1, null, 2.5, null, null, initialPrice, totalPrice, 1, 3, null, null, serviceId, BillModel.GetStartBillStatus(false).ID,
                 "ООО Получатель", declaredValue, null, null, null, "Проект"));
         }
 
@@ -298,6 +298,27 @@ namespace DaltaNia.Tests
             Assert.Equal("Услуга: " + ExServiceBindingModel.GetExServiceArticulStrDisplay(ExServiceArticul.Pallet), cells["A11"]);
             Assert.Equal(b.IDPub, cells["B12"]);
             Assert.False(cells.ContainsKey("B13"));
+        }
+
+        /// <summary>An extra service carries no discount: the packing line prints and sums at its own 150.</summary>
+        [Theory]
+        [InlineData(1500, 1350, "1120.5")] // discount 33 %: 1150 less 33 % is 770.50, then 200 and 150
+        [InlineData(1000, 1350, "1000")] // no discount: 650, then 200 and 150
+        public void InvoicePrintsAnExtraServiceAtItsOwnPrice(double initialPrice, double totalPrice, string summTotal)
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
+            int cityId, agentId;
+            int serviceId = ServiceModel.Add(PlacesTests.Unique("Услуга"), 1, true, 1, 0, 0, 0, 0, 0, 0, null, 1);
+            Bill b = NewBill(out cityId, out agentId, serviceId, 20000, initialPrice, totalPrice);
+            BillExServiceModel.Add(b, ExServiceArticul.Pack, 1, 150);
+            int id = InvoiceModel.Add(CourierTaskTests.AddAgent(), agentId);
+            InvoiceModel.AddBillInInvoice(id, b.ID, b.IDPub, serviceId, null, agentId);
+            InvoiceModel.AddBillInInvoice(id, b.ID, b.IDPub, null, ExServiceArticul.Pack, agentId);
+
+            Dictionary<string, string> cells = Create(InvoiceModel.GetByID(id), DocumentTemplatesScope.Invoice, DocumentTemplatesArticul.Invoice);
+            Assert.Equal("Услуга: Дополнительная упаковка", cells["A11"]);
+            Assert.Equal(new[] { "150.00", "150.00" }, new[] { cells["V12"], cells["X12"] });
+            Assert.Equal(summTotal, cells["X13"]);
         }
 
         [Fact]

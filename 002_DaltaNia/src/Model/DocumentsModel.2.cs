@@ -60,8 +60,8 @@ namespace DaltaNia.Model
             Dictionary<int, CourierTask> cList = new Dictionary<int, CourierTask>();
 
             // prsList and insurancePercentValueList are filled only in the main-service pass. The
-            // declared-value and extra-service passes only read them, so that pass must run first.
-            // A bill missing from them falls back to 0.
+            // declared-value pass only reads insurancePercentValueList, so that pass must run first.
+            // A bill missing from it falls back to 0.
             Dictionary<int, int> prsList = new Dictionary<int, int>();
             Dictionary<int, double> insurancePercentValueList = new Dictionary<int, double>();
 
@@ -368,19 +368,9 @@ namespace DaltaNia.Model
                 ewm.AddRow("Table", rowExService);
                 foreach (BillInInvoice item in list.Where(p => p.ExServiceArticul == exServiceArticulItem))
                 {
-                    int ПРС = 0;
-                    // Reads the discount recorded for the bill in the main pass. A bill without
-                    // one keeps 0 and its price unchanged.
-                    if (prsList.ContainsKey(item.BillID))
-                    {
-                        ПРС = prsList[item.BillID];
-                    }
-
+                    // An extra service carries no discount: ComputeTarif adds it at full price,
+                    // so the line prints and sums its own price.
                     double ExServicePrice = item.ExServicePrice ?? 0.0;
-                    if (ПРС != 0)
-                    {
-                        ExServicePrice = (item.ExServicePrice ?? 0.0) / ПРС;
-                    }
 
                     CourierTask task = null;
                     if (cList.ContainsKey(item.BillID))
