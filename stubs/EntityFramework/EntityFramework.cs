@@ -45,13 +45,12 @@ namespace System.Data.Entity
         }
 
         /// <summary>Rows of the table named after the type, with its navigation properties filled.</summary>
-        internal IList ReadTable(Type type, object sharedKey, bool withNavigation)
+        internal IList ReadTable(Type type, bool withNavigation)
         {
             IList rows = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(type));
             using (MySqlConnection conn = new MySqlConnection(ConnectionString))
-            using (MySqlCommand cmd = new MySqlCommand("SELECT * FROM `" + type.Name + "`" + (sharedKey == null ? "" : " WHERE " + SharedKey + " = @Key"), conn))
+            using (MySqlCommand cmd = new MySqlCommand("SELECT * FROM `" + type.Name + "`", conn))
             {
-                cmd.Parameters.AddWithValue("@Key", sharedKey);
                 conn.Open();
                 using (MySqlDataReader reader = cmd.ExecuteReader())
                 {
@@ -73,12 +72,15 @@ namespace System.Data.Entity
             }
             if (withNavigation)
             {
-                foreach (object row in rows)
+                // Each related table is read once and joined on the shared key.
+                foreach (PropertyInfo p in type.GetProperties().Where(p => p.GetGetMethod().IsVirtual && p.PropertyType.Namespace == type.Namespace))
                 {
-                    foreach (PropertyInfo p in type.GetProperties().Where(p => p.GetGetMethod().IsVirtual && p.PropertyType.Namespace == type.Namespace))
+                    List<object> related = ReadTable(p.PropertyType, false).Cast<object>().ToList();
+                    PropertyInfo relatedKey = p.PropertyType.GetProperty(SharedKey);
+                    foreach (object row in rows)
                     {
-                        IList related = ReadTable(p.PropertyType, type.GetProperty(SharedKey).GetValue(row), false);
-                        p.SetValue(row, related.Count > 0 ? related[0] : null);
+                        object key = type.GetProperty(SharedKey).GetValue(row);
+                        p.SetValue(row, related.Find(r => Equals(relatedKey.GetValue(r), key)));
                     }
                 }
             }
@@ -96,7 +98,7 @@ namespace System.Data.Entity
 
         internal DbSet(DbContext context)
         {
-            rows = new Lazy<IQueryable<TEntity>>(() => new IgnoreCaseQuery<TEntity>(((List<TEntity>)context.ReadTable(typeof(TEntity), null, true)).AsQueryable()));
+            rows = new Lazy<IQueryable<TEntity>>(() => new IgnoreCaseQuery<TEntity>(((List<TEntity>)context.ReadTable(typeof(TEntity), true)).AsQueryable()));
         }
 
         public Type ElementType { get { return typeof(TEntity); } }
