@@ -12,14 +12,14 @@ namespace DaltaNia.Tests
     {
         private class Rows
         {
-            public Tuple<int, int, int> Places;
+            public (int Country, int Region, int City) Places;
             public int AgentID, ServiceID, CargoTypeID, RequestID, BillID, InvoiceID, AuthorID;
         }
 
         /// <summary>An agent's closed request with one bill of 2.5 kg, and a new agent invoice.</summary>
         private static Rows AddRows()
         {
-            Rows r = new Rows { Places = CourierTests.AddPlaces(), AgentID = CourierTaskTests.AddAgent() };
+            Rows r = new Rows { Places = ContragentTests.NewCity(), AgentID = CourierTaskTests.AddAgent() };
             r.ServiceID = ServiceModel.Add(PlacesTests.Unique("Услуга"), 1, true, 0, 0, 0, 0, 0, 0, 0, null, 1);
             string cargoType = PlacesTests.Unique("Коробка");
             CargoTypeManager.Add(cargoType, true, 1, false, 1);

@@ -41,8 +41,8 @@ namespace DaltaNia.Tests
         /// <summary>Agent A's request in one city with a bill to another, brought there in a consolidation of agent B.</summary>
         private static Bill AddBillOfTwoAgents(out int agentA, out int agentB, out int cityTo)
         {
-            int cityFrom = CourierTests.AddPlaces().Item3;
-            cityTo = CourierTests.AddPlaces().Item3;
+            int cityFrom = ContragentTests.NewCity().Item3;
+            cityTo = ContragentTests.NewCity().Item3;
             agentA = AddAgent();
             agentB = AddAgent();
             Bill bill = BillModel.GetByID(AddBill(AddRequest(cityFrom, agentA), cityTo));
@@ -89,7 +89,7 @@ namespace DaltaNia.Tests
         [Fact]
         public void PickupTaskStartsTheRequestAndItsSuccessClosesIt()
         {
-            var places = CourierTests.AddPlaces();
+            var places = ContragentTests.NewCity();
             Courier courier = CourierTests.AddCourier();
             int agentId = AddAgent();
             int requestId = AddRequest(places.Item3, agentId);
@@ -114,7 +114,7 @@ namespace DaltaNia.Tests
         [Fact]
         public void DeliveryTaskPutsTheBillOnDeliveryAndItsSuccessCompletesIt()
         {
-            var places = CourierTests.AddPlaces();
+            var places = ContragentTests.NewCity();
             Courier courier = CourierTests.AddCourier();
             int billId = AddBill(AddRequest(places.Item3, AddAgent()), places.Item3);
 
@@ -136,7 +136,7 @@ namespace DaltaNia.Tests
         [Fact]
         public void DeliveryWithReturnDocumentsMakesOneReturnBillWithAPickupTask()
         {
-            var places = CourierTests.AddPlaces();
+            var places = ContragentTests.NewCity();
             Courier courier = CourierTests.AddCourier();
             int serviceId = ServiceModel.Add(PlacesTests.Unique("Услуга"), 1, true, 0, 0, 0, 0, 0, 0, 0, null, 1);
             int billId = AddBill(AddRequest(places.Item3, AddAgent()), places.Item3, serviceId,
@@ -158,7 +158,7 @@ namespace DaltaNia.Tests
         [Fact]
         public void FailedTaskLeavesItsObjectAndFailReasonsAreListedByDirection()
         {
-            var places = CourierTests.AddPlaces();
+            var places = ContragentTests.NewCity();
             int requestId = AddRequest(places.Item3, AddAgent());
             int id = AddTask(requestId, CourierTaskObjectScope.Request, CourierTests.AddCourier().ID, false, places.Item3);
 
@@ -182,7 +182,7 @@ namespace DaltaNia.Tests
         [Fact]
         public void TasksByPlaceStatusManagerAndJournalSearchThenDelete()
         {
-            var places = CourierTests.AddPlaces();
+            var places = ContragentTests.NewCity();
             Courier courier = CourierTests.AddCourier();
             int managerId = new Random().Next(100000, int.MaxValue);
             int requestId = AddRequest(places.Item3, AddAgent());

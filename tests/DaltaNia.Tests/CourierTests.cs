@@ -16,18 +16,6 @@ namespace DaltaNia.Tests
             return CourierManager.GetByName(lastName, treeId, false).Single();
         }
 
-        /// <summary>A new country with one region holding one city: (countryId, regionId, cityId).</summary>
-        internal static Tuple<int, int, int> AddPlaces()
-        {
-            string country = PlacesTests.Unique("Страна");
-            CountryManager.Add(country, 1, true, 1);
-            int countryId = CountryManager.GetByName(country, false).ID;
-            int regionId = RegionManager.Add(countryId, PlacesTests.Unique("Область"), 1, 1);
-            string city = PlacesTests.Unique("Город");
-            CityManager.Add(regionId, city, 1, false, 1);
-            return Tuple.Create(countryId, regionId, CityManager.GetByName(regionId, city, false).ID);
-        }
-
         [Fact]
         public void CourierAddEditDeleteAndSearchByName()
         {
@@ -78,7 +66,7 @@ namespace DaltaNia.Tests
         [Fact]
         public void CourierPlacesAndSearchByPlaceIncludePlacesInside()
         {
-            var places = AddPlaces();
+            var places = ContragentTests.NewCity();
             Courier inCity = AddCourier();
             Courier inRegion = AddCourier();
             CourierInPlaceManager.AddCourierInPlace(inCity.ID, places.Item3, RegionsBindingScope.City, 1);

@@ -60,7 +60,7 @@ namespace DaltaNia.Tests
         /// <summary>A bill of a new request of a new agent, in a new city (one seat, 2.5 kg, 1000 / 900 unless given), numbered as the client numbers it.</summary>
         private static Bill NewBill(out int cityId, out int agentId, int? serviceId = null, double? declaredValue = null, double initialPrice = 1000, double totalPrice = 900)
         {
-            cityId = CourierTests.AddPlaces().Item3;
+            cityId = ContragentTests.NewCity().Item3;
             agentId = CourierTaskTests.AddAgent();
             int requestId = CourierTaskTests.AddRequest(cityId, agentId);
             return BillModel.GetByID(BillModel.Add(BillModel.ComputeNewBillIDPub(requestId), requestId, cityId, RegionsBindingScope.City, 1, "ул. Получателя, 2",
@@ -345,7 +345,7 @@ namespace DaltaNia.Tests
         public void AddressBookTemplateFilledByTheClientImportsItsValidRows()
         {
             int contragentId = CourierTaskTests.AddAgent();
-            int cityId = CourierTests.AddPlaces().Item3;
+            int cityId = ContragentTests.NewCity().Item3;
             Documents doc = DocumentsModel.CreateDocument(new Dictionary<string, object> { { "ContragentID", contragentId }, { "ContragentName", "Клиент" } },
                 DocumentTemplatesScope.Other, DocumentTemplatesArticul.AddressBookAddFromFile);
             Assert.Equal(contragentId.ToString(), Cells(doc.FileData)["B5"]);

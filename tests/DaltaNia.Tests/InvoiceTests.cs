@@ -13,7 +13,7 @@ namespace DaltaNia.Tests
         [Fact]
         public void InvoiceCreateAddAndRemoveBillsAndFindByBillAgentAndContragent()
         {
-            var places = CourierTests.AddPlaces();
+            var places = ContragentTests.NewCity();
             int agentId = CourierTaskTests.AddAgent();
             int clientId = CourierTaskTests.AddAgent();
             int serviceId = ServiceModel.Add(PlacesTests.Unique("Услуга"), 1, true, 0, 0, 0, 0, 0, 0, 0, null, 1);

@@ -25,12 +25,9 @@ namespace DaltaNia.Tests
         /// <summary>A new region with one city in it; returns the city id.</summary>
         internal static int NewCity(out int regionId)
         {
-            string country = PlacesTests.Unique("Страна");
-            CountryManager.Add(country, 1, false, 1);
-            regionId = RegionManager.Add(CountryManager.GetByName(country, false).ID, PlacesTests.Unique("Область"), 1, 1);
-            string name = PlacesTests.Unique("Город");
-            CityManager.Add(regionId, name, 1, false, 1);
-            return CityManager.GetByName(regionId, name, false).ID;
+            var place = ContragentTests.NewCity();
+            regionId = place.Region;
+            return place.City;
         }
 
         internal static int NewRequest(int cityId, int userId, int? clientId = null, int? agentId = null)

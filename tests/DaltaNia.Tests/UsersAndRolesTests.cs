@@ -98,13 +98,7 @@ namespace DaltaNia.Tests
         [Fact]
         public void DelAllNestedObjectsRemovesOnlyThePlacesInsideTheGivenOne()
         {
-            string country = PlacesTests.Unique("Страна");
-            CountryManager.Add(country, 1, true, 1);
-            int countryId = CountryManager.GetByName(country, false).ID;
-            int regionId = RegionManager.Add(countryId, PlacesTests.Unique("Область"), 1, 1);
-            string cityName = PlacesTests.Unique("Город");
-            CityManager.Add(regionId, cityName, 1, false, 1);
-            int cityId = CityManager.GetByName(regionId, cityName, false).ID;
+            var (countryId, regionId, cityId) = ContragentTests.NewCity();
 
             int userId = NewUserId();
             UserInPlaceManager.AddUserInPlace(userId, countryId, RegionsBindingScope.Country, false, 1);
