@@ -17,7 +17,7 @@ namespace GalraVik.AspnetDB
 
       try
       {
-        user = dbModel.aspnet_Users.Single(p => p.LoweredUserName == login);
+        user = dbModel.aspnet_Users.Single(p => p.LoweredUserName == login.ToLower());
       
         if (user.aspnet_Membership.Password != password)
         {
