@@ -155,18 +155,23 @@ namespace GalraVik.Tests
             ServiceTarifModel.Add(cargoTypeId, zone, 100, 10, 5, 0, 0, 0, 1);
             ServiceDeliveryTimesModel.Add(service, cargoTypeId, city, RegionsBindingScope.City, city, RegionsBindingScope.City, 2, 4, 1);
 
-            JObject resp = Eval(login, "SERVICECOMPUTETARIFF", new Dictionary<string, object>
+            Dictionary<string, object> parameters = new Dictionary<string, object>
             {
                 { "ClientID", client.ToString() }, { "ServiceID", service.ToString() }, { "PayTypeID", "1" }, { "CargoTypeID", cargoTypeId.ToString() },
                 { "PlaceFromID", city.ToString() }, { "PlaceFromScope", "City" }, { "PlaceToID", city.ToString() }, { "PlaceToScope", "city" },
                 { "Weight", "3" }, { "Width", "" }, { "Length", "" }, { "Height", "" }, { "DeclaredValue", "0" }, { "NumbersOfSeats", "1" },
                 { "CODSumm", "" }, { "ExServices", new JArray("Pallet") }
-            });
+            };
+            JObject resp = Eval(login, "SERVICECOMPUTETARIFF", parameters);
             // 3 kg over threshold 0: base 100 + first kg 10 + 2 more kg at 5; the pallet costs 2 a kg.
             Assert.Equal(120, (double)resp["ResponseData"]["InitialPrice"]);
             Assert.Equal(6, (double)resp["ResponseData"]["ExServicePrices"]["Pallet"]);
             Assert.Equal(2, (int)resp["ResponseData"]["DeliveryTimeMin"]);
             Assert.Equal(4, (int)resp["ResponseData"]["DeliveryTimeMax"]);
+
+            // Extra services sent as a plain string instead of an array are a format error.
+            parameters["ExServices"] = "Pallet";
+            Assert.Equal("IncorrectParameterFormat", (string)Eval(login, "SERVICECOMPUTETARIFF", parameters)["ErrorName"]);
         }
 
         [Fact]

@@ -254,10 +254,10 @@ namespace GalraVik.Manager
                 // The value is kept as the raw object, not converted to a string, because it must
                 // arrive as a JSON array.
                 try { var pair = req.Parameters.Single(p => p.Key.ToUpper() == "EXSERVICES"); exServicesObj = pair.Value; } catch { throw new ApiModelEvalException(ApiResponseError.ParameterNotFound, "EXSERVICES"); }
-                // If the value is not a JArray, the cast gives null and the foreach throws
-                // NullReferenceException. That is not an ApiModelEvalException, so it escapes this
-                // method. An empty array means no extras.
+                // If the value is not a JArray, the cast gives null and the request gets
+                // IncorrectParameterFormat. An empty array means no extras.
                 var jarray = exServicesObj as JArray;
+                if (jarray == null) throw new ApiModelEvalException(ApiResponseError.IncorrectParameterFormat, "EXSERVICES");
                 foreach (var j in jarray)
                 {
                     var exServiceArraiculName = j.ToString();
