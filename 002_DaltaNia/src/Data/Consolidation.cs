@@ -574,10 +574,10 @@ namespace DaltaNia.Data
 					}
 					DateTime startTime = (DateTime)TransitDateTime;
 					double totalHours = (endTime - startTime).TotalHours;
-					// When DeliveryTimeMax is null the limit is 0 hours, so any dispatched
-					// shipment with a positive elapsed time is overdue. Without a TransitDateTime
+					// When DeliveryTimeMax is null there is no limit, so the shipment is never
+					// overdue. Without a TransitDateTime
 					// the result is false whatever the other dates are.
-					if (totalHours > (DeliveryTimeMax ?? 0) * 24)
+					if (DeliveryTimeMax.HasValue && totalHours > DeliveryTimeMax.Value * 24)
 					{
 						return true; //просрочена
 					}
