@@ -152,6 +152,9 @@ namespace DaltaNia.ExcelWriterClasses
                 worksheetDrawing = new DW.WorksheetDrawing();
                 worksheetDrawing.AddNamespaceDeclaration("xdr", "http://schemas.openxmlformats.org/drawingml/2006/spreadsheetDrawing");
                 worksheetDrawing.AddNamespaceDeclaration("a", "http://schemas.openxmlformats.org/drawingml/2006/main");
+                drawingsPart.WorksheetDrawing = worksheetDrawing;
+                worksheetPart.Worksheet.Append(new Drawing() { Id = worksheetPart.GetIdOfPart(drawingsPart) });
+                worksheetPart.Worksheet.Save();
             }
             else
             {
@@ -573,7 +576,12 @@ namespace DaltaNia.ExcelWriterClasses
                     cell.CellReference = new StringValue(cellRef.Replace(row.RowIndex.Value.ToString(), newIndex.ToString()));
                     worksheetPart.Worksheet.Save();
                 }
-                var mergeCells = worksheetPart.Worksheet.GetFirstChild<MergeCells>();
+                // RowIndex is updated only after the cells have been rewritten from its old value.
+                row.RowIndex = new UInt32Value(newIndex);
+            }
+            var mergeCells = worksheetPart.Worksheet.GetFirstChild<MergeCells>();
+            if (mergeCells != null)
+            {
                 foreach (MergeCell mC in mergeCells)
                 {
                     string[] refs = mC.Reference.Value.Split(':');
@@ -593,22 +601,18 @@ namespace DaltaNia.ExcelWriterClasses
                         worksheetPart.Worksheet.Save();
                     }
                 }
-                // RowIndex is updated only after the cells and merges have been rewritten from its
-                // old value.
-                row.RowIndex = new UInt32Value(newIndex);
-
-                // Defined names at or below the gap are moved too, so later lookups through the
-                // shared list point at the shifted rows. EndRow is moved only when the name has
-                // one.
-                foreach (DefinedNameVal dFitem in dfColl)
+            }
+            // Defined names at or below the gap are moved too, so later lookups through the
+            // shared list point at the shifted rows. EndRow is moved only when the name has
+            // one.
+            foreach (DefinedNameVal dFitem in dfColl)
+            {
+                if (dFitem.StartRowNumber >= rowIndex)
                 {
-                    if (dFitem.StartRowNumber >= rowIndex)
+                    dFitem.StartRow = (dFitem.StartRowNumber + rows).ToString();
+                    if (dFitem.EndRow != null)
                     {
-                        dFitem.StartRow = (dFitem.StartRowNumber + rows).ToString();
-                        if (dFitem.EndRow != null)
-                        {
-                            dFitem.EndRow = (((int)dFitem.EndRowNumber) + rows).ToString();
-                        }
+                        dFitem.EndRow = (((int)dFitem.EndRowNumber) + rows).ToString();
                     }
                 }
             }
