@@ -214,7 +214,7 @@ namespace DaltaNia.Manager
             if (pa != string.Empty) f_pa = pa;
             string f_ca = null;
             if (ca != string.Empty) f_ca = ca;
-            string f_bic = bic;
+            string f_bic = null;
             if (bic != string.Empty) f_bic = bic;
             string f_eMail = null;
             if (eMail != string.Empty)
@@ -239,7 +239,7 @@ namespace DaltaNia.Manager
                         SqlFunctions.SetParam(com, "@CityID", cityId);
                         SqlFunctions.SetParam(com, "@Passport", f_passport);
                         SqlFunctions.SetParam(com, "@Name", name);
-                        SqlFunctions.SetParam(com, "@RegisteredOffice", registeredOffice);
+                        SqlFunctions.SetParam(com, "@RegisteredOffice", f_registeredOffice);
                         SqlFunctions.SetParam(com, "@PhysicalAddress", physicalAddress);
                         SqlFunctions.SetParam(com, "@Director", f_director);
                         SqlFunctions.SetParam(com, "@Phone", f_phone);
@@ -391,7 +391,7 @@ namespace DaltaNia.Manager
             if (pa != string.Empty) f_pa = pa;
             string f_ca = null;
             if (ca != string.Empty) f_ca = ca;
-            string f_bic = bic;
+            string f_bic = null;
             if (bic != string.Empty) f_bic = bic;
             string f_eMail = null;
             if (eMail != string.Empty)
@@ -413,7 +413,7 @@ namespace DaltaNia.Manager
                         SqlFunctions.SetParam(com, "@CityID", cityId);
                         SqlFunctions.SetParam(com, "@Passport", f_passport);
                         SqlFunctions.SetParam(com, "@Name", name);
-                        SqlFunctions.SetParam(com, "@RegisteredOffice", registeredOffice);
+                        SqlFunctions.SetParam(com, "@RegisteredOffice", f_registeredOffice);
                         SqlFunctions.SetParam(com, "@PhysicalAddress", physicalAddress);
                         SqlFunctions.SetParam(com, "@Director", f_director);
                         SqlFunctions.SetParam(com, "@Phone", f_phone);
