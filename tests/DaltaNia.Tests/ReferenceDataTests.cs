@@ -106,8 +106,10 @@ namespace DaltaNia.Tests
             Assert.Contains(StatusModel.GetByScope(StatusScope.Invoice), x => x.ID == s.ID);
             Assert.DoesNotContain(StatusModel.GetByScope(StatusScope.Request), x => x.ID == s.ID);
 
-            StatusModel.Upd(s.ID, "Другой", articul, false, Color.Blue, true, StatusScope.Invoice, 1);
+            // A custom colour is stored under its hex name and read back as the same colour.
+            StatusModel.Upd(s.ID, "Другой", articul, false, Color.FromArgb(18, 52, 86), true, StatusScope.Invoice, 1);
             Status edited = StatusModel.GetByID(s.ID);
+            Assert.Equal(Color.FromArgb(18, 52, 86).ToArgb(), edited.Color.ToArgb());
             Assert.Equal("Другой", edited.Name);
             Assert.False(edited.IsActive);
             Assert.True(edited.IsTrace);

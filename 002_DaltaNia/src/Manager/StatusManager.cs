@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Data;
 using System.Drawing;
+using System.Globalization;
 using PostSharp.Aspects;
 using DaltaNia.Data;
 using DaltaNia.Utils;
@@ -106,9 +107,12 @@ namespace DaltaNia.Manager
             // An unrecognised or differently spelled scope in the row falls back to Request, so
             // such statuses show up in the Request group instead of failing the read.
             StatusScope scope = GetStatusScope(scopeStr);
-            // Color is stored by name, so it round-trips through Color.Name and Color.FromName; an
-            // unknown name gives a color that is not a known color, not an exception.
+            // Color is stored by name, so it round-trips through Color.Name and Color.FromName; a
+            // name that is not a known color is read as the hex ARGB value Color.Name writes.
             Color color = Color.FromName(colorName);
+            int argb;
+            if (!color.IsKnownColor && int.TryParse(colorName, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out argb))
+                color = Color.FromArgb(argb);
             return new Status(id, name, articul, isActive, color, isTrace, scope);
         }
 
