@@ -104,7 +104,7 @@ namespace DaltaNia.Model
             ConsolidationManager.AddFRID(id, frId);
             // The history entry's reference field holds the assigned number, not the consolidation
             // id.
-            HistoryManager.Add(id, HistoryScope.Request, "Консолидация продублирована в БД Friendship. Присвоен номер " + frId.ToString(), authorId, frId.ToString(), false);
+            HistoryManager.Add(id, HistoryScope.Consolidation, "Консолидация продублирована в БД Friendship. Присвоен номер " + frId.ToString(), authorId, frId.ToString(), false);
         }
 
         /// <summary>
