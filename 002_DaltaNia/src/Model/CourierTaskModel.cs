@@ -380,7 +380,7 @@ namespace DaltaNia.Model
 
         /// <summary>
         /// Converts skip and take into 1-based inclusive row bounds. For example, skip 20 and take
-        /// 10 give rows 21 to 30. take without skip starts at 0, so take 10 gives rows 0 to 9.
+        /// 10 give rows 21 to 30. take without skip starts at 1, so take 10 gives rows 1 to 10.
         /// </summary>
         public static List<CourierTask> CourierTaskGetToCourierTasksJournal(int placeID, RegionsBindingScope placeScope, DateTime dateFrom, DateTime dateTo, int? take, int? skip,
             string userAgentsIDsStr, string orderBy, bool showTaskIsDelivery, bool showTaskIsFence, List<CourierTaskStatus> avalStatuses, int managerId, string searchStr)
@@ -395,7 +395,7 @@ namespace DaltaNia.Model
 
             int? endRow = null;
             if (take != null)
-                endRow = (startRow ?? 0) + take - 1;
+                endRow = (startRow ?? 1) + take - 1;
 
             // Statuses are joined with ';' and the trailing separator is removed, so Active and
             // Success become "<s1>;<s2>". An empty list gives an empty string.
