@@ -246,9 +246,9 @@ namespace DaltaNia.Model
             Data.Contragent agent = ContragentModel.GetById(c.AgentID, true);
 
             string ca = string.Empty;
-            // Unlike the label methods, only an empty long name falls back to the short name here;
-            // the registered office address is used, not the physical one.
-            if (agent.LongName != string.Empty) ca += agent.LongName;
+            // As in the label methods, a null or empty long name falls back to the short name;
+            // here the registered office address is used, not the physical one.
+            if (!string.IsNullOrEmpty(agent.LongName)) ca += agent.LongName;
             else ca += agent.Name;
             ca += " " + agent.RegisteredOffice + " " + agent.Phone;
             emw.AddCell("Agent", new TemplateCell(ca));
@@ -260,7 +260,7 @@ namespace DaltaNia.Model
                 Data.Contragent carrier = ContragentModel.GetById(c.CarrierID.Value, true);
 
                 string ian = string.Empty;
-                if (carrier.LongName != string.Empty) ian += carrier.LongName;
+                if (!string.IsNullOrEmpty(carrier.LongName)) ian += carrier.LongName;
                 else ian += carrier.Name;
                 ian += " " + carrier.RegisteredOffice + " " + carrier.Phone;
 
@@ -276,7 +276,7 @@ namespace DaltaNia.Model
 
                 string sn = string.Empty;
 
-                if (shipper.LongName != string.Empty) sn += shipper.LongName;
+                if (!string.IsNullOrEmpty(shipper.LongName)) sn += shipper.LongName;
                 else sn += shipper.Name;
                 sn += " " + shipper.RegisteredOffice + " " + shipper.Phone;
 
