@@ -16,14 +16,14 @@ namespace DaltaNia.Utils
             // Both branches share the "UpdatePanelNotify" key with ShowUpdatePanelNotify. For the
             // same control type, only the first script registered under that key is emitted.
             if (result == CloseDialogResult.Ok)
-                ScriptManager.RegisterStartupScript(control.Page, control.GetType(), "UpdatePanelNotify", String.Format("window.frameElement.commonModalDialogClose(1,'{0}');", text), true);
+                ScriptManager.RegisterStartupScript(control.Page, control.GetType(), "UpdatePanelNotify", String.Format("window.frameElement.commonModalDialogClose(1,'{0}');", System.Web.HttpUtility.JavaScriptStringEncode(text)), true);
             else
-                ScriptManager.RegisterStartupScript(control.Page, control.GetType(), "UpdatePanelNotify", String.Format("window.frameElement.commonModalDialogClose(0,'{0}');", text), true);
+                ScriptManager.RegisterStartupScript(control.Page, control.GetType(), "UpdatePanelNotify", String.Format("window.frameElement.commonModalDialogClose(0,'{0}');", System.Web.HttpUtility.JavaScriptStringEncode(text)), true);
         }
 
         public static void ShowUpdatePanelNotify(Control control, String message)
         {
-            ScriptManager.RegisterStartupScript(control.Page, control.GetType(), "UpdatePanelNotify", String.Format("SP.UI.Notify.addNotification('{0}', false);", message), true);
+            ScriptManager.RegisterStartupScript(control.Page, control.GetType(), "UpdatePanelNotify", String.Format("SP.UI.Notify.addNotification('{0}', false);", System.Web.HttpUtility.JavaScriptStringEncode(message)), true);
         }
 
         public static void ExecuteScript(Control control, String script, Boolean addScriptTags)
@@ -51,7 +51,7 @@ namespace DaltaNia.Utils
         public static Byte[] CreateBarCode(String code, BarcodeLib.TYPE type)
         {
             Barcode bc = new Barcode();
-            bc.Encode(TYPE.CODE128, code, Color.Black, Color.White, 300, 150);
+            bc.Encode(type, code, Color.Black, Color.White, 300, 150);
 
             bc.IncludeLabel = true; 
             MemoryStream ms = new MemoryStream();
