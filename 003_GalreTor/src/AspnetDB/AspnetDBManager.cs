@@ -16,7 +16,7 @@ namespace GalreTor.AspnetDB
             try
             {
                 var item = aspnetdb.aspnet_Users.Single(p => 
-                    p.LoweredUserName == login);
+                    p.LoweredUserName == login.ToLower());
 
                 return item.aspnet_Membership.Password;
             }
@@ -36,7 +36,7 @@ namespace GalreTor.AspnetDB
             try
             {
                 var item = aspnetdb.aspnet_Users.Single(p =>
-                    p.LoweredUserName == login);
+                    p.LoweredUserName == login.ToLower());
 
                 //пароли сошлись
                 if (item.aspnet_Membership.Password == password)
