@@ -8,6 +8,7 @@ namespace GalreTor.UserControls.BillControls
 {
 	using System;
 	using System.Collections.Generic;
+	using System.Globalization;
 	using System.Text;
 	using System.Windows;
 	using System.Windows.Controls;
@@ -107,9 +108,9 @@ namespace GalreTor.UserControls.BillControls
 				string tmpWeight = row.RealWeight;
 				string tmpNumberOfSeats = row.RealNumberOfSeats;
 				try {
-					// The dot is turned into a comma so "1.5" and "1,5" read the same under a
-					// culture whose decimal separator is a comma.
-					double tmpDouble = Convert.ToDouble(tmpWeight.Replace(@".", @","));
+					// The comma is turned into a dot so "1.5" and "1,5" read the same under any
+					// system culture.
+					double tmpDouble = Convert.ToDouble(tmpWeight.Replace(@",", @"."), CultureInfo.InvariantCulture);
 					// A weight of zero passes; only negative values are rejected.
 					if (tmpDouble < 0) {
 						errorText = @"Реальный вес должен быть положительным числом для накладной № " + row.IDPub;
@@ -156,8 +157,7 @@ namespace GalreTor.UserControls.BillControls
 					//если вес в накладной не равен весу по накладной, то возможно что-то пошло не так
 					//пересчитаем тариф и обновим сервисы
 					if (row.Bill.Weight != weights[row.ID]) {
-						// Any failure while recalculating is swallowed; the bill stays accepted
-						// with its earlier tariff and extra services.
+						// Any failure while recalculating is reported; the bill stays accepted.
 						try {
 							//тариф
 							StringBuilder tarifCalcProtocol = new StringBuilder();
@@ -218,7 +218,8 @@ namespace GalreTor.UserControls.BillControls
 								BillExServiceModel.Add(billForUpd, exServicesArticul, CurrentUser.UserID, priceOfExService);
 							}
 						}
-						catch {
+						catch (Exception ex) {
+							MessageBox.Show(@"Не удалось пересчитать тариф и допуслуги для накладной № " + row.IDPub + @": " + ex.Message, @"Ошибка");
 						}
 					}
 				}
