@@ -186,6 +186,10 @@ namespace GalreTor.UserControls.BillControls
             // The menu is not in the grid's visual tree, so the grid is reached through
             // PlacementTarget. The request is taken from the first selected cell.
             DataGrid grid = (DataGrid)contextMenu.PlacementTarget;
+            if (grid.SelectedCells.Count == 0)
+            {
+                return;
+            }
             Request selected = (Request)grid.SelectedCells[0].Item;
 
             this.WriteToOperationsJournal("Карточка заявки № " + selected.ID);
