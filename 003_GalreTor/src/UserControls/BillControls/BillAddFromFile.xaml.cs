@@ -408,10 +408,22 @@ namespace GalreTor.UserControls.BillControls
             if (sfd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 string filename = sfd.FileName;
-                // The whole file is read into memory and handed to ExcelReaderManager as bytes. If
-                // the file is open elsewhere, the FileStream constructor throws and nothing here
-                // catches it.
-                FileStream fi = new FileStream(filename, FileMode.Open);
+                // The whole file is read into memory and handed to ExcelReaderManager as bytes.
+                FileStream fi;
+                try
+                {
+                    fi = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                }
+                catch (IOException ex)
+                {
+                    MessageBox.Show(ex.Message);
+                    return;
+                }
+                catch (UnauthorizedAccessException ex)
+                {
+                    MessageBox.Show(ex.Message);
+                    return;
+                }
                 byte[] binImg = new byte[fi.Length];
                 fi.Read(binImg, 0, (int)fi.Length);
                 fi.Close();
@@ -506,6 +518,7 @@ namespace GalreTor.UserControls.BillControls
                 foreach (List<string> rec in erm.CellsInterval[0].Values)
                 {
                     haveError = false;
+                    errorStr = new StringBuilder();
                     idPub = rec[0].Trim();
                     serviceStr = rec[1].Trim();
                     serviceID = 0;
@@ -1004,8 +1017,8 @@ namespace GalreTor.UserControls.BillControls
                         errorStr.AppendLine("Тариф не найден");
                     }
 
-                    // The same errorStr builder is passed to every row, so each row's object holds
-                    // every error message gathered so far in the file, not only its own.
+                    // A new errorStr builder is created for every row, so each row's object holds
+                    // only its own error messages.
                     obj = new BillAddFromFileObjects(haveError, errorStr, cancelTariffReason, idPub, serviceStr, serviceID, toCountryStr, toCountryID, toRegionStr,
                         toRegionID, toCityStr, toCityID, toID, toScope, toName, toContactFIO, toAddress, toPhone, toEMail, dcr, numberOfSeats,
                         declaredValueStr, declaredValue, cargoType, cargoTypeID, weightStr, weight, widthStr, width, heightStr, height, lengthStr, length,
