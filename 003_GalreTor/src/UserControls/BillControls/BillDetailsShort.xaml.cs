@@ -41,9 +41,9 @@ namespace GalreTor.UserControls.BillControls
             if ((bObj.Width != null) && (bObj.Height != null) && (bObj.Length != null))
             {
                 // Each value is formatted with two decimals using the current culture, for example
-                // 1.5 becomes "1.50". The label order follows the code: Width comes first, then
-                // Length, then Height.
-                this.textBlockDimentions.Text = "д:" + bObj.Width.Value.ToString("N2") + " ш:" + bObj.Length.Value.ToString("N2") + " в:" + bObj.Height.Value.ToString("N2");
+                // 1.5 becomes "1.50". The label order follows the code: Length comes first, then
+                // Width, then Height.
+                this.textBlockDimentions.Text = "д:" + bObj.Length.Value.ToString("N2") + " ш:" + bObj.Width.Value.ToString("N2") + " в:" + bObj.Height.Value.ToString("N2");
             }
             else
             {
