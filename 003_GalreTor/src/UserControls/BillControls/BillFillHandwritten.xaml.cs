@@ -32,6 +32,7 @@ namespace GalreTor.UserControls.BillControls
         protected MainWindow ParentWindow;
 
         protected List<Bill> BindColl;
+        private BackgroundWorker currentRefreshWorker;
 
         public BillFillHandwritten(User uObj, RefreshJournalsDelegate refreshJournalsFunction, MainWindow parentWindow)
         {
@@ -159,6 +160,10 @@ namespace GalreTor.UserControls.BillControls
             DataGrid curGrid = (DataGrid)ctxMenu.PlacementTarget;
             // This takes the bill from the first selected cell, so a row must be selected when the
             // menu is used.
+            if (curGrid.SelectedCells.Count == 0)
+            {
+                return;
+            }
             Bill billObj = (Bill)curGrid.SelectedCells[0].Item;
             WriteToOperationsJournal("Карточка накладной № "+ billObj.IDPub);
             BillDetails dlgWindow = new BillDetails(billObj, CurrentUser, ParentWindow);
@@ -255,6 +260,10 @@ namespace GalreTor.UserControls.BillControls
         
         public void RefreshGrid(bool isFullUpdate)
         {
+            if (!dateTimePickerFrom.Value.HasValue || !dateTimePickerTo.Value.HasValue)
+            {
+                return;
+            }
             WriteToOperationsJournal("Старт обновления таблицы накладных");
             if (isFullUpdate)
             {
@@ -265,6 +274,7 @@ namespace GalreTor.UserControls.BillControls
             // All filter values are read here on the UI thread before the worker starts, because
             // the worker thread must not touch the controls.
             BackgroundWorker worker = new BackgroundWorker();
+            currentRefreshWorker = worker;
             worker.DoWork += RefreshGrid_InProgress;
             worker.RunWorkerCompleted += RefreshGrid_Complete;
             
@@ -276,7 +286,8 @@ namespace GalreTor.UserControls.BillControls
                 searchStr = textBoxSearchStr.Text.Trim();
             }
          
-            // Both date pickers must hold a value, or reading .Value.Value throws.
+            // Both date pickers hold a value here; the refresh is skipped above while either is
+            // empty.
             DateTime fromDate=dateTimePickerFrom.Value.Value;
             DateTime toDate=dateTimePickerTo.Value.Value;
             Place placeFromObj = placeSelectCtrlFrom.SelectedObj;
@@ -288,6 +299,7 @@ namespace GalreTor.UserControls.BillControls
             dicParams.Add("To", toDate);
             dicParams.Add("PlaceFromObj", placeFromObj);
             dicParams.Add("CurrentUserID", CurrentUser.UserID);
+            dicParams.Add("TotalBills", TotalBills);
             worker.RunWorkerAsync(dicParams);
         }
 
@@ -300,28 +312,36 @@ namespace GalreTor.UserControls.BillControls
             DateTime toDate = Convert.ToDateTime(dicParams["To"]);
             Place placeFromObj = (Place)dicParams["PlaceFromObj"];
             int currentUserID = (int)dicParams["CurrentUserID"];
+            int totalBills = (int)dicParams["TotalBills"];
             
             // The total is counted only when it is zero. A full refresh resets it to zero, so
             // paging reuses the earlier count instead of querying again. When a search really
             // finds nothing, the count is repeated on every refresh.
-            if (TotalBills == 0)
+            if (totalBills == 0)
             {
-                TotalBills = CountGridViewBillsBindCollection(placeFromObj, fromDate, toDate, currentUserID, searchStr);
+                totalBills = CountGridViewBillsBindCollection(placeFromObj, fromDate, toDate, currentUserID, searchStr);
             }
 
             int thisPage=Page;
             int thisPageSize=PageSize;
             List<Bill> result = GetGridViewBillsBindCollection(placeFromObj, fromDate, toDate, currentUserID, searchStr, thisPage, thisPageSize);
-            // BindColl is set on the worker thread and bound to the grid only in
+            // The result is handed back and bound to the grid only in
             // RefreshGrid_Complete, which runs after the work is done.
-            BindColl = result;
+            e.Result = new Tuple<int, List<Bill>>(totalBills, result);
         }
 
         protected void RefreshGrid_Complete(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (sender != currentRefreshWorker)
+            {
+                return;
+            }
             // When the worker fails, the grid and the label keep their previous contents.
             if (e.Error == null)
             {
+                Tuple<int, List<Bill>> refreshResult = (Tuple<int, List<Bill>>)e.Result;
+                TotalBills = refreshResult.Item1;
+                BindColl = refreshResult.Item2;
                 // The page count is rounded first and then raised if bills are left over. For
                 // example, 120 bills with 50 per page gives 2.4, which rounds to 2; 120 > 100, so
                 // it becomes 3. For 125 bills, 2.5 rounds away from zero to 3, and 125 > 150 is
