@@ -33,6 +33,7 @@ namespace GalreTor.UserControls.ConsolidationControls
         protected MainWindow ParentWindow;
 
         private List<ConsolidationJournalGridRow> BindColl;
+        private BackgroundWorker RefreshWorker;
         protected List<Window> OpenedWindows = null;
 
         protected delegate void OpenedWindowClosingDelegate(object sender, System.EventArgs e);
@@ -252,6 +253,7 @@ namespace GalreTor.UserControls.ConsolidationControls
             }
 
             BackgroundWorker bw = new BackgroundWorker();
+            this.RefreshWorker = bw;
             bw.DoWork += new DoWorkEventHandler(this.RefreshGrid_InProgress);
             bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.RefreshGrid_Complete);
 
@@ -279,9 +281,12 @@ namespace GalreTor.UserControls.ConsolidationControls
             criteria.Add("Places", PlacesSelectedItems);
             criteria.Add("SelectedStatuses", StatusesSelectedItems);
             criteria.Add("GroupBy", GroupBy);
+            criteria.Add("Total", this.TotalConsolidations);
+            criteria.Add("Page", this.Page);
+            criteria.Add("PageSize", this.PageSize);
 
-            // The result is stored in BindColl by RefreshGrid_InProgress and bound to the grid in
-            // RefreshGrid_Complete, which runs on the UI thread.
+            // The result is returned by RefreshGrid_InProgress and stored in BindColl and bound to
+            // the grid in RefreshGrid_Complete, which runs on the UI thread.
             bw.RunWorkerAsync(criteria);
         }
 
@@ -301,17 +306,18 @@ namespace GalreTor.UserControls.ConsolidationControls
             // The total is counted only when it was reset to zero, so paging with
             // RefreshGrid(false) skips the count query. An empty result also leaves the total at
             // zero, so the next refresh counts again.
-            if (this.TotalConsolidations == 0)
+            int total = (int)criteria["Total"];
+            if (total == 0)
             {
-                this.TotalConsolidations = CountAvaliableGridViewItems(this.CurrentUser.UserID, StatusesSelectedItems, PlacesSelectedItems, SearchStr, GroupBy, From, To);
+                total = CountAvaliableGridViewItems(this.CurrentUser.UserID, StatusesSelectedItems, PlacesSelectedItems, SearchStr, GroupBy, From, To);
             }
 
-            int Page = this.Page;
-            int PageSize = this.PageSize;
+            int Page = (int)criteria["Page"];
+            int PageSize = (int)criteria["PageSize"];
 
             List<ConsolidationJournalGridRow> result = GetGridViewBindCollection(this.CurrentUser.UserID, StatusesSelectedItems, PlacesSelectedItems, SearchStr, GroupBy, From, To, Page, PageSize);
-            // BindColl is written on the worker thread and read in RefreshGrid_Complete.
-            this.BindColl = result;
+            // The total and rows are handed to RefreshGrid_Complete through the worker result.
+            e.Result = new object[] { total, result };
         }
 
         /// <summary>
@@ -487,7 +493,7 @@ namespace GalreTor.UserControls.ConsolidationControls
                             placeId, placeScope,
                             statuses, searchStr,
                             null,
-                            this.PageSize, this.Page * this.PageSize,
+                            null, null,
                             userId,
                             groupBy)
                         );
@@ -500,7 +506,7 @@ namespace GalreTor.UserControls.ConsolidationControls
                             placeId, placeScope,
                             statuses, searchStr,
                             officeContragents,
-                            this.PageSize, this.Page * this.PageSize,
+                            null, null,
                             userId,
                             groupBy)
                         );
@@ -526,7 +532,10 @@ namespace GalreTor.UserControls.ConsolidationControls
 
             List<ConsolidationJournalGridRow> items = new List<ConsolidationJournalGridRow>();
 
-            foreach (Consolidation consolidation in acceptedConsolidations)
+            int start = Math.Min(page * pageSize, acceptedConsolidations.Count);
+            int count = Math.Min(pageSize, acceptedConsolidations.Count - start);
+
+            foreach (Consolidation consolidation in acceptedConsolidations.GetRange(start, count))
             {
                 items.Add(new ConsolidationJournalGridRow(consolidation));
             }
@@ -540,9 +549,18 @@ namespace GalreTor.UserControls.ConsolidationControls
         /// </summary>
         protected void RefreshGrid_Complete(Object sender, RunWorkerCompletedEventArgs e)
         {
+            if (sender != this.RefreshWorker)
+            {
+                return;
+            }
+
             // When the worker threw, the label and grid keep their previous content.
             if (e.Error == null)
             {
+                object[] workerResult = (object[])e.Result;
+                this.TotalConsolidations = (int)workerResult[0];
+                this.BindColl = (List<ConsolidationJournalGridRow>)workerResult[1];
+
                 // Example: 120 rows at 50 per page give 2.4, which rounds to 2. Since 120 > 100,
                 // this becomes 3 pages. For 125 rows, 2.5 rounds away from zero to 3, and 125 is
                 // not more than 150, so it stays at 3. A total of 0 gives 0 pages.
