@@ -162,12 +162,12 @@ namespace GalreTor.UserControls.ConsolidationControls
                 var carrier = contragentSelectCtrl.SelectedObj;
                 // Only true between Init and the first carrier-combo change: the route list then
                 // follows the combo's pick rather than the selector's, and an ID of 0 (the
-                // placeholder row) means no carrier filter.
+                // placeholder row) keeps the selector's carrier.
                 if (isFirstComboboxChange)
                 {
-                    carrier = comboBoxAvaliableCarriers.SelectedItem as Contragent;
-                    if (carrier.ID == 0)
-                        carrier = null;
+                    var comboCarrier = comboBoxAvaliableCarriers.SelectedItem as Contragent;
+                    if (comboCarrier.ID != 0)
+                        carrier = comboCarrier;
                 }
 
                 if (carrier != null)
