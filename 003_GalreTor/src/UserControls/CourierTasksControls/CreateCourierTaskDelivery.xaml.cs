@@ -209,7 +209,7 @@ namespace GalreTor.UserControls.CourierTasksControls
         {
             ForceValidate();
 
-            if (!DataFields.IsError)
+            if (!DataFields.IsError && DataFields.Courier != null && DataFields.Place != null)
             {
                 // LoadingDate.Value cannot be null here, because IsError already rejects a null
                 // LoadingDate.
