@@ -179,6 +179,9 @@ namespace GalreTor.UserControls.CourierTasksControls {
 			DataGrid grid = (DataGrid)cm.PlacementTarget;
 			// The bill is taken from the first selected cell; the grid allows single selection
 			// only.
+			if (grid.SelectedCells.Count == 0) {
+				return;
+			}
 			Bill item = (Bill)grid.SelectedCells[0].Item;
 			WriteToOperationsJournal("Карточка накладной № " + item.IDPub);
 			BillDetails cForm = new BillDetails(item, CurrentUser, ParentWindow);
@@ -280,6 +283,7 @@ namespace GalreTor.UserControls.CourierTasksControls {
 				Documents docObj = DocumentsModel.CreateDocument(data, DocumentTemplatesScope.CourierTask, dtArticul);
 				int copyCount = 1;
 				Microsoft.Office.Interop.Excel.Application xlApp = new Microsoft.Office.Interop.Excel.Application();
+				try {
 				// Excel runs hidden with alerts suppressed so the print needs no interaction.
 				xlApp.Visible = false;
 				xlApp.DisplayAlerts = false;
@@ -296,7 +300,9 @@ namespace GalreTor.UserControls.CourierTasksControls {
 				// Excel defaults via Missing.Value.
 				xlWorkbook.PrintOut(1, System.Reflection.Missing.Value, copyCount, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value);
 				xlWorkbook.Close(false);
-				xlApp.Quit();
+				} finally {
+					xlApp.Quit();
+				}
 				// The accumulated list is reset only after a print completes; on an exception it
 				// is kept so printing can be retried.
 				CreatedCourierTasks = new List<CourierTask>();
