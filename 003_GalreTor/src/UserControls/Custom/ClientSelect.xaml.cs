@@ -57,12 +57,14 @@ namespace GalreTor.UserControls.Custom
         }
 
         /// <summary>
-        /// Sets the bound values only; the typed text in the suggestion box is not touched here.
+        /// Sets the bound values and refreshes the suggestion box and checkbox from them.
         /// </summary>
         public void Init(Contragent cObj, bool isPrivatePerson)
         {
             csfObj.Contragent = cObj;
             csfObj.IsPrivatePerson = isPrivatePerson;
+            this.IsPrivatePerson.GetBindingExpression(CheckBox.IsCheckedProperty)?.UpdateTarget();
+            this.autoComplete.GetBindingExpression(AutoCompleteBox.SelectedItemProperty)?.UpdateTarget();
         }
 
         private void autoComplete_Populating(object sender, PopulatingEventArgs e)
