@@ -282,26 +282,26 @@ namespace GalreTor.UserControls.GalraVik.ViewModel
                     }
                     break;
 
-                // No can-execute check covers this command, so any tariff field left null makes
-                // Trim throw here.
+                // No can-execute check covers this command, so any tariff field left null is
+                // sent as an empty value.
                 case "SERVICECOMPUTETARIFF":
                     {
-                        parameters.Add("ClientID", ServiceComputeTariff_ClientID.Trim());
-                        parameters.Add("ServiceID", ServiceComputeTariff_ServiceID.Trim());
-                        parameters.Add("PayTypeID", ServiceComputeTariff_PayTypeID.Trim());
-                        parameters.Add("CargoTypeID", ServiceComputeTariff_CargoTypeID.Trim());
-                        parameters.Add("PlaceFromID", ServiceComputeTariff_PlaceFromID.Trim());
-                        parameters.Add("PlaceFromScope", ServiceComputeTariff_PlaceFromScope.Trim());
-                        parameters.Add("PlaceToID", ServiceComputeTariff_PlaceToID.Trim());
-                        parameters.Add("PlaceToScope", ServiceComputeTariff_PlaceToScope.Trim());
-                        parameters.Add("Weight", ServiceComputeTariff_Weight.Trim());
-                        parameters.Add("Width", ServiceComputeTariff_Width.Trim());
-                        parameters.Add("Length", ServiceComputeTariff_Length.Trim());
-                        parameters.Add("Height", ServiceComputeTariff_Height.Trim());
-                        parameters.Add("DeclaredValue", ServiceComputeTariff_DeclaredValue.Trim());
+                        parameters.Add("ClientID", (ServiceComputeTariff_ClientID ?? string.Empty).Trim());
+                        parameters.Add("ServiceID", (ServiceComputeTariff_ServiceID ?? string.Empty).Trim());
+                        parameters.Add("PayTypeID", (ServiceComputeTariff_PayTypeID ?? string.Empty).Trim());
+                        parameters.Add("CargoTypeID", (ServiceComputeTariff_CargoTypeID ?? string.Empty).Trim());
+                        parameters.Add("PlaceFromID", (ServiceComputeTariff_PlaceFromID ?? string.Empty).Trim());
+                        parameters.Add("PlaceFromScope", (ServiceComputeTariff_PlaceFromScope ?? string.Empty).Trim());
+                        parameters.Add("PlaceToID", (ServiceComputeTariff_PlaceToID ?? string.Empty).Trim());
+                        parameters.Add("PlaceToScope", (ServiceComputeTariff_PlaceToScope ?? string.Empty).Trim());
+                        parameters.Add("Weight", (ServiceComputeTariff_Weight ?? string.Empty).Trim());
+                        parameters.Add("Width", (ServiceComputeTariff_Width ?? string.Empty).Trim());
+                        parameters.Add("Length", (ServiceComputeTariff_Length ?? string.Empty).Trim());
+                        parameters.Add("Height", (ServiceComputeTariff_Height ?? string.Empty).Trim());
+                        parameters.Add("DeclaredValue", (ServiceComputeTariff_DeclaredValue ?? string.Empty).Trim());
                         // The key is "NumbersOfSeats", not the property name; the name must stay
                         // as the API reads it.
-                        parameters.Add("NumbersOfSeats", ServiceComputeTariff_NumberOfSeats.Trim());
+                        parameters.Add("NumbersOfSeats", (ServiceComputeTariff_NumberOfSeats ?? string.Empty).Trim());
                         // Unlike the other fields, this value is sent untrimmed and may be null.
                         parameters.Add("CODSumm", ServiceComputeTariff_CODSumm);
                         // Extra services go as a list of enum names, in this fixed order;
@@ -417,14 +417,16 @@ namespace GalreTor.UserControls.GalraVik.ViewModel
             outputSteam.Close();
 
 
-            System.Net.WebResponse response = webRequest.GetResponse();
-            System.IO.Stream webStream = response.GetResponseStream();
-
-            // The reader uses UTF-8 by default unless the stream starts with a byte order mark;
-            // the reply's content-type charset is not consulted.
-            System.IO.StreamReader sr = new System.IO.StreamReader(webStream);
-
-            ResponseString = sr.ReadToEnd();
+            using (System.Net.WebResponse response = webRequest.GetResponse())
+            using (System.IO.Stream webStream = response.GetResponseStream())
+            {
+                // The reader uses UTF-8 by default unless the stream starts with a byte order mark;
+                // the reply's content-type charset is not consulted.
+                using (System.IO.StreamReader sr = new System.IO.StreamReader(webStream))
+                {
+                    ResponseString = sr.ReadToEnd();
+                }
+            }
         }
         public ICommand DoRequest
         {
