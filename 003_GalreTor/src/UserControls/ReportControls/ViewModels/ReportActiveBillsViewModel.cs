@@ -107,10 +107,12 @@ namespace GalreTor.UserControls.ReportControls.ViewModels
         /// </summary>
         private void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Errors and cancellation are dropped silently; OnCreateReport is not raised, so the
-            // host never learns the run failed.
+            // An error hides the timer and shows its message; OnCreateReport is not raised on
+            // error or cancellation.
             if (e.Error != null)
             {
+                ShowTimer = false;
+                ErrorMessage = e.Error.Message;
             }
             else if (e.Cancelled)
             {
