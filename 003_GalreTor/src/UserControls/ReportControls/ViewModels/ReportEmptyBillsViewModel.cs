@@ -199,6 +199,8 @@ namespace GalreTor.UserControls.ReportControls.ViewModels
             // First, handle the case where an exception was thrown.
             if (e.Error != null)
             {
+                ShowTimer = false;
+                ErrorMessage = e.Error.Message;
             }
             else if (e.Cancelled)
             {
