@@ -166,10 +166,12 @@ namespace GalreTor.UserControls.ReportControls.ViewModels
         /// <param name="e"></param>
         private void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // An error or cancellation raises nothing, ShowTimer stays true and the message is not
-            // changed, so listeners hear only of a successful build.
+            // An error hides the timer and shows its message; a cancellation changes nothing. Neither
+            // raises the event, so listeners hear only of a successful build.
             if (e.Error != null)
             {
+                ShowTimer = false;
+                ErrorMessage = e.Error.Message;
             }
             else if (e.Cancelled)
             {
