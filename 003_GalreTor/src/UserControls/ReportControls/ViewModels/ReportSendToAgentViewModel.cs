@@ -255,9 +255,12 @@ namespace GalreTor.UserControls.ReportControls.ViewModels
         /// <param name="e"></param>
         private void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // An error or cancellation raises nothing and leaves the timer visible.
+            // An error hides the timer and shows its message; a cancellation raises nothing and
+            // leaves the timer visible.
             if (e.Error != null)
             {
+                ShowTimer = false;
+                ErrorMessage = e.Error.Message;
             }
             else if (e.Cancelled)
             {
