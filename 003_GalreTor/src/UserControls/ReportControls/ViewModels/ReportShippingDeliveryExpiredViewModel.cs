@@ -172,10 +172,12 @@ namespace GalreTor.UserControls.ReportControls.ViewModels
         /// <param name="e"></param>
         private void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // An error or cancellation raises nothing and leaves the timer visible, so listeners
-            // hear only of a successful build.
+            // An error hides the timer and shows its message; a cancellation leaves the timer
+            // visible. Neither raises anything, so listeners hear only of a successful build.
             if (e.Error != null)
             {
+                ShowTimer = false;
+                ErrorMessage = e.Error.Message;
             }
             else if (e.Cancelled)
             {
