@@ -125,7 +125,9 @@ namespace GalreTor.UserControls.ReportControls.ViewModels
         {
             if (e.Error != null)
             {
-                //Если ошибка асинхронного запроса, то игнорируем ее
+                //Если ошибка асинхронного запроса, то сообщаем о ней
+                ShowTimer = false;
+                ErrorMessage = e.Error.Message;
                 return;
             }
             else
