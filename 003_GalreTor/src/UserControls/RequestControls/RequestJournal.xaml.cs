@@ -187,15 +187,16 @@ namespace GalreTor.UserControls.RequestControls
         /// </summary>
         public void RefreshGrid()
         {
+            // If the user clears either date picker, the refresh is skipped; InitOther sets both
+            // dates before the first refresh.
+            if (!datePickerDateFrom.SelectedDate.HasValue || !datePickerDateTo.SelectedDate.HasValue)
+                return;
             WriteToOperationsJournal("Старт обновления таблицы заявок");
             System.ComponentModel.BackgroundWorker worker = new System.ComponentModel.BackgroundWorker();
             worker.DoWork += RefreshGrid_InProgress;
             worker.RunWorkerCompleted += RefreshGrid_Complete;
 
             string searchStr = textBoxSearchStr.Text.Trim();
-            // SelectedDate.Value throws InvalidOperationException if the user clears either date
-            // picker, so both pickers must keep a date; InitOther sets them before the first
-            // refresh.
             DateTime from = datePickerDateFrom.SelectedDate.Value;
             DateTime to = datePickerDateTo.SelectedDate.Value;
             IList placesFrom = checkComboBoxPlacesFrom.SelectedItems;
