@@ -632,7 +632,7 @@ namespace GalreTor.UserControls.RequestControls.ViewModels
         /// <summary>
         /// Reads one uploaded template. It fills the shared form fields from fixed cells and builds
         /// a grid row for each consignment. Each form field is overwritten, either with the matched
-        /// value or with an empty or null value, except ProjectName (see B8).
+        /// value or with an empty or null value.
         /// </summary>
         public void DoUploadTemplate(Byte[] templateData)
         {
@@ -734,8 +734,7 @@ namespace GalreTor.UserControls.RequestControls.ViewModels
                                 string upperVal = item.Value.ToUpper();
 
                                 // Single throws on no match or on more than one match. In both
-                                // cases the catch leaves ProjectName at its previous value instead
-                                // of clearing it.
+                                // cases the catch clears ProjectName.
                                 var neededName = ProjectNames.Single<string>(p => p.ToUpper() == upperVal);
 
                                 ProjectName = neededName;
@@ -743,6 +742,8 @@ namespace GalreTor.UserControls.RequestControls.ViewModels
                             }
                             catch
                             {
+
+                                ProjectName = null;
 
                             }
 
@@ -1604,6 +1605,13 @@ namespace GalreTor.UserControls.RequestControls.ViewModels
                 }
 
                 // Вторая проверка (загружаеммые данные)
+                if (this.GridData == null)
+                {
+
+                    isErr = true;
+
+                }
+
                 if (!isErr)
                 {
 
