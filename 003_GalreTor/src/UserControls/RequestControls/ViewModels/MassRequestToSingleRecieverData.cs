@@ -113,10 +113,10 @@ namespace GalreTor.UserControls.RequestControls.ViewModels
             // груз с весом, проверим что посылка не нулевая - заполнена вся нужная информация по грузу
             if (!HaveError)
             {
-                // This stage marks the row as an error unless the cargo type has HaveWeight and
-                // weight, length and height are all non-zero. For example, weight 5, length 2,
-                // height 0 is an error, and so is any cargo type whose HaveWeight is false.
-                if (BillCargoType != null && BillCargoType.HaveWeight && BillWeigth != 0 && BillLength != 0 && BillHeight != 0)
+                // This stage marks the row as an error when the cargo type has HaveWeight and any of
+                // weight, length or height is zero. For example, weight 5, length 2, height 0 is an
+                // error, while any cargo type whose HaveWeight is false passes this stage.
+                if (BillCargoType == null || !BillCargoType.HaveWeight || (BillWeigth != 0 && BillLength != 0 && BillHeight != 0))
                 {
                     HaveError = false;
                 }
