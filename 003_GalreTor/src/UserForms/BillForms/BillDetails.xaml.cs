@@ -149,6 +149,8 @@ namespace GalreTor.UserForms.BillForms
             CurrentBill = BillModel.GetByID(CurrentBill.ID);
             billDetailsShortCtrl.Init(CurrentBill);
 
+            setTraceCtrl.Init(TraceScope.Bill, CurrentBill, CurrentUser);
+
             this.WriteToOperationsJournal("Снят трэйс");
         }
 
