@@ -2,6 +2,7 @@
 
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
@@ -179,7 +180,7 @@ namespace GalreTor.UserForms.BillForms
         {
             get
             {
-                return Convert.ToDouble(InitialPrice.Replace('.', ','));
+                return Double.Parse(InitialPrice.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture);
             }
         }
 
@@ -189,8 +190,14 @@ namespace GalreTor.UserForms.BillForms
         {
             get
             {
-                return Convert.ToDouble(DiscountPrice.Replace('.', ','));
+                return Double.Parse(DiscountPrice.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture);
             }
+        }
+
+        private static bool IsValidPrice(string text)
+        {
+            double value;
+            return Double.TryParse(text.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out value);
         }
 
         public bool IsCache
@@ -263,11 +270,19 @@ namespace GalreTor.UserForms.BillForms
                             {
                                 result = "Поле обязательно для заполнения";
                             }
+                            else if (!IsValidPrice(InitialPrice))
+                            {
+                                result = "Неверный формат числа";
+                            }
                             break;
                         case "DiscountPrice":
                             if (string.IsNullOrEmpty(DiscountPrice))
                             {
                                 result = "Поле обязательно для заполнения";
+                            }
+                            else if (!IsValidPrice(DiscountPrice))
+                            {
+                                result = "Неверный формат числа";
                             }
                             break;
                         case "Description":
