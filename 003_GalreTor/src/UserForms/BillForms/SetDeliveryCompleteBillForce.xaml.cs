@@ -124,7 +124,7 @@ namespace GalreTor.UserForms.BillForms
             // Running validation before IsError is checked is what turns on the required-field
             // checks for this save.
             ForceValidate();
-            if (!this.DataFields.IsError)
+            if (!this.DataFields.IsError && this.DataFields.Place != null)
             {
                 //Создаем курьерскую задачу с доставкой до указанной точки назначения
                 int courierTaskTypeID = Convert.ToInt32(ConstantsModel.GetByArticul(ConstantsArticul.CourierIDToBillDeliveryCompleteForce).Value);
