@@ -1,6 +1,7 @@
 using DaltaNia.Data;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 
 namespace GalreTor.UserForms.ConsolidationForms
@@ -124,11 +125,11 @@ namespace GalreTor.UserForms.ConsolidationForms
         {
             get
             {
-                // The dot becomes a comma before parsing with the current culture, so "2.5" and
-                // "2,5" read alike when that culture uses a comma. Read Weight_Value, Width_Value,
+                // The comma becomes a dot before parsing with the invariant culture, so "2.5" and
+                // "2,5" read alike. Read Weight_Value, Width_Value,
                 // Height_Value and Length_Value only after their checks pass, because empty or
                 // non-numeric text throws here.
-                return Convert.ToDouble(Weight.Replace(".", ","));
+                return Convert.ToDouble(Weight.Replace(",", "."), CultureInfo.InvariantCulture);
             }
         }
 
@@ -143,7 +144,7 @@ namespace GalreTor.UserForms.ConsolidationForms
         {
             get
             {
-                return Convert.ToDouble(Width.Replace(".", ","));
+                return Convert.ToDouble(Width.Replace(",", "."), CultureInfo.InvariantCulture);
             }
         }
 
@@ -158,7 +159,7 @@ namespace GalreTor.UserForms.ConsolidationForms
         {
             get
             {
-                return Convert.ToDouble(Height.Replace(".", ","));
+                return Convert.ToDouble(Height.Replace(",", "."), CultureInfo.InvariantCulture);
             }
         }
 
@@ -173,7 +174,7 @@ namespace GalreTor.UserForms.ConsolidationForms
         {
             get
             {
-                return Convert.ToDouble(Length.Replace(".", ","));
+                return Convert.ToDouble(Length.Replace(",", "."), CultureInfo.InvariantCulture);
             }
         }
 
