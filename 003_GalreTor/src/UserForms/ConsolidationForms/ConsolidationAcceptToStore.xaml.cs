@@ -147,7 +147,8 @@ namespace GalreTor.UserForms.ConsolidationForms
                 }
                 catch (Exception)
                 {
-
+                    IsError = true;
+                    ErrorMessage = "Не удалось определить вариант для накладной " + item.IDPub;
                 }
 
             }
