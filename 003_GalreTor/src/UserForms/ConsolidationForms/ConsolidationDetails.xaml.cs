@@ -230,6 +230,10 @@ namespace GalreTor.UserForms.ConsolidationForms
 			DataGrid _dataGrid = (DataGrid)_cMenu.PlacementTarget;
 
 			// Opens the row of the first selected cell.
+			if (_dataGrid.SelectedCells.Count == 0)
+			{
+				return;
+			}
 			Bill billObj = (Bill)_dataGrid.SelectedCells[0].Item;
 
 			WriteToOperationsJournal("Карточка накладной № " + billObj.IDPub);
