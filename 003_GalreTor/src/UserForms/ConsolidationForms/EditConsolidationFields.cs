@@ -152,6 +152,8 @@ namespace GalreTor.UserForms.ConsolidationForms
                         break;
                     }
                 }
+                if (res == false && this["BillsInConsolidation"] != null)
+                { res = true; }
 
                 return res;
             }
