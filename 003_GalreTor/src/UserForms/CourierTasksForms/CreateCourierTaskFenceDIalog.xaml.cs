@@ -106,6 +106,7 @@ namespace GalreTor.UserForms.CourierTasksForms
                             if (RequestModel.CheckPossibleAction(rObj, RequestAvaliableActions.SetCourierTask, CurrentUser.UserID))
                             {
                                 createCourierTaskFenceCtrl.Init(rObj, CurrentUser, null);
+                                createCourierTaskFenceCtrl.IsEnabled = true;
                             }
                             else
                             {
