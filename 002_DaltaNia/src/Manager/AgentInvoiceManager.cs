@@ -67,10 +67,8 @@ namespace DaltaNia.Manager
             SqlFunctions.ReaderGet(reader, "RequestsInInvoice", out rii);
             DateTime? fixedDate;
             SqlFunctions.ReaderGet(reader, "FixedDate", out fixedDate);
-            // Color.FromName does not throw on an unknown name; it returns a color whose
-            // IsKnownColor is false and whose ARGB is zero, so a status color string that is not a
-            // known color name yields a transparent color.
-            System.Drawing.Color scol = System.Drawing.Color.FromName(statusColor);
+            // The status color is read by name as StatusManager reads it.
+            System.Drawing.Color scol = StatusManager.GetColor(statusColor);
             return new AgentInvoice(id, agentID, aName, traceID, traceDate, traceAuthorID, statusID, statusName, scol, isTrace, statusArticul, statusIsActive, createDate, billsInInvoice, prevStatus, tName, aID, rii, fixedDate);
         }
 

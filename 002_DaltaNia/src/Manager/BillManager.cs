@@ -221,10 +221,8 @@ namespace DaltaNia.Manager
             SqlFunctions.ReaderGet(reader, "StatusName", out statusName);
             string statusColor;
             SqlFunctions.ReaderGet(reader, "StatusColor", out statusColor);
-            // Color.FromName does not fail on a name it does not recognise. It returns a non-known
-            // color with all ARGB components at zero, so a bad StatusColor value shows up as a
-            // transparent color, not as an exception.
-            Color billStatusColor = Color.FromName(statusColor);
+            // The status color is read by name as StatusManager reads it.
+            Color billStatusColor = StatusManager.GetColor(statusColor);
 
             bool statusIsActive;
             SqlFunctions.ReaderGet(reader, "StatusIsActive", out statusIsActive);

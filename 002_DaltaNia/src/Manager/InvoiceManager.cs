@@ -44,10 +44,8 @@ namespace DaltaNia.Manager
             int? PrevStatusID; SqlFunctions.ReaderGet(reader, "PrevStatusID", out PrevStatusID);
             string TraceName; SqlFunctions.ReaderGet(reader, "TraceName", out TraceName);
 
-            // The status colour is stored as a name; Color.FromName does not throw on an unknown
-            // name but returns a colour that is not a known colour and is transparent, so a bad
-            // value shows up as a missing colour rather than an error.
-            Color statusColor = Color.FromName(StatusColor);
+            // The status colour is stored as a name and read as StatusManager reads it.
+            Color statusColor = StatusManager.GetColor(StatusColor);
 
             // Argument order must follow the Invoice constructor exactly; several neighbouring
             // parameters share a type, so a swap compiles but mixes up fields.

@@ -86,9 +86,8 @@ internal class RequestManager {
         DaltaNia.Utils.SqlFunctions.ReaderGet(reader, "AgentName", out agentName);
         DaltaNia.Utils.SqlFunctions.ReaderGet(reader, "FRID", out frID);
 
-        // Color.FromName does not throw on a name it does not know. It returns a color whose ARGB
-        // value is zero, so a bad or missing StatusColor shows up as a transparent color.
-        System.Drawing.Color statusColor = System.Drawing.Color.FromName(statusColorName);
+        // The status color is read by name as StatusManager reads it.
+        System.Drawing.Color statusColor = StatusManager.GetColor(statusColorName);
         // The scope string from the row is mapped back to the enum here. Add and Upd do the
         // reverse with GetScopeString, so both directions must stay in step.
         RegionsBindingScope placeFromScope = RegionsBindingScopeManager.GetScope(placeFromScopeString);

@@ -64,6 +64,20 @@ namespace DaltaNia.Manager
             }
         }
 
+        /// <summary>
+        /// Color is stored by name, so it round-trips through Color.Name and Color.FromName; a
+        /// name that is not a known color is read as the hex ARGB value Color.Name writes for a
+        /// custom color. Any other unknown name gives a transparent color, not an exception.
+        /// </summary>
+        public static Color GetColor(string colorName)
+        {
+            Color color = Color.FromName(colorName);
+            int argb;
+            if (!color.IsKnownColor && int.TryParse(colorName, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out argb))
+                color = Color.FromArgb(argb);
+            return color;
+        }
+
         public static StatusScope GetStatusScope(string scopeStr)
         {
             // Matching is case-insensitive, so "bill" and "Bill" both map to Bill; a null string
@@ -107,12 +121,7 @@ namespace DaltaNia.Manager
             // An unrecognised or differently spelled scope in the row falls back to Request, so
             // such statuses show up in the Request group instead of failing the read.
             StatusScope scope = GetStatusScope(scopeStr);
-            // Color is stored by name, so it round-trips through Color.Name and Color.FromName; a
-            // name that is not a known color is read as the hex ARGB value Color.Name writes.
-            Color color = Color.FromName(colorName);
-            int argb;
-            if (!color.IsKnownColor && int.TryParse(colorName, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out argb))
-                color = Color.FromArgb(argb);
+            Color color = GetColor(colorName);
             return new Status(id, name, articul, isActive, color, isTrace, scope);
         }
 
