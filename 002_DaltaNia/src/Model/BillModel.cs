@@ -404,8 +404,7 @@ namespace DaltaNia.Model
         public static void AddFRID(int id, int frId, int authorId)
         {
             BillManager.AddFRID(id, frId);
-            // The history entry is written under HistoryScope.Request using the bill id.
-            HistoryManager.Add(id, HistoryScope.Request, "Накладная продублирована в БД Friendship. Присвоен номер " + frId, authorId, frId.ToString());
+            HistoryManager.Add(id, HistoryScope.Bill, "Накладная продублирована в БД Friendship. Присвоен номер " + frId, authorId, frId.ToString());
         }
 
         /// <summary>
