@@ -1647,8 +1647,8 @@ namespace DaltaNia.Model
         public static List<Bill> GetUncompleteBillsByPlaceFrom(int placeID, RegionsBindingScope placeScope, DateTime from, DateTime to, List<Contragent> userAgents, int currentUserId, string searchStr, int? take, int? skip)
         {
             // Converts a zero-based skip/take into the inclusive row bounds the manager expects.
-            // Example: skip 20 and take 10 gives 21..30. With no skip, take 10 gives 0..9, because
-            // takeSkip counts as 0 there.
+            // Example: skip 20 and take 10 gives 21..30. With no skip, take 10 gives 1..10, because
+            // takeSkip counts as 1 there.
             int? takeSkip = null;
             if (skip != null)
             {
@@ -1657,7 +1657,7 @@ namespace DaltaNia.Model
             int? takeTo = null;
             if (take != null)
             {
-                takeTo = (takeSkip ?? 0) + take - 1;
+                takeTo = (takeSkip ?? 1) + take - 1;
             }
             List<int> userAgentsIDs = new List<int>();
             if (userAgents != null)
@@ -1904,7 +1904,7 @@ namespace DaltaNia.Model
             int? takeTo = null;
             if (take != null)
             {
-                takeTo = (takeSkip ?? 0) + take - 1;
+                takeTo = (takeSkip ?? 1) + take - 1;
             }
             return BillManager.GetByPlaceFromAndPlaceTo_BillJournal_New(placeFromID, placeFromScope, userId,  dateFrom,  dateTo,  dateScope,  takeSkip,  takeTo,  avaliableStatusIDsStr,  searchStr,  userAgentsIDsStr);
         }

@@ -800,7 +800,7 @@ namespace DaltaNia.Model
             // The upper bound counts from the converted start, so it is the last row of the page,
             // not a row count.
             if(take != null)
-                take2 = (skip2 ?? 0) + take - 1;
+                take2 = (skip2 ?? 1) + take - 1;
 
             // The manager takes the converted bounds in the order start, end, ahead of the filter
             // strings. This is not the order of this method's own parameters.
