@@ -2,6 +2,7 @@ using DaltaNia.Data;
 using DaltaNia.ExcelReaderManager;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using DaltaNia.Manager;
@@ -596,7 +597,7 @@ namespace GalreTor.UserControls.BillControls
                         exServices.Add(ExServiceArticul.EmptyTravel);
                     }
                     codStr = rec[25].Trim();
-                    codSummStr = rec[26].Trim().Replace(".", ",");    //Сумма C.O.D.
+                    codSummStr = rec[26].Trim().Replace(",", ".");    //Сумма C.O.D.
                     codDummDouble = 0;
                     // The C.O.D. service is added only when its sum parses; a non-numeric sum
                     // marks the row as an error.
@@ -604,7 +605,7 @@ namespace GalreTor.UserControls.BillControls
                     {
                         try
                         {
-                            codDummDouble = Convert.ToDouble(codSummStr);
+                            codDummDouble = Convert.ToDouble(codSummStr, CultureInfo.InvariantCulture);
                             exServices.Add(ExServiceArticul.COD);
                         }
                         catch
@@ -828,8 +829,8 @@ namespace GalreTor.UserControls.BillControls
                         try
                         {
                             // Unlike the C.O.D. and size fields, the declared value is parsed
-                            // without replacing dots, so "1.5" may fail or be read differently
-                            // depending on the culture.
+                            // with the current culture and without turning commas into dots,
+                            // so "1.5" may fail or be read differently depending on the culture.
                             declaredValue = Convert.ToDouble(declaredValueStr);
                         }
                         catch
@@ -878,7 +879,7 @@ namespace GalreTor.UserControls.BillControls
                                 // Weight, width, length and height are read only when the cargo
                                 // type requires weight; otherwise they stay null and the columns
                                 // are ignored.
-                                weight = Convert.ToDouble(weightStr.Replace(".", ","));
+                                weight = Convert.ToDouble(weightStr.Replace(",", "."), CultureInfo.InvariantCulture);
                             }
                             catch
                             {
@@ -895,7 +896,7 @@ namespace GalreTor.UserControls.BillControls
                         {
                             try
                             {
-                                width = Convert.ToDouble(widthStr.Replace(".", ","));
+                                width = Convert.ToDouble(widthStr.Replace(",", "."), CultureInfo.InvariantCulture);
                             }
                             catch
                             {
@@ -912,7 +913,7 @@ namespace GalreTor.UserControls.BillControls
                         {
                             try
                             {
-                                length = Convert.ToDouble(lengthStr.Replace(".", ","));
+                                length = Convert.ToDouble(lengthStr.Replace(",", "."), CultureInfo.InvariantCulture);
                             }
                             catch
                             {
@@ -929,7 +930,7 @@ namespace GalreTor.UserControls.BillControls
                         {
                             try
                             {
-                                height = Convert.ToDouble(heightStr.Replace(".", ","));
+                                height = Convert.ToDouble(heightStr.Replace(",", "."), CultureInfo.InvariantCulture);
                             }
                             catch
                             {

@@ -6,6 +6,7 @@ using GalreTor.UserControls.Custom;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Controls;
 using Xceed.Wpf.Toolkit.Primitives;
@@ -222,7 +223,7 @@ namespace GalreTor.UserControls.BillControls
                     // service is chosen.
                     ExServiceArticul ex = BillExServices.Single(p => p == ExServiceArticul.COD);
                     if (!string.IsNullOrEmpty(BillCODSumm))
-                        return Convert.ToDouble(BillCODSumm.Replace(".", ","));
+                        return Convert.ToDouble(BillCODSumm.Replace(",", "."), CultureInfo.InvariantCulture);
                     return null;
                 }
                 catch
@@ -254,7 +255,7 @@ namespace GalreTor.UserControls.BillControls
             {
                 // Throws on null or non-numeric text, unlike the nullable dimension getters which
                 // return null for empty input.
-                return Convert.ToDouble(BillDeclaredValue.Replace(".", ","));
+                return Convert.ToDouble(BillDeclaredValue.Replace(",", "."), CultureInfo.InvariantCulture);
             }
         }
 
@@ -273,7 +274,7 @@ namespace GalreTor.UserControls.BillControls
             get
             {
                 if(!string.IsNullOrEmpty(BillWeight))
-                    return Convert.ToDouble(BillWeight.Replace(".", ","));
+                    return Convert.ToDouble(BillWeight.Replace(",", "."), CultureInfo.InvariantCulture);
                 return null;
             }
         }
@@ -293,7 +294,7 @@ namespace GalreTor.UserControls.BillControls
             get
             {
                 if(!string.IsNullOrEmpty(BillWidth))
-                    return Convert.ToDouble(BillWidth.Replace(".", ","));
+                    return Convert.ToDouble(BillWidth.Replace(",", "."), CultureInfo.InvariantCulture);
                 return null;
             }
         }
@@ -313,7 +314,7 @@ namespace GalreTor.UserControls.BillControls
             get
             {
                 if(!string.IsNullOrEmpty(BillHeight))
-                    return Convert.ToDouble(BillHeight.Replace(".", ","));
+                    return Convert.ToDouble(BillHeight.Replace(",", "."), CultureInfo.InvariantCulture);
                 return null;
             }
         }
@@ -333,7 +334,7 @@ namespace GalreTor.UserControls.BillControls
             get
             {
                 if (!string.IsNullOrEmpty(BillLength))
-                    return Convert.ToDouble(BillLength.Replace(".", ","));
+                    return Convert.ToDouble(BillLength.Replace(",", "."), CultureInfo.InvariantCulture);
                 return null;
             }
         }
@@ -497,7 +498,7 @@ namespace GalreTor.UserControls.BillControls
                                         {
                                             // Only whether the text parses matters; the value is
                                             // discarded.
-                                            var t = Convert.ToDouble(BillCODSumm.Replace(".", ","));
+                                            var t = Convert.ToDouble(BillCODSumm.Replace(",", "."), CultureInfo.InvariantCulture);
                                         }
                                         catch
                                         {
@@ -598,7 +599,7 @@ namespace GalreTor.UserControls.BillControls
                                         {
                                             // Weight is parsed as a double, so "1,5" passes even
                                             // though the message asks for a whole number.
-                                            var t = Convert.ToDouble(BillWeight.Replace(".", ","));
+                                            var t = Convert.ToDouble(BillWeight.Replace(",", "."), CultureInfo.InvariantCulture);
                                         }
                                         catch
                                         {
@@ -619,7 +620,7 @@ namespace GalreTor.UserControls.BillControls
                                     {
                                         // Declared value must be a whole number here, but
                                         // BillDeclaredValue_Value parses it as a double after the
-                                        // point-to-comma swap.
+                                        // comma-to-point swap.
                                         var t = Convert.ToInt32(BillDeclaredValue);
                                     }
                                     catch

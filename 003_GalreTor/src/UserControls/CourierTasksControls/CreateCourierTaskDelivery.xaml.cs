@@ -4,6 +4,7 @@ using DaltaNia.Model;
 using GalreTor.UserControls.Custom;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -365,9 +366,10 @@ namespace GalreTor.UserControls.CourierTasksControls
             {
                 if (PaySumm != null && PaySumm.Trim() != string.Empty)
                 {
-                    // Dots become commas so that, under a culture with a comma separator, "12.5"
-                    // parses as 12.5. Blank or whitespace-only input yields null.
-                    return Convert.ToDouble(PaySumm.Trim().Replace('.', ','));
+                    // Commas become dots and the invariant culture is used, so "12,5" and "12.5"
+                    // parse as 12.5 under any system culture. Blank or whitespace-only input
+                    // yields null.
+                    return Convert.ToDouble(PaySumm.Trim().Replace(',', '.'), CultureInfo.InvariantCulture);
                 }
 
                 return null;
@@ -430,7 +432,7 @@ namespace GalreTor.UserControls.CourierTasksControls
             {
                 if (!string.IsNullOrEmpty(Weight))
                 {
-                    return Convert.ToDouble(Weight.Trim().Replace(".", ","));
+                    return Convert.ToDouble(Weight.Trim().Replace(",", "."), CultureInfo.InvariantCulture);
                 }
 
                 return null;
@@ -552,7 +554,7 @@ namespace GalreTor.UserControls.CourierTasksControls
                             {
                                 try
                                 {
-                                    Convert.ToDouble(Weight.Replace(".", ","));
+                                    Convert.ToDouble(Weight.Replace(",", "."), CultureInfo.InvariantCulture);
                                 }
 
                                 catch
@@ -605,7 +607,7 @@ namespace GalreTor.UserControls.CourierTasksControls
                             {
                                 try
                                 {
-                                    Convert.ToDouble(PaySumm.Trim().Replace('.', ','));
+                                    Convert.ToDouble(PaySumm.Trim().Replace(',', '.'), CultureInfo.InvariantCulture);
                                 }
 
                                 catch

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Documents;
@@ -165,8 +166,8 @@ namespace GalreTor.UserControls.CourierTasksControls
         public String Weight { get; set; }
 
         /// <summary>
-        /// Dots are turned into commas before parsing, so "1.5" reads as 1.5 only where the current
-        /// culture uses a comma as decimal separator. Unlike the validator, this getter trims
+        /// Commas are turned into dots before parsing with the invariant culture, so "1,5" and
+        /// "1.5" read as 1.5 under any system culture. Unlike the validator, this getter trims
         /// first, and it throws on text that is not a number.
         /// </summary>
         public Double? Weight_Value
@@ -174,7 +175,7 @@ namespace GalreTor.UserControls.CourierTasksControls
             get
             {
                 if (!String.IsNullOrEmpty(Weight))
-                    return Convert.ToDouble(Weight.Trim().Replace(".", ","));
+                    return Convert.ToDouble(Weight.Trim().Replace(",", "."), CultureInfo.InvariantCulture);
                 else
                     return null;
             }
@@ -273,7 +274,7 @@ namespace GalreTor.UserControls.CourierTasksControls
                                 {
                                     // Does not trim, so surrounding spaces can fail here while
                                     // Weight_Value would still accept them.
-                                    Convert.ToDouble(Weight.Replace(".", ","));
+                                    Convert.ToDouble(Weight.Replace(",", "."), CultureInfo.InvariantCulture);
                                 }
                                 catch { res = "Поле должно быть числом"; }
                             break;

@@ -3,6 +3,7 @@ using DaltaNia.Manager;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Controls;
@@ -153,7 +154,7 @@ namespace GalreTor.UserForms.BillForms
                     // only read while that one service is selected.
                     ExServiceArticul exService = BillExServices.Single(p => p == ExServiceArticul.COD);
                     if (!string.IsNullOrEmpty(BillCODSumm))
-                        return Convert.ToDouble(BillCODSumm.Replace(".", ","));
+                        return Convert.ToDouble(BillCODSumm.Replace(",", "."), CultureInfo.InvariantCulture);
                     else
                         return null;
                 }
@@ -189,7 +190,7 @@ namespace GalreTor.UserForms.BillForms
         {
             get
             {
-                return Convert.ToDouble(this.BillDeclaredValue.Replace(".", ","));
+                return Convert.ToDouble(this.BillDeclaredValue.Replace(",", "."), CultureInfo.InvariantCulture);
             }
         }
 
@@ -208,7 +209,7 @@ namespace GalreTor.UserForms.BillForms
                 // An empty field gives null instead of 0, so a missing weight can be told apart
                 // from a zero weight.
                 if (!string.IsNullOrEmpty(BillWeight))
-                    return Convert.ToDouble(BillWeight.Replace(".", ","));
+                    return Convert.ToDouble(BillWeight.Replace(",", "."), CultureInfo.InvariantCulture);
                 else
                     return null;
             }
@@ -226,7 +227,7 @@ namespace GalreTor.UserForms.BillForms
             get
             {
                 if (!string.IsNullOrEmpty(BillWidth))
-                    return Convert.ToDouble(BillWidth.Replace(".", ","));
+                    return Convert.ToDouble(BillWidth.Replace(",", "."), CultureInfo.InvariantCulture);
                 else
                     return null;
             }
@@ -245,7 +246,7 @@ namespace GalreTor.UserForms.BillForms
             get
             {
                 if (!string.IsNullOrEmpty(BillHeight))
-                    return Convert.ToDouble(BillHeight.Replace(".", ","));
+                    return Convert.ToDouble(BillHeight.Replace(",", "."), CultureInfo.InvariantCulture);
                 else
                     return null;
             }
@@ -263,7 +264,7 @@ namespace GalreTor.UserForms.BillForms
             get
             {
                 if (!string.IsNullOrEmpty(BillLength))
-                    return Convert.ToDouble(BillLength.Replace(".", ","));
+                    return Convert.ToDouble(BillLength.Replace(",", "."), CultureInfo.InvariantCulture);
                 else
                     return null;
             }
@@ -406,7 +407,7 @@ namespace GalreTor.UserForms.BillForms
                                 {
                                     try
                                     {
-                                        Convert.ToDouble(BillCODSumm.Replace(".", ","));
+                                        Convert.ToDouble(BillCODSumm.Replace(",", "."), CultureInfo.InvariantCulture);
                                     }
                                     catch
                                     {

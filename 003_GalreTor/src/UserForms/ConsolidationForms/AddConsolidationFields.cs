@@ -296,7 +296,7 @@ namespace GalreTor.UserForms.ConsolidationForms
                             {
                                 try
                                 {
-                                    double i = Convert.ToDouble(Weight.Replace(".", ","));
+                                    double i = Convert.ToDouble(Weight.Replace(",", "."), CultureInfo.InvariantCulture);
                                     // Zero and negative sizes are rejected, the same as for the
                                     // other dimensions.
                                     if (i <= 0)
@@ -322,7 +322,7 @@ namespace GalreTor.UserForms.ConsolidationForms
                             {
                                 try
                                 {
-                                    double i = Convert.ToDouble(Width.Replace(".", ","));
+                                    double i = Convert.ToDouble(Width.Replace(",", "."), CultureInfo.InvariantCulture);
                                     if (i <= 0)
                                     {
                                         result = "Значение поля должно быть больше нуля";
@@ -344,7 +344,7 @@ namespace GalreTor.UserForms.ConsolidationForms
                             {
                                 try
                                 {
-                                    double i = Convert.ToDouble(Height.Replace(".", ","));
+                                    double i = Convert.ToDouble(Height.Replace(",", "."), CultureInfo.InvariantCulture);
                                     if (i <= 0)
                                     {
                                         result = "Значение поля должно быть больше нуля";
@@ -368,7 +368,7 @@ namespace GalreTor.UserForms.ConsolidationForms
                             {
                                 try
                                 {
-                                    double i = Convert.ToDouble(Length.Replace(".", ","));
+                                    double i = Convert.ToDouble(Length.Replace(",", "."), CultureInfo.InvariantCulture);
                                     if (i <= 0)
                                     {
                                         result = "Значение поля должно быть больше нуля";

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 
 using DaltaNia.Data;
@@ -73,10 +74,10 @@ namespace GalreTor.UserForms.ConsolidationForms
         }
         public double Weight_Value
         {
-            // Either separator is accepted: "." becomes "," before parsing with the current
-            // culture. For example, "12.5" becomes "12,5", which reads as 12.5 where the decimal
-            // separator is a comma. Throws on text that does not parse.
-            get { return Convert.ToDouble(Weight.Replace(".", ",")); }
+            // Either separator is accepted: "," becomes "." before parsing with the invariant
+            // culture. For example, "12,5" becomes "12.5", which reads as 12.5 under any system
+            // culture. Throws on text that does not parse.
+            get { return Convert.ToDouble(Weight.Replace(",", "."), CultureInfo.InvariantCulture); }
         }
 
         private string _Width = null;
@@ -88,7 +89,7 @@ namespace GalreTor.UserForms.ConsolidationForms
         public double Width_Value
         {
             // Same separator handling as Weight_Value.
-            get { return Convert.ToDouble(Width.Replace(".", ",")); }
+            get { return Convert.ToDouble(Width.Replace(",", "."), CultureInfo.InvariantCulture); }
         }
 
         private string _Height = null;
@@ -100,7 +101,7 @@ namespace GalreTor.UserForms.ConsolidationForms
         public double Height_Value
         {
             // Same separator handling as Weight_Value.
-            get { return Convert.ToDouble(Height.Replace(".", ",")); }
+            get { return Convert.ToDouble(Height.Replace(",", "."), CultureInfo.InvariantCulture); }
         }
 
         private string _Length = null;
@@ -112,7 +113,7 @@ namespace GalreTor.UserForms.ConsolidationForms
         public double Length_Value
         {
             // Same separator handling as Weight_Value.
-            get { return Convert.ToDouble(Length.Replace(".", ",")); }
+            get { return Convert.ToDouble(Length.Replace(",", "."), CultureInfo.InvariantCulture); }
         }
 
         private string _SealNumber = null;
@@ -219,7 +220,7 @@ namespace GalreTor.UserForms.ConsolidationForms
                                 {
                                     try
                                     {
-                                        doublev = Convert.ToDouble(Weight.Replace(".", ","));
+                                        doublev = Convert.ToDouble(Weight.Replace(",", "."), CultureInfo.InvariantCulture);
                                         if (doublev <= 0)
                                         { err = "Значение поля должно быть больше нуля"; }
                                     }
@@ -234,7 +235,7 @@ namespace GalreTor.UserForms.ConsolidationForms
                                 {
                                     try
                                     {
-                                        doublev = Convert.ToDouble(Width.Replace(".", ","));
+                                        doublev = Convert.ToDouble(Width.Replace(",", "."), CultureInfo.InvariantCulture);
                                         if (doublev <= 0)
                                         { err = "Значение поля должно быть больше нуля"; }
                                     }
@@ -249,7 +250,7 @@ namespace GalreTor.UserForms.ConsolidationForms
                                 {
                                     try
                                     {
-                                        doublev = Convert.ToDouble(Height.Replace(".", ","));
+                                        doublev = Convert.ToDouble(Height.Replace(",", "."), CultureInfo.InvariantCulture);
                                         if (doublev <= 0)
                                         { err = "Значение поля должно быть больше нуля"; }
                                     }
@@ -264,7 +265,7 @@ namespace GalreTor.UserForms.ConsolidationForms
                                 {
                                     try
                                     {
-                                        doublev = Convert.ToDouble(Length.Replace(".", ","));
+                                        doublev = Convert.ToDouble(Length.Replace(",", "."), CultureInfo.InvariantCulture);
                                         if (doublev <= 0)
                                         { err = "Значение поля должно быть больше нуля"; }
                                     }

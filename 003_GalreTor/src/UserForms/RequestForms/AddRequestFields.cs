@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Xceed.Wpf.Toolkit;
 using DaltaNia.Data;
@@ -191,7 +192,7 @@ namespace GalreTor.UserForms.RequestForms
         /// <summary>
         /// Фактический вес груза (значение)
         /// </summary>
-        public double RequestWeight_Value { get { return Convert.ToDouble(RequestWeight.Replace(".", ",")); } }
+        public double RequestWeight_Value { get { return Convert.ToDouble(RequestWeight.Replace(",", "."), CultureInfo.InvariantCulture); } }
 
         /// <summary>
         /// Описание груза
@@ -326,7 +327,7 @@ namespace GalreTor.UserForms.RequestForms
                     // into null, so the sum only counts when COD appears exactly once.
                     BillExServices.Single(p => p == ExServiceArticul.COD);
                     if (!string.IsNullOrEmpty(BillCODSumm))
-                        return Convert.ToDouble(BillCODSumm.Replace(".", ","));
+                        return Convert.ToDouble(BillCODSumm.Replace(",", "."), CultureInfo.InvariantCulture);
                     else
                         return null;
                 }
@@ -347,7 +348,7 @@ namespace GalreTor.UserForms.RequestForms
         /// <summary>
         /// Объявленная ценность (Значение)
         /// </summary>
-        public double BillDeclaredValue_Value { get { return Convert.ToDouble(BillDeclaredValue.Replace(".", ",")); } }
+        public double BillDeclaredValue_Value { get { return Convert.ToDouble(BillDeclaredValue.Replace(",", "."), CultureInfo.InvariantCulture); } }
 
         //Вес в кг
         /// <summary>
@@ -364,7 +365,7 @@ namespace GalreTor.UserForms.RequestForms
             {
                 // Empty input gives null rather than 0, so optional sizes stay unset.
                 if (!string.IsNullOrEmpty(BillWeight))
-                    return Convert.ToDouble(BillWeight.Replace(".", ","));
+                    return Convert.ToDouble(BillWeight.Replace(",", "."), CultureInfo.InvariantCulture);
                 else
                     return null;  
             }
@@ -383,7 +384,7 @@ namespace GalreTor.UserForms.RequestForms
             get
             {
                 if (!string.IsNullOrEmpty(BillWidth))
-                    return Convert.ToDouble(BillWidth.Replace(".", ","));
+                    return Convert.ToDouble(BillWidth.Replace(",", "."), CultureInfo.InvariantCulture);
                 else
                     return null;
             }
@@ -402,7 +403,7 @@ namespace GalreTor.UserForms.RequestForms
             get
             {
                 if (!string.IsNullOrEmpty(BillHeight))
-                    return Convert.ToDouble(BillHeight.Replace(".", ","));
+                    return Convert.ToDouble(BillHeight.Replace(",", "."), CultureInfo.InvariantCulture);
                 else
                     return null;
             }
@@ -421,7 +422,7 @@ namespace GalreTor.UserForms.RequestForms
             get
             {
                 if (!string.IsNullOrEmpty(BillLength))
-                    return Convert.ToDouble(BillLength.Replace(".", ","));
+                    return Convert.ToDouble(BillLength.Replace(",", "."), CultureInfo.InvariantCulture);
                 else
                     return null;
             }
@@ -557,7 +558,7 @@ namespace GalreTor.UserForms.RequestForms
                                 if (string.IsNullOrEmpty(BillCODSumm))
                                     error = "Поле обязательно для заполнения";
                                 else
-                                    try { Convert.ToDouble(BillCODSumm.Replace(".", ",")); }
+                                    try { Convert.ToDouble(BillCODSumm.Replace(",", "."), CultureInfo.InvariantCulture); }
                                     catch { error = "Поле должно быть числом"; }
                             }
                             break;

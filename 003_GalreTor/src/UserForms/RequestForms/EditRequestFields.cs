@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using DaltaNia.Data;
 using DaltaNia.Manager;
@@ -332,14 +333,14 @@ namespace GalreTor.UserForms.RequestForms
             set;
         }
         /// <summary>
-        /// Dots are turned into commas before conversion, so "12.5" becomes "12,5" and parses as
-        /// 12.5 only under a culture with a comma decimal separator.
+        /// Commas are turned into dots before conversion with the invariant culture, so "12,5"
+        /// becomes "12.5" and parses as 12.5 under any system culture.
         /// </summary>
         public double RequestWeight_Value
         {
             get
             {
-                return Convert.ToDouble(this.RequestWeight.Replace(".", ","));
+                return Convert.ToDouble(this.RequestWeight.Replace(",", "."), CultureInfo.InvariantCulture);
             }
         }
         public string RequestDescription

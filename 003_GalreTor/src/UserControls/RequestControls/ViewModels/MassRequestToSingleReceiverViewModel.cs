@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -1059,7 +1060,7 @@ namespace GalreTor.UserControls.RequestControls.ViewModels
                     try
                     {
 
-                        billCargoFactWeight = Convert.ToDouble(rowValues[12].Trim().Replace(".", ","));
+                        billCargoFactWeight = Convert.ToDouble(rowValues[12].Trim().Replace(",", "."), CultureInfo.InvariantCulture);
 
                     }
                     catch { };
@@ -1124,7 +1125,7 @@ namespace GalreTor.UserControls.RequestControls.ViewModels
                 try
                 {
 
-                    billCargoWidth = Convert.ToDouble(rowValues[17].Trim().Replace(".", ","));
+                    billCargoWidth = Convert.ToDouble(rowValues[17].Trim().Replace(",", "."), CultureInfo.InvariantCulture);
 
                 }
                 catch { };
@@ -1135,7 +1136,7 @@ namespace GalreTor.UserControls.RequestControls.ViewModels
                 try
                 {
 
-                    billCargoHeight = Convert.ToDouble(rowValues[18].Trim().Replace(".", ","));
+                    billCargoHeight = Convert.ToDouble(rowValues[18].Trim().Replace(",", "."), CultureInfo.InvariantCulture);
 
                 }
                 catch { };
@@ -1146,7 +1147,7 @@ namespace GalreTor.UserControls.RequestControls.ViewModels
                 try
                 {
 
-                    billCargoLength = Convert.ToDouble(rowValues[19].Trim().Replace(".", ","));
+                    billCargoLength = Convert.ToDouble(rowValues[19].Trim().Replace(",", "."), CultureInfo.InvariantCulture);
 
                 }
                 catch { };
