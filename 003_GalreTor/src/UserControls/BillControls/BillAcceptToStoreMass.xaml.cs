@@ -341,6 +341,9 @@ namespace GalreTor.UserControls.BillControls
 			DataGrid dataGrid = (DataGrid) contextMenu.PlacementTarget;
 			// Takes the first selected cell's row; at least one cell must be selected when the
 			// menu is used.
+			if (dataGrid.SelectedCells.Count == 0) {
+				return;
+			}
 			BillAcceptToStore selectedRow = (BillAcceptToStore) dataGrid.SelectedCells[0].Item;
 			WriteToOperationsJournal(@"Карточка накладной № " + selectedRow.IDPub);
 			GalreTor.UserForms.BillForms.BillDetails formBillDetails = new GalreTor.UserForms.BillForms.BillDetails(selectedRow.Bill, CurrentUser, ParentWindow);
@@ -352,6 +355,9 @@ namespace GalreTor.UserControls.BillControls
 			MenuItem menuItem = (MenuItem) sender;
 			ContextMenu contextMenu = (ContextMenu) menuItem.Parent;
 			DataGrid dataGrid = (DataGrid) contextMenu.PlacementTarget;
+			if (dataGrid.SelectedCells.Count == 0) {
+				return;
+			}
 			BillAcceptToStore row = (BillAcceptToStore) dataGrid.SelectedCells[0].Item;
 			// The row is looked up by ID in the backing list because the grid shows a copy.
 			BillAcceptToStore tmpBObj = DataFields.AddedBills.Find(p => p.ID == row.ID);

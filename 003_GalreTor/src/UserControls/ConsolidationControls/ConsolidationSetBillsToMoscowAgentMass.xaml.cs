@@ -138,6 +138,10 @@ namespace GalreTor.UserControls.ConsolidationControls
             DataGrid dataGrid = (DataGrid)contextMenu.PlacementTarget;
             // Acts on the row of the first selected cell only; with several rows selected the
             // others are untouched.
+            if (dataGrid.SelectedCells.Count == 0)
+            {
+                return;
+            }
             BillJournalGridRow row = (BillJournalGridRow)dataGrid.SelectedCells[0].Item;
 
             WriteToOperationsJournal("Карточка накладной № " + row.IDPub);
@@ -178,6 +182,10 @@ namespace GalreTor.UserControls.ConsolidationControls
             MenuItem item = (MenuItem)sender;
             ContextMenu contextMenu = (ContextMenu)item.Parent;
             DataGrid dataGrid = (DataGrid)contextMenu.PlacementTarget;
+            if (dataGrid.SelectedCells.Count == 0)
+            {
+                return;
+            }
             BillJournalGridRow row = (BillJournalGridRow)dataGrid.SelectedCells[0].Item;
 
             var deletedRow = DataFields.AvaliableBills.Find(p => p.ID == row.ID);

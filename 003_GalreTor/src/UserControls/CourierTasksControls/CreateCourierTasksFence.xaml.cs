@@ -191,6 +191,10 @@
                 ContextMenu ctx = (ContextMenu)item.Parent;
                 DataGrid dataGrid = (DataGrid)ctx.PlacementTarget;
                 // The request is taken from the first selected cell's row.
+                if (dataGrid.SelectedCells.Count == 0)
+                {
+                    return;
+                }
                 DaltaNia.Data.Request rObj = (DaltaNia.Data.Request)dataGrid.SelectedCells[0].Item;
                 WriteToOperationsJournal("Карточка заявки № " + rObj.ID);
                 RequestDetails rf = new RequestDetails(rObj, this.CurrentUser);

@@ -75,6 +75,10 @@ namespace GalreTor.UserForms.ConsolidationForms
             MenuItem menuItem = (MenuItem)sender;
             ContextMenu contextMenu = (ContextMenu)menuItem.Parent;
             DataGrid dataGrid = (DataGrid)contextMenu.PlacementTarget;
+            if (dataGrid.SelectedCells.Count == 0)
+            {
+                return;
+            }
 
             Bill curObj = BillModel.GetByID(((AcceptToStoreBill)dataGrid.SelectedCells[0].Item).ID);
 
