@@ -102,6 +102,10 @@ namespace GalreTor.UserControls.BillControls
         /// </summary>
         public void RefreshGrid(bool isFullUpdate)
         {
+            if (!datePickerDateFrom.SelectedDate.HasValue || !datePickerDateTo.SelectedDate.HasValue)
+            {
+                return;
+            }
             if (isFullUpdate)
             {
                 Page = 0;

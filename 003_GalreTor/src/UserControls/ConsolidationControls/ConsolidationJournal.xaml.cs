@@ -82,8 +82,8 @@ namespace GalreTor.UserControls.ConsolidationControls
             // entry of comboBoxPageSize.
             this.PageSize = 50;
 
-            // The dates must be set before RefreshGrid, which reads SelectedDate.Value. By default
-            // the journal shows the last two months up to today.
+            // The dates must be set before RefreshGrid, which skips the refresh while either is
+            // empty. By default the journal shows the last two months up to today.
             datePickerDateFrom.SelectedDate = DateTime.Today.AddMonths(-2);
             datePickerDateTo.SelectedDate = DateTime.Today;
 
@@ -244,6 +244,12 @@ namespace GalreTor.UserControls.ConsolidationControls
         /// </summary>
         public void RefreshGrid(bool isFullUpdate)
         {
+            // If the user clears either date picker, the refresh is skipped. The constructor fills
+            // both before its first RefreshGrid call.
+            if (!this.datePickerDateFrom.SelectedDate.HasValue || !this.datePickerDateTo.SelectedDate.HasValue)
+            {
+                return;
+            }
             this.WriteToOperationsJournal("Старт обновления таблицы консолидаций");
 
             if (isFullUpdate)
@@ -261,8 +267,6 @@ namespace GalreTor.UserControls.ConsolidationControls
             // dictionary, because the worker thread may not touch the controls.
             string SearchStr = textBoxSearchStr.Text.Trim();
 
-            // SelectedDate.Value requires both date pickers to hold a date. The constructor fills
-            // them before its first RefreshGrid call.
             DateTime From = this.datePickerDateFrom.SelectedDate.Value;
             DateTime To = this.datePickerDateTo.SelectedDate.Value;
 

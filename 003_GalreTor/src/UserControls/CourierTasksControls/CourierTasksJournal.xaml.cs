@@ -101,6 +101,10 @@ namespace GalreTor.UserControls.CourierTasksControls
         /// </summary>
         public void RefreshGrid(bool isFullUpdate)
         {
+            if (!datePickerDateFrom.SelectedDate.HasValue || !datePickerDateTo.SelectedDate.HasValue)
+            {
+                return;
+            }
             if (isFullUpdate)
             {
                 Page = 0;
