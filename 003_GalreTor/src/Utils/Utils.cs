@@ -16,6 +16,8 @@ namespace GalreTor.Utils
             Excel.Application xlApp;
             Excel.Workbook xlWorkBook;
             xlApp = new Microsoft.Office.Interop.Excel.Application();
+            try
+            {
             xlApp.Visible = false;
             xlApp.DisplayAlerts = false;
 
@@ -33,7 +35,11 @@ namespace GalreTor.Utils
             xlWorkBook.PrintOut(1, Type.Missing, copies, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
             xlWorkBook.Close(false, Type.Missing, Type.Missing);
 
-            xlApp.Quit();
+            }
+            finally
+            {
+                xlApp.Quit();
+            }
         }
 
         public static void SaveDocument(DocumentTemplatesArticul articul, Documents doc)

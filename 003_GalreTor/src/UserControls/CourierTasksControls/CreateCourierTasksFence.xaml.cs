@@ -332,6 +332,8 @@
     
                     int intPagesCnt = 1;
                     Excel.Application app = new Excel.Application();
+                    try
+                    {
     
                     app.Visible = false;
                     // Отключить окна с предупреждениями
@@ -354,7 +356,11 @@
                     // The workbook is closed without saving, so the template file on disk is not
                     // modified by Excel.
                     wb.Close(false);
-                    app.Quit();
+                    }
+                    finally
+                    {
+                        app.Quit();
+                    }
                     // The list is reset only after a successful print, so the next sheet holds
                     // only new tasks. If printing throws, the tasks are kept for a retry.
                     CreatedCourierTasks = new List<CourierTask>();
