@@ -105,7 +105,7 @@ namespace GalreTor.UserControls.RequestControls
                 try
                 {
                     byte[] docData = null;
-                    using (FileStream fileStream = new FileStream(filename, FileMode.Open))
+                    using (FileStream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     {
                         // The whole file is read into one array. The (int) cast limits this to
                         // files below 2 GB.
