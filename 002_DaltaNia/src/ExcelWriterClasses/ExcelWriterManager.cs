@@ -375,11 +375,11 @@ namespace DaltaNia.ExcelWriterClasses
 
                         foreach (Cell cell in newRow.Elements<Cell>())
                         {
-                            uint rowint12 = Convert.ToUInt32(oldRow.RowIndex.Value + Convert.ToUInt32(tRow.Rows));
+                            uint newRowIndex = Convert.ToUInt32(oldRow.RowIndex.Value + Convert.ToUInt32(tRow.Rows));
                             string cellRef1 = cell.CellReference.Value;
                             // Cell references are rewritten by replacing the row digits as text
                             // inside the reference.
-                            cell.CellReference = new StringValue(cellRef1.Replace(oldRow.RowIndex.Value.ToString(), rowint12.ToString()));
+                            cell.CellReference = new StringValue(cellRef1.Replace(oldRow.RowIndex.Value.ToString(), newRowIndex.ToString()));
                         }
 
                         sheetData.InsertAfter(newRow, lastRow);

@@ -448,8 +448,8 @@ namespace GalreTor.UserControls.BillControls
                 Dictionary<int, List<Region>> regionsNameRelation = new Dictionary<int, List<Region>>();
                 //Города
                 Dictionary<int, List<City>> citiesNameRelation = new Dictionary<int, List<City>>();
-                //Константа плотности
-                Constants densityConstant = ConstantsModel.GetByArticul(ConstantsArticul.DefaultDeclaredValue);
+                //Объявленная стоимость по умолчанию
+                Constants defaultDeclaredValueConstant = ConstantsModel.GetByArticul(ConstantsArticul.DefaultDeclaredValue);
                 StringBuilder errorStr = new StringBuilder();
                 bool haveError;
                 string idPub;
@@ -539,9 +539,10 @@ namespace GalreTor.UserControls.BillControls
                     dcr = rec[10].Trim();
                     numberOfSeats = 0;
                     declaredValueStr = rec[11].Trim();
-                    // The declared value starts as the density constant, so a row with an empty
-                    // declared value column is priced with that constant instead of zero.
-                    declaredValue = Convert.ToDouble(densityConstant.Value);
+                    // The declared value starts as the default declared value constant, so a row
+                    // with an empty declared value column is priced with that constant instead of
+                    // zero.
+                    declaredValue = Convert.ToDouble(defaultDeclaredValueConstant.Value);
                     cargoType = rec[12].Trim();
                     cargoTypeID = 0;
                     CargoType cargoTypeItem = null;
