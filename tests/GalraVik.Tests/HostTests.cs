@@ -30,8 +30,8 @@ namespace GalraVik.Tests
             string url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
             listener.Stop();
 
-            // The API's own build output, beside this project's: tests/GalraVik.Tests/bin/<configuration>/net10.0 -> 001_GalraVik/bin/...
-            string dir = AppContext.BaseDirectory.Replace(Path.Combine("tests", "GalraVik.Tests"), "001_GalraVik");
+            // The API's own build output, beside this project's: tests/GalraVik.Tests/bin/<configuration>/net10.0 -> GalraVik/bin/...
+            string dir = AppContext.BaseDirectory.Replace(Path.Combine("tests", "GalraVik.Tests"), "GalraVik");
             var start = new ProcessStartInfo("dotnet", "GalraVik.dll " + url) { WorkingDirectory = dir, RedirectStandardOutput = true };
             using (Process host = Process.Start(start))
             using (var http = new HttpClient())

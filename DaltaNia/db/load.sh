@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Loads the database afresh: drops and creates it with its user, then runs every .sql file here
-# in name order and loads the document templates. Usage: bash 002_DaltaNia/db/load.sh [database]
+# in name order and loads the document templates. Usage: bash DaltaNia/db/load.sh [database]
 # (default: enterprise)
 set -euo pipefail
 db="${1:-enterprise}"
