@@ -575,8 +575,8 @@ namespace DaltaNia.Data
 					DateTime startTime = (DateTime)TransitDateTime;
 					double totalHours = (endTime - startTime).TotalHours;
 					// When DeliveryTimeMax is null there is no limit, so the shipment is never
-					// overdue. Without a TransitDateTime
-					// the result is false whatever the other dates are.
+					// overdue. Without a TransitDateTime the result is false whatever the other
+					// dates are.
 					if (DeliveryTimeMax.HasValue && totalHours > DeliveryTimeMax.Value * 24)
 					{
 						return true; //просрочена

@@ -126,9 +126,8 @@ namespace GalreTor.UserForms.ConsolidationForms
             get
             {
                 // The comma becomes a dot before parsing with the invariant culture, so "2.5" and
-                // "2,5" read alike. Read Weight_Value, Width_Value,
-                // Height_Value and Length_Value only after their checks pass, because empty or
-                // non-numeric text throws here.
+                // "2,5" read alike. Read Weight_Value, Width_Value, Height_Value and Length_Value
+                // only after their checks pass, because empty or non-numeric text throws here.
                 return Convert.ToDouble(Weight.Replace(",", "."), CultureInfo.InvariantCulture);
             }
         }
