@@ -27,6 +27,7 @@ namespace GalreTor.UserControls.RequestControls
         /// Наполнение таблицы заявок
         /// </summary>
         protected List<RequestJournalGridRow> BindColl;
+        private System.ComponentModel.BackgroundWorker RefreshWorker;
         /// <summary>
         /// Событие вызываемое при создании записи в журнал действий пользователя
         /// </summary>
@@ -193,6 +194,7 @@ namespace GalreTor.UserControls.RequestControls
                 return;
             WriteToOperationsJournal("Старт обновления таблицы заявок");
             System.ComponentModel.BackgroundWorker worker = new System.ComponentModel.BackgroundWorker();
+            RefreshWorker = worker;
             worker.DoWork += RefreshGrid_InProgress;
             worker.RunWorkerCompleted += RefreshGrid_Complete;
 
@@ -213,8 +215,8 @@ namespace GalreTor.UserControls.RequestControls
             dowork_arg.Add("SelectedStatuses", selectedStatuses);
             dowork_arg.Add("GroupBy", groupBy);
 
-            // Each call starts a new BackgroundWorker. If refreshes overlap, each completion
-            // rebinds the grid, so whichever worker finishes last decides what is shown.
+            // Each call starts a new BackgroundWorker. If refreshes overlap, only the completion of
+            // the latest one rebinds the grid.
             worker.RunWorkerAsync(dowork_arg);
         }
         /// <summary>
@@ -234,16 +236,18 @@ namespace GalreTor.UserControls.RequestControls
 
             List<RequestJournalGridRow> bindColl = GetGridViewBindCollection(searchStr, from, to, placesFrom, placesTo, selectedStatuses, groupBy);
             
-            // BindColl is written on the worker thread and read only in RefreshGrid_Complete. The
-            // completion handler runs after DoWork has finished, so the list is fully built by
-            // then.
-            BindColl = bindColl;
+            // The rows are handed to RefreshGrid_Complete through the worker result.
+            e.Result = bindColl;
         }
         /// <summary>
         /// Обновление таблицы (завершение)
         /// </summary>
         protected void RefreshGrid_Complete(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
+            if (sender != RefreshWorker)
+            {
+                return;
+            }
             // When the worker throws, the grid keeps its previous view and no completion message
             // is logged.
             if (e.Error == null)
@@ -254,6 +258,7 @@ namespace GalreTor.UserControls.RequestControls
                 var groupByVal = ((ComboBoxItem)comboBoxGroupBy.SelectedItem).Tag;
                 string groupBy = groupByVal.ToString().Trim();
 
+                BindColl = (List<RequestJournalGridRow>)e.Result;
                 ListCollectionView theView = new ListCollectionView(BindColl);
                 // The Tag of each combo item is used as a property name on RequestJournalGridRow.
                 // A Tag with no matching property produces no usable grouping.
