@@ -140,6 +140,7 @@ namespace GalreTor.UserForms.RequestForms
             IsNeedRefreshGrid = true;
             CurrentRequest = RequestModel.GetById(CurrentRequest.ID);
             requestDetailsShortCtrl.Init(CurrentRequest);
+            removeTraceCtrl.Init(TraceScope.Request, CurrentRequest, CurrentUser);
             WriteToOperationsJournal("Назначен трэйс");
         }
 
@@ -151,6 +152,7 @@ namespace GalreTor.UserForms.RequestForms
             IsNeedRefreshGrid = true;
             CurrentRequest = RequestModel.GetById(CurrentRequest.ID);
             requestDetailsShortCtrl.Init(CurrentRequest);
+            setTraceCtrl.Init(TraceScope.Request, CurrentRequest, CurrentUser);
             WriteToOperationsJournal("Снят трэйс");
         }
 
