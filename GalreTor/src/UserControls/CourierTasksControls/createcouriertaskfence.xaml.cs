@@ -182,7 +182,7 @@ namespace GalreTor.UserControls.CourierTasksControls
 
             // Checked only after ForceValidate has pushed every field. Any error means nothing is
             // saved and no event is raised.
-            if (!this.DataFields.IsError)
+            if (!this.DataFields.IsError && this.DataFields.Courier != null && this.DataFields.Place != null)
             {
                 int insId = DaltaNia.Model.CourierTaskModel.Add(this.CurrentRequest.ID, CourierTaskObjectScope.Request, this.CurrentUser.UserID, this.DataFields.Courier.ID, false, CourierTaskStatus.Active, this.DataFields.ContactAddress, this.DataFields.LoadingDate, this.DataFields.Place.ID, this.DataFields.PlaceScope, this.DataFields.IsHighPriority, this.DataFields.ContactName, this.DataFields.EMail, this.DataFields.Phone, this.DataFields.Description, this.DataFields.ContactCompany, null, this.DataFields.NumberOfSeats_Value, this.DataFields.Weight_Value, this.CurrentRequest.ID.ToString(), this.CurrentUser.UserID);
                 if (this.CourierTaskCreated != null)
