@@ -178,6 +178,11 @@ namespace DaltaNia.Tests
             Assert.Equal(324.5, price, 6);
             Assert.Equal(40, extras[ExServiceArticul.COD], 6);
             Assert.Equal((2, 4), (min, max));
+
+            // 10 kg, right at the threshold, pays no next kilo: 200 + 40.
+            ServiceTarifModel.ComputeTarif(null, p.A.City, RegionsBindingScope.City, p.B.City, RegionsBindingScope.City, p.Service, p.Cargo, 10,
+                out initial, out min, out max, 0, null, null, null, new StringBuilder(), new List<ExServiceArticul>(), null, null, 1, out extras);
+            Assert.Equal(240, initial, 6);
         }
 
         [Fact]

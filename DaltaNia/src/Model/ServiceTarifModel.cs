@@ -373,8 +373,8 @@ namespace DaltaNia.Model
                                 // The excess weight minus one is rounded up to whole kilograms.
                                 // For example, a weight of 12.3 at threshold 10 gives an excess of
                                 // 2.3, so the price is base + first kg + ceil(1.3)=2 x next kg. If
-                                // the excess is 1 or less, the per-kilogram term is 0 or negative.
-                                initialPrice = tariff.PriceBase + tariff.PriceOneKilo + (Math.Ceiling(realWeight - 1) * tariff.PriceNextKilo);
+                                // the excess is 1 or less, the per-kilogram term is 0.
+                                initialPrice = tariff.PriceBase + tariff.PriceOneKilo + (Math.Max(0, Math.Ceiling(realWeight - 1)) * tariff.PriceNextKilo);
                                 report.AppendLine("<b>Вес больше 1 кг.</b> Формула расчета: [Б]+[1КГ]+[ВЕС - 1]*[СледКГ]. Где [Б] - базовая ставка, [1KГ] - цена первого киллограмма, [СледКГ] - цена за каждый следующий кг.");
                                 report.AppendLine(@"[Б] = " + tariff.PriceBase.ToString() + @" руб.");
                                 report.AppendLine(@"[1KГ] = " + tariff.PriceOneKilo.ToString() + @" руб.");
