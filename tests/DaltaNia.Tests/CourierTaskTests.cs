@@ -101,6 +101,9 @@ namespace DaltaNia.Tests
             Assert.Equal(string.Empty, task.ContactEMail);
             Assert.NotNull(task.PlaceName);
             Assert.Equal("execute", RequestModel.GetById(requestId).StatusArticul);
+            // With no bills yet, the request keeps its status.
+            bool isStatusChange;
+            Assert.Equal("execute", RequestModel.GetStatus(requestId, out isStatusChange).Articul);
             Assert.Equal(id, CourierTaskModel.GetByObjectID(requestId, CourierTaskObjectScope.Request).Single().ID);
             Assert.Contains(HistoryManager.GetByCourierTaskID(id), h => h.Message.Contains(courier.FullName));
 

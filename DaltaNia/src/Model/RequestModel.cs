@@ -222,10 +222,9 @@ namespace DaltaNia.Model
                     #endregion CLOSEWITHTRACE
 
                     #region EXECUTE
-                    // With no bills retValue stays null, so a request in EXECUTE without bills
-                    // makes this method return null rather than the current status; callers must
-                    // handle that.
+                    // With no bills the request keeps its current status.
                     case "EXECUTE":
+                        retValue = rStatus;
                         List<Bill> bills = rObj.Bills;
                         // The status is looked up again even when it stays "execute", so retValue
                         // is a fresh Status object, not rObj.Status.
