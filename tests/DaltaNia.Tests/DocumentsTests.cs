@@ -9,6 +9,7 @@ using DaltaNia.Manager;
 using DaltaNia.Model;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
+using MySqlConnector;
 using Xunit;
 using DW = DocumentFormat.OpenXml.Drawing.Spreadsheet;
 
@@ -365,6 +366,19 @@ namespace DaltaNia.Tests
             Assert.Equal("Филиал", entry.Addressee);
             Assert.Equal(AddressBookScope.Reciver, entry.Scope);
             Assert.Equal(cityId, entry.PlaceToID);
+
+            // The blank template has no sender number: its rows are checked, not stored under sender 0.
+            string name = PlacesTests.Unique("Сидоров");
+            byte[] blank = AddRows(DocumentTemplatesModel.GetByArticul(DocumentTemplatesArticul.AddressBookAddFromFile).FileData, 8,
+                new[] { "Получатель", name, "ул. Мира, 1", "111", "222", "", "Город", cityId.ToString(), "" });
+            Assert.Contains("Строка 5. Не удалось узнать номер контрагента", AddressBookModel.ImportFromFile(blank, false));
+            using (MySqlConnection conn = new MySqlConnection(DaltaNia.Utils.SqlFunctions.GetConnString()))
+            using (MySqlCommand cmd = new MySqlCommand("SELECT COUNT(*) FROM AddressBook WHERE ContactName = @Name", conn))
+            {
+                conn.Open();
+                cmd.Parameters.AddWithValue("@Name", name);
+                Assert.Equal(0L, Convert.ToInt64(cmd.ExecuteScalar()));
+            }
         }
 
         /// <summary>The workbook with text rows added to its first sheet from row firstRow on, as a user fills it.</summary>

@@ -23,6 +23,8 @@ namespace DaltaNia.Model {
                 validationResults.Add("Строка 5. Номер контрагента найден. Номер контрагента равен:" + senderId);
             } catch (Exception error) {
                 validationResults.Add("Строка 5. Не удалось узнать номер контрагента. Текст ошибки: " + error.Message);
+                //Без номера контрагента строки только проверяются
+                onlyVerify = true;
             }
             int rowCounter = startRow;
             foreach (List<string> rowItems in excelReaderManager.CellsInterval[0].Values) {
