@@ -294,6 +294,7 @@ namespace DaltaNia.Tests
             Assert.Equal(b.IDPub, cells["B8"]);
             // Without discount 1000 - 200 - 150 = 650; discount (200 + 1000 - 900 + 150) / 1000 = 45 %.
             Assert.Equal(new[] { "650.00", "45.00", "357.50" }, new[] { cells["V8"], cells["W8"], cells["X8"] });
+            Assert.Equal(DocumentTemplatesScope.Invoice, DocumentsModel.CreateDocument(InvoiceModel.GetByID(id), DocumentTemplatesScope.Invoice, DocumentTemplatesArticul.Invoice).Scope);
             Assert.Equal("Услуга: Сбор за объявленную стоимость", cells["A9"]);
             Assert.Equal(new[] { b.IDPub, "200.00" }, new[] { cells["B10"], cells["X10"] });
             Assert.Equal("Услуга: " + ExServiceBindingModel.GetExServiceArticulStrDisplay(ExServiceArticul.Pallet), cells["A11"]);
@@ -340,6 +341,7 @@ namespace DaltaNia.Tests
             Assert.Equal("Накладные", cells["A8"]);
             Assert.Equal(b.ID.ToString(), cells["B9"]);
             Assert.Equal(new[] { "7.5", "120.5", "128" }, new[] { cells["H7"], cells["H9"], cells["H10"] });
+            Assert.Equal(DocumentTemplatesScope.AgentInvoice, DocumentsModel.CreateDocument(AgentInvoiceModel.AgentInvoiceGetByID(id), DocumentTemplatesScope.AgentInvoice, DocumentTemplatesArticul.AgentInvoice).Scope);
         }
 
         [Fact]

@@ -12,8 +12,8 @@ namespace DaltaNia.Model
 
         /// <summary>
         /// Builds the agent invoice: one sheet with a "Заявки" section and a "Накладные" section
-        /// under the "Table" marker, followed by a single total covering both sections. The scope
-        /// argument is not used, and the document is always stored with the CourierTask scope.
+        /// under the "Table" marker, followed by a single total covering both sections. The document
+        /// carries the scope argument.
         /// </summary>
         private static Documents CreateAgentInvoice(AgentInvoice invoice, DocumentTemplatesArticul articul, DocumentTemplatesScope scope)
         {
@@ -139,8 +139,8 @@ namespace DaltaNia.Model
             // counts in the name vary.
             string documentDescription = "Счет агенту №" + invoice.ID.ToString() + " от " + now.Year + "-" + now.Month + "-" + now.Day + " " + now.Hour + "-" + now.Minute;
 
-            // The owner ID is 0 and the scope is CourierTask whatever scope was passed in.
-            Documents document = new Documents(articul, 0, DocumentTemplatesScope.CourierTask, fileData, template.FileType, documentDescription, template.Description);
+            // The owner ID is 0.
+            Documents document = new Documents(articul, 0, scope, fileData, template.FileType, documentDescription, template.Description);
 
             return document;
         }

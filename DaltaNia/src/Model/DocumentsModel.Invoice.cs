@@ -519,7 +519,7 @@ namespace DaltaNia.Model
             // Date and time parts are not zero-padded, so month 3 prints as "3". The name uses the
             // build time, not the invoice date.
             string name = "Счет №" + invoice.ID + " от " + currentTime.Year + "-" + currentTime.Month + "-" + currentTime.Day + " " + currentTime.Hour + "-" + currentTime.Minute;
-            Documents document = new Documents(articul, 0, DocumentTemplatesScope.CourierTask, data, dt.FileType, name, dt.Description);
+            Documents document = new Documents(articul, 0, scope, data, dt.FileType, name, dt.Description);
             return document;
         }
     }
