@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using DaltaNia.Data;
 using DaltaNia.Model;
 
@@ -19,7 +21,7 @@ namespace GalraVik.AspnetDB
       {
         user = dbModel.aspnet_Users.Single(p => p.LoweredUserName == login.ToLower());
       
-        if (user.aspnet_Membership.Password != password)
+        if (!CryptographicOperations.FixedTimeEquals(Encoding.UTF8.GetBytes(user.aspnet_Membership.Password), Encoding.UTF8.GetBytes(password)))
         {
           hasErrors = true;
         }

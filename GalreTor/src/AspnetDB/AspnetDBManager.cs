@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using GalreTor.AspnetDB;
 using GalraVik.AspnetDB;
 using DaltaNia.Data;
@@ -39,7 +41,7 @@ namespace GalreTor.AspnetDB
                     p.LoweredUserName == login.ToLower());
 
                 //пароли сошлись
-                if (item.aspnet_Membership.Password == password)
+                if (CryptographicOperations.FixedTimeEquals(Encoding.UTF8.GetBytes(item.aspnet_Membership.Password), Encoding.UTF8.GetBytes(password)))
                 {
                     //пользователь не утвержден
                     if (item.aspnet_Membership.IsApproved == false)
