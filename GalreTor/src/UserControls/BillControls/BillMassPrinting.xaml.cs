@@ -25,12 +25,6 @@ namespace GalreTor.UserControls.BillControls
         /// </summary>
         protected List<int> DeletedRows;
 
-        /// <summary>
-        /// Collects documents on the worker thread when they are to be saved instead of printed.
-        /// Print_Complete saves them and resets this to null.
-        /// </summary>
-        protected List<Documents> DocumentsToSave;
-
         public EventHandler OnWriteToOperationsJournal;
 
         protected MainWindow ParentWindow;
@@ -164,8 +158,10 @@ namespace GalreTor.UserControls.BillControls
                 }
                 else
                 {
-                    if (DocumentsToSave == null) DocumentsToSave = new List<Documents>();
-                    DocumentsToSave.Add(doc);
+                    // Each worker gathers its own documents in its result, so two batches never
+                    // share a list.
+                    if (e.Result == null) e.Result = new List<Documents>();
+                    ((List<Documents>)e.Result).Add(doc);
                 }
             }
         }
@@ -175,20 +171,23 @@ namespace GalreTor.UserControls.BillControls
         /// </summary>
         protected void Print_Complete(object sender, RunWorkerCompletedEventArgs e)
         {
-            // The message appears only when the worker finished without an exception.
+            // The message appears only when the worker finished without an exception; after an
+            // exception nothing gathered is saved and the error is shown.
             if (e.Error == null)
             {
-                if (!ParentWindow.PoolDocumentsToPrinter && DocumentsToSave != null)
+                if (!ParentWindow.PoolDocumentsToPrinter && e.Result != null)
                 {
-                    foreach (Documents d in DocumentsToSave)
+                    foreach (Documents d in (List<Documents>)e.Result)
                     {
                         Utils.Utils.SaveDocument(DocumentTemplatesArticul.Bill, d);
                     }
-                    // Reset so the next batch starts from an empty list.
-                    DocumentsToSave = null;
                 }
                 WriteToOperationsJournal("Все накладные сохранены / поставлены в очередь печати");
                 MessageBox.Show("Все накладные сохранены / поставлены в очередь печати");
+            }
+            else
+            {
+                MessageBox.Show(e.Error.Message, "Массовая печать накладных. Ошибка.");
             }
         }
 
